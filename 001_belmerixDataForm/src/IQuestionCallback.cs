@@ -1,0 +1,9 @@
+using System;
+
+namespace belmerix.Data.Form
+{
+    public interface IQuestionCallback
+    {
+        void CallSubmit(object sender, EventArgs e);
+    }
+}

@@ -1,0 +1,11 @@
+using System;
+
+namespace com.belmerix.findex.office
+{
+	public class WDPException : Exception
+	{
+		public WDPException(string msg) : base(msg)
+		{
+		}
+	}
+}

@@ -1,0 +1,21 @@
+namespace com.belmerix.findex.pdf
+{
+	/// <summary>
+	/// Summary description for PDFBoolObj.
+	/// </summary>
+	public class  PDFBoolObj:PDFObject
+	{
+		public PDFBoolObj(bool b)
+		{
+			type = 2;
+			val = b;
+		}
+		
+		public bool GetValue()
+		{
+			return val;
+		}
+		
+		private bool val;
+	}
+}
