@@ -172,14 +172,14 @@ public class RuleSet
     private bool ProcessLine(String line)
     {
         bool asterisks=(line.IndexOf('*')!=-1);
-        int type=asterisks?Rule.RULE_STARTING_ASTERISKS:Rule.RULE_SYNONYMS;
+        int type=asterisks?Rule.RULE_STEM:Rule.RULE_SYNONYM;
 
         String sep = ",";
         if(line.IndexOf('>')!=-1)
         {
             if(asterisks) return false;
             sep = ">";
-            type=Rule.RULE_EXPAND;
+            type=Rule.RULE_SPELLING;
         }
 
         ArrayList theseTokens = new ArrayList(10);
@@ -275,7 +275,7 @@ public class RuleSet
             Rule r = (Rule)rules[i];
             switch(r.type)
             {
-            case Rule.RULE_STARTING_ASTERISKS:
+            case Rule.RULE_STEM:
                 if(r.numTokens<2) break;
                 String toFind = (String)r.tokens[0];
                 int toFindLen = toFind.Length;
@@ -327,7 +327,7 @@ public class RuleSet
 
                 break;
 
-            case Rule.RULE_SYNONYMS:
+            case Rule.RULE_SYNONYM:
                 // if one group of words matches, recursively AND all the others
                 for(int n=0; n<r.numTokens; n++)
                 {
@@ -344,7 +344,7 @@ public class RuleSet
                 }
                 break;
 
-            case Rule.RULE_EXPAND:
+            case Rule.RULE_SPELLING:
                 // if first group matches, recursively AND second group
                 if (r.numTokens<2) break;
                 String w1 = (String)r.tokens[0];

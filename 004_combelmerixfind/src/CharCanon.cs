@@ -483,7 +483,7 @@ static internal string CanonicaliseText(string text)
 // convert Upper-Unicode glyphs to ascii
 //
 
-static char TransformUchar(char chi)
+internal static char TransformUchar(char chi)
 	{
 
 
