@@ -796,7 +796,9 @@ namespace com.belmerix.findex {
 			
 			try {
 			if (!ii.StoreStopWords) {
-				System.IO.TextReader swf = new System.IO.StreamReader(ii.StopWordFile);
+				// Read as Latin-1, so each char is one byte of the file: the bytes go to .hio as they are
+				// and FromUTF8 decodes them.
+				System.IO.TextReader swf = new System.IO.StreamReader(ii.StopWordFile, System.Text.Encoding.GetEncoding(28591));
 				if ((System.Object) swf == null) {
 					m_ErrorReport = "Could not open stop words file: " + ii.StopWordFile;
 					return 100;
@@ -994,7 +996,7 @@ namespace com.belmerix.findex {
 					long dt = now.Ticks - startscantime.Ticks;
 					// convert to minutes after subtracting start time
 					dt = (dt/10000)/1000/60;
-					int min = (int) (dt % 60);
+					int min = (int) dt;
 					if (min >= TimeLimit) {
                         ReportError("Indexing time limit exceeded");
 						break;	// give up and write user's saveAs database

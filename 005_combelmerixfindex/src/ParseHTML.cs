@@ -1,4 +1,3 @@
-using com.belmerix.fis.Find;
 using System;
 using System.Text;
 using ICSharpCode.SharpZipLib.Zip;

@@ -124,9 +124,9 @@ namespace com.belmerix.findex {
 
 		internal static bool AddDirExtensions(ArrayList SpecArray, ArrayList WildItemArray, String filespec) {
 
-			// Names are compared lower-case unless case matters, and always in text-scan mode;
+			// Names are compared lower-case unless case matters, and always when scanning a folder;
 			// MatchesFileSpec must apply the same rule.
-			if (!thisFullTextScanner.ii.CaseSignificant || thisFullTextScanner.ii.ScanType == SearchMode.Type.TXT) {
+			if (!thisFullTextScanner.ii.CaseSignificant || thisFullTextScanner.ii.ScanType == fisScanType.directory) {
 				filespec = filespec.ToLower();
 			}
 
@@ -144,7 +144,7 @@ namespace com.belmerix.findex {
 		}
 
 		internal static bool MatchesFileSpec(ArrayList WildItemArray, string FileName) {
-			if (!thisFullTextScanner.ii.CaseSignificant || thisFullTextScanner.ii.ScanType == SearchMode.Type.TXT) {
+			if (!thisFullTextScanner.ii.CaseSignificant || thisFullTextScanner.ii.ScanType == fisScanType.directory) {
 				FileName = FileName.ToLower();
 			}
 			int count = WildItemArray.Count;

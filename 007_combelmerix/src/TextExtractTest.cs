@@ -43,7 +43,7 @@ namespace com.belmerix
 				else if (t.EndsWith("pdf"))
 					inType = URLtoParse.Type.PDF;
 				else if (t.EndsWith("txt"))
-					inType = URLtoParse.Type.Text;
+					inType = URLtoParse.Type.TXT;
 				else if (t.EndsWith("doc") || t.EndsWith("docx"))
 					inType = URLtoParse.Type.DOC;
 				else if (t.EndsWith("xls") || t.EndsWith("xlsx"))
@@ -51,13 +51,13 @@ namespace com.belmerix
 				else if (t.EndsWith("ppt") || t.EndsWith("pptx"))
 					inType = URLtoParse.Type.PPT;
 				else if (t.EndsWith("jpg"))
-					inType = URLtoParse.Type.EXIF;
+					inType = URLtoParse.Type.Image;
 				else if (t.EndsWith("jpeg"))
-					inType = URLtoParse.Type.EXIF;
+					inType = URLtoParse.Type.Image;
 				else if (t.EndsWith("tif"))
-					inType = URLtoParse.Type.EXIF;
+					inType = URLtoParse.Type.Image;
 				else if (t.EndsWith("tiff"))
-					inType = URLtoParse.Type.EXIF;
+					inType = URLtoParse.Type.Image;
 				else if (t.EndsWith("pub"))
 					inType = URLtoParse.Type.PUB;
 				TextWriter outStream = Console.Out;

@@ -1,5 +1,4 @@
 using System;
-using belmerix.io;
 using org.apache.poi.poifs.filesystem;
 using org.apache.poi.hpsf;
 using System.IO;
