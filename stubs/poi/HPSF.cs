@@ -32,15 +32,18 @@ namespace org.apache.poi.hpsf {
 
 	public class PropertySetFactory {
 		public static PropertySet create(Stream stream) {
-			NPOI.HPSF.PropertySet ps = NPOI.HPSF.PropertySetFactory.Create(stream);
-			PropertySet set = ps is NPOI.HPSF.SummaryInformation ? new SummaryInformation() : new PropertySet();
+			NPOI.HPSF.PropertySet ps = new NPOI.HPSF.PropertySet(NPOI.Util.IOUtils.ToByteArray(stream));
+			PropertySet set = ps.IsSummaryInformation ? new SummaryInformation() : new PropertySet();
 			int codepage = ps.FirstSection.Codepage;
 			if (codepage <= 0)
 				codepage = 1252;
-			int count = 1;
+			int count = 5;
 			foreach (NPOI.HPSF.Property p in ps.Properties)
 				count = Math.Max(count, (int)p.ID);
+			// An id the set lacks holds no bytes, which the callers read as an empty value.
 			set.properties = new Property[count];
+			for (int i = 1; i < count; i++)
+				set.properties[i] = new Property(new byte[0]);
 			byte[] cp = new byte[8];
 			cp[0] = 2;	// VT_I2
 			NPOI.Util.LittleEndian.PutInt(cp, 4, codepage);

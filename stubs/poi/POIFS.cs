@@ -11,7 +11,8 @@ namespace org.apache.poi.poifs.filesystem {
 		/// <summary>Reads a compound file; anything else throws an IOException.</summary>
 		public POIFSFileSystem(Stream stream) {
 			try {
-				fs = new NPOI.POIFS.FileSystem.POIFSFileSystem(stream);
+				// The stream stays open, as callers read it again when it is no compound file.
+				fs = new NPOI.POIFS.FileSystem.POIFSFileSystem(NPOI.POIFS.FileSystem.POIFSFileSystem.CreateNonClosingInputStream(stream));
 			} catch (IOException) {
 				throw;
 			} catch (Exception e) {

@@ -1801,7 +1801,7 @@ namespace com.belmerix.findex.office {
 							isBool = true;
 						} else if (nodeType.Value == "str" || nodeType.Value == "e") {
 							isError = true;
-						} else {
+						} else if (nodeType.Value != "n") {	// "n", a number, is also the default
 							throw new Exception("FindSheetWords: Bad c:t=" + nodeType.Value);
 						}
 					}

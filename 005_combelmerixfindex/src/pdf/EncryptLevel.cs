@@ -47,7 +47,7 @@ namespace com.belmerix.findex.pdf
         internal void GetFileId(PDFDictObj trailer)
         {
             // Only the first /ID string is used, and only the first time a trailer supplies one.
-            PDFArrayObj a = (PDFArrayObj)trailer.GetTypedValue("/ID", PDFObject.OBJ_ARRAY, (PDFFile)this);
+            PDFArrayObj a = (PDFArrayObj)trailer.GetTypedValue("/ID", PDFObject.PDFOBJ_ARRAY, (PDFFile)this);
             if (FileIdBuffer == null && a != null)
             {
 

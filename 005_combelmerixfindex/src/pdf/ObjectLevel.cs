@@ -114,29 +114,29 @@ namespace com.belmerix.findex.pdf
 				PDFSeek(pos);
 				c = LineBuf[0];				
 				if (c == '/')
-					return(PDFObject.OBJ_NAME);
+					return(PDFObject.PDFOBJ_NAME);
 				if (c == '[')
-					return(PDFObject.OBJ_ARRAY);
+					return(PDFObject.PDFOBJ_ARRAY);
 				if (c == '(') 
-					return(PDFObject.OBJ_STRING);
+					return(PDFObject.PDFOBJ_STRING);
 				if (c == '<') 
 				{
 					// A "<<" opens a dictionary, while a single "<" opens a hex string.
 					if (LineBuf.Length > 1 && LineBuf[1] == '<')
-						return(PDFObject.OBJ_DICT);
-					return(PDFObject.OBJ_STRING);
+						return(PDFObject.PDFOBJ_DICTIONARY);
+					return(PDFObject.PDFOBJ_STRING);
 				}
 				if (c == ']') 
-					return(PDFObject.OBJ_ARRAYEND);
+					return(PDFObject.PDFOBJ_DELIMITER);
 				if (c < '0' || c >= '9')
 				{
 					token = LineBuf.ToString().Trim();
-					if (token.Equals("null")) return(PDFObject.OBJ_NULL);
-					if (token.Equals("true")) return(PDFObject.OBJ_BOOL);
-					if (token.Equals("false")) return(PDFObject.OBJ_BOOL);
+					if (token.Equals("null")) return(PDFObject.PDFOBJ_NULL);
+					if (token.Equals("true")) return(PDFObject.PDFOBJ_BOOL);
+					if (token.Equals("false")) return(PDFObject.PDFOBJ_BOOL);
 					// Treats the dictionary close ">>" like an array end, so one sentinel ends
 					// both the array and dictionary loops.
-					if (token.Equals(">>")) return(PDFObject.OBJ_ARRAYEND);
+					if (token.Equals(">>")) return(PDFObject.PDFOBJ_DELIMITER);
 				}
 
 				// hasn't been recognised, so try again
@@ -149,7 +149,7 @@ namespace com.belmerix.findex.pdf
 			// The reference test runs before the number test, because "12 0 R" also starts with a
 			// number.
 			if (ObjRef)
-				return(PDFObject.OBJ_REF);
+				return(PDFObject.PDFOBJ_REFERENCE);
 
 			// part should be a number
 			string line = RealAtStart();
@@ -159,7 +159,7 @@ namespace com.belmerix.findex.pdf
 				// exception below, so any unrecognised token ends parsing.
 				if (!float.IsNaN(float.Parse(line)))
 				{
-					return(PDFObject.OBJ_NUM);
+					return(PDFObject.PDFOBJ_NUMBER);
 				}
 			}
 			catch (Exception){}
@@ -207,7 +207,7 @@ namespace com.belmerix.findex.pdf
 
 			switch (type)
 			{					
-				case PDFObject.OBJ_BOOL:
+				case PDFObject.PDFOBJ_BOOL:
 					ReadToken();
 					token = LineBuf.ToString();
 					if (token.Equals("true"))
@@ -216,27 +216,27 @@ namespace com.belmerix.findex.pdf
 						ret = new PDFBoolObj(false);
 					break;
 						
-				case PDFObject.OBJ_NUM:
+				case PDFObject.PDFOBJ_NUMBER:
 					ret = new PDFNumberObj();
 					ReadNumber((PDFNumberObj) ret);
 					break;		
 					
-				case PDFObject.OBJ_STRING:	
+				case PDFObject.PDFOBJ_STRING:	
 					ret = new PDFStringObj(objref);
 					ReadString((PDFStringObj) ret); 
 					break;
 						
-				case PDFObject.OBJ_NAME:
+				case PDFObject.PDFOBJ_NAME:
 					ret = new PDFNameObj();
 					ReadName((PDFNameObj) ret);
 					break;
 						
-				case PDFObject.OBJ_ARRAY:	
+				case PDFObject.PDFOBJ_ARRAY:	
 					ret = new PDFArrayObj();
 					ReadArray((PDFArrayObj) ret);
 					break;
 						
-					case PDFObject.OBJ_DICT:						
+					case PDFObject.PDFOBJ_DICTIONARY:						
 						ret = new PDFDictObj();
 						ReadDictionary((PDFDictObj) ret, objref);
 						SkipWhiteSpace();
@@ -255,12 +255,12 @@ namespace com.belmerix.findex.pdf
 						}
 						break;
 						
-					case PDFObject.OBJ_NULL:
+					case PDFObject.PDFOBJ_NULL:
 						ret = new PDFObject();
 						ReadToken();
 						break;
 						
-					case PDFObject.OBJ_REF:
+					case PDFObject.PDFOBJ_REFERENCE:
 						ret = new PDFObjRef();
 						ReadObjRef((PDFObjRef) ret);
 						break;
@@ -297,7 +297,7 @@ namespace com.belmerix.findex.pdf
 						
 			// IdentifyNextObject leaves the position at the ']', so the check after the loop can
 			// consume it.
-			while (IdentifyNextObject() != PDFObject.OBJ_ARRAYEND)
+			while (IdentifyNextObject() != PDFObject.PDFOBJ_DELIMITER)
 			{
 				// Passes a null objref. Any string inside an array read this way carries no object
 				// numbers.
@@ -339,7 +339,7 @@ namespace com.belmerix.findex.pdf
 				{
 					// Steps back one byte so the delimiter that ended the number is still there
 					// for the next read.
-					PDFSeek(-1,PDFFile.PDF_CUR);
+					PDFSeek(-1,PDFObject.current);
 					break;
 				}
 					
@@ -379,7 +379,7 @@ namespace com.belmerix.findex.pdf
 				} 
 				else
 				{
-					PDFSeek(-1,PDFFile.PDF_CUR);
+					PDFSeek(-1,PDFObject.current);
 					break;
 				}
 
@@ -411,7 +411,7 @@ namespace com.belmerix.findex.pdf
 			{
 				// A dictionary holds name/value pairs. The loop stops at the first key that is not
 				// a name, which is normally the ">>".
-				while (IdentifyNextObject() == PDFObject.OBJ_NAME)
+				while (IdentifyNextObject() == PDFObject.PDFOBJ_NAME)
 				{
 					PDFNameObj pName = (PDFNameObj) ReadObject(objref);
 					PDFObject pValue = ReadObject(objref);
@@ -447,7 +447,7 @@ namespace com.belmerix.findex.pdf
 				// name. The ending byte is pushed back.
 				if (c<'!' || c>'~' || "%[]{}()<>/".IndexOf(c) >= 0)
 				{
-					PDFSeek(-1,PDFFile.PDF_CUR);
+					PDFSeek(-1,PDFObject.current);
 					break;
 				}
 				if (c=='#')
@@ -502,7 +502,7 @@ namespace com.belmerix.findex.pdf
 							c = PDFGetByte();
 							if (c != '\n' && c != '\r')
 							{
-								PDFSeek(-1, LowLevel.PDF_CUR);
+								PDFSeek(-1, PDFObject.current);
 								continue;
 							}
 						}
@@ -530,9 +530,9 @@ namespace com.belmerix.findex.pdf
 								{
 									codebuf.Append(c);
 								}
-								else PDFSeek(-1,PDFFile.PDF_CUR);
+								else PDFSeek(-1,PDFObject.current);
 							}
-							else PDFSeek(-1,PDFFile.PDF_CUR);
+							else PDFSeek(-1,PDFObject.current);
 						
 							int v = Convert.ToInt32(codebuf.ToString(),8);
 							pString.AddByte((char) v);

@@ -91,7 +91,7 @@ namespace com.belmerix.findex.pdf
 					if (LineBuf.ToString().StartsWith("trailer"))
 					{
 						ReadBackLine();
-						PDFSeek(7L, PDFFile.SEEK_CUR);
+						PDFSeek(7L, PDFObject.current);
 						return ;
 					}
 					else
@@ -586,7 +586,7 @@ namespace com.belmerix.findex.pdf
 					if (!foundpdfheader)
 						throw new System.Exception("Not a PDF file - header not right");
 					
-					pos = PDFSeek(0, PDFFile.SEEK_END);
+					pos = PDFSeek(0, PDFObject.end);
 					while (true)
 					{
 						fileHeaderRight = ReadBackLine();
@@ -893,7 +893,7 @@ namespace com.belmerix.findex.pdf
 				{
 					c2 = PDFGetByte();
 					if (c2 != '\n')
-						PDFSeek(- 1, PDFFile.SEEK_CUR);
+						PDFSeek(- 1, PDFObject.current);
 					break;
 				}
 				else
