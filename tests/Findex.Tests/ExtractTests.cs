@@ -1,0 +1,78 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using Xunit;
+
+// TextExtractTest run as a user runs it, one file a process: the extractor's text budget is
+// process-wide.
+public class ExtractTests
+{
+	static string Data(string name)
+	{
+		return Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data", name);
+	}
+
+	internal static string Run(string program, string args)
+	{
+		ProcessStartInfo start = new ProcessStartInfo("mono", "\"" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, program) + "\" " + args);
+		start.UseShellExecute = false;
+		start.RedirectStandardOutput = true;
+		start.RedirectStandardError = true;
+		using (Process p = Process.Start(start))
+		{
+			string output = p.StandardOutput.ReadToEnd() + p.StandardError.ReadToEnd();
+			Assert.True(p.WaitForExit(60000), "timed out");
+			return output;
+		}
+	}
+
+	static string Extract(string path)
+	{
+		return Run("TextExtractTest.exe", "\"" + path + "\"");
+	}
+
+	[Theory]
+	[InlineData("page.html", "café gardens in nests robin sings the wren ", "field: title: Garden Birds", "field: keywords: robin, wren")]
+	[InlineData("note.txt", "about and beavers here line otters plain second text ", "field: title: Plain text about otters and beavers.", "Parse() returned 55")]
+	[InlineData("scan.tif", "sbIndividualWords: \n", "field: description: Heron by the lake", "field: artist: Ann Smith")]
+	[InlineData("text.doc", "and eat fish in otters rivers swim ", "field: title: Otter Report", "field: keywords: otter, river")]
+	[InlineData("text.docx", "and eat fish in otters rivers swim ", "field: title: Otter Report", "field: keywords: otter river")]
+	[InlineData("sheet.xls", "03 15 2024 42 otter wildlife ", "field: title: Animal Counts", "field: keywords: census")]
+	[InlineData("sheet.xlsx", "03 15 2024 42 otter wildlife ", "field: title: Animal Counts", "field: keywords: census")]
+	[InlineData("slides.ppt", "herons in lakes", "field: title: Heron Talk", "field: keywords: heron")]
+	[InlineData("slides.pptx", "herons in lakes shallow wade ", "field: title: Heron Talk", "field: keywords: heron")]
+	[InlineData("birds.pub", "dive for kingfishers minnows ", "field: title: Kingfisher Notes", "field: keywords: kingfisher, river")]
+	[InlineData("text.pdf", "and eat fish in otters rivers swim ", "field: title: Otter Report", "field: keywords: otter, river")]
+	[InlineData("unc.pdf", "and eat fish in otters rivers swim ", "field: title: Otter Report", "AllText: Otters swim in rivers and eat fish.")]
+	[InlineData("diff.pdf", "café fish heron nest s ", "field: title: Differences Test", "AllText: Café fish Heron s\u2019 nest")]
+	[InlineData("enc40.pdf", "and eat fish in otters rivers swim ", "field: title: Otter Report", "field: description: Wildlife")]
+	[InlineData("enc128.pdf", "and eat fish in otters rivers swim ", "field: title: Otter Report", "field: description: Wildlife")]
+	public void ExtractsWordsAndFields(string file, string words, string field1, string field2)
+	{
+		string output = Extract(Data(file)).Replace("\r", "");
+		Assert.DoesNotContain("Error:", output);
+		Assert.Contains(words, output);
+		Assert.Contains(field1, output);
+		Assert.Contains(field2, output);
+	}
+
+	[Theory]
+	[InlineData("note.txt", ".xls", "Error: Not an Excel file")]
+	[InlineData("note.txt", ".doc", "Error: Not a Word 97 or later file")]
+	[InlineData("note.txt", ".ppt", "Error: Not a PowerPoint 97 or later file")]
+	[InlineData("note.txt", ".pub", "Error: Not a Publisher file")]
+	[InlineData("damaged.pdf", ".pdf", "Error: Not a PDF file - trailer not right")]
+	[InlineData("note.txt", ".xyz", "Error: Unrecognised file type")]
+	public void ReportsAFileThatIsNotWhatItsEndingSays(string file, string ending, string error)
+	{
+		string copy = Path.Combine(Path.GetTempPath(), "extract-" + Guid.NewGuid().ToString("N") + ending);
+		File.Copy(Data(file), copy);
+		try {
+			string output = Extract(copy);
+			Assert.Contains(error, output);
+			Assert.Contains(ending == ".xyz" ? "Parse() returned -2" : "Parse() returned -3", output);
+		} finally {
+			File.Delete(copy);
+		}
+	}
+}
