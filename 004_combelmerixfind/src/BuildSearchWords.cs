@@ -386,10 +386,12 @@ namespace com.belmerix.find
 					if(lastSearchItem == null ||
 						(lastSearchItem.operation & 3) != 0) {
 						caller.ReportError(ANDupper+caller.Lang(55));
+						currentWord.Length = 0;
 						return;
 					}
 					if(nextIsNOT) {
 						caller.ReportError(NOTupper+caller.Lang(55));
+						currentWord.Length = 0;
 						return;
 					}
 					// Masking with 224 keeps bits 32, 64 and 128 and replaces only the connector.
@@ -401,10 +403,12 @@ namespace com.belmerix.find
 					if(lastSearchItem == null ||
 						(lastSearchItem.operation & 3) != 0) {
 						caller.ReportError(ORupper+caller.Lang(55));
+						currentWord.Length = 0;
 						return;
 					}
 					if(nextIsNOT) {
 						caller.ReportError(NOTupper+caller.Lang(55));
+						currentWord.Length = 0;
 						return;
 					}
 					lastSearchItem.operation = (lastSearchItem.operation & 224)

@@ -238,14 +238,14 @@ public class RuleSet
     {
         int newWordLength = newword.Length;
         if(newWordLength==0) return;
-        String lcNewWord = newword.ToLower();
+        String lcNewWord = CharSet.ToUnicodeLowerCase(newword);
 
         SearchWord sw = null;
         int size = si.words.Count;
         for(int i=0; i<size; i++)
         {
             SearchWord w = (SearchWord)si.words[i];
-            if(lcNewWord.Equals(w.word.ToLower()))
+            if(lcNewWord.Equals(CharSet.ToUnicodeLowerCase(w.word)))
             {
                 if(runRules && w.runRules)
                     return;
@@ -296,7 +296,7 @@ public class RuleSet
                 for(j=0; j<toFindLen; j++)
                 {
                     Char toFindCh = toFind[j];
-                    Char ch = newword[newWordLength-toFindLen+j];
+                    Char ch = lcNewWord[newWordLength-toFindLen+j];
                     // '#' matches a consonant and '$' a vowel. Repeated '#' or '$' in one suffix
                     // must match the same letter each time, so "*##ing" matches "running" with
                     // ch1found 'n', but not "hunting".

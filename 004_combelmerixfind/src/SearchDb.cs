@@ -19,10 +19,10 @@ public class SearchDb
     private static int DATABASE_POSITIONS = 2;
     private static int DATABASE_STOP_WORDS = 4;
     /// <summary>
-    /// Shares bit value 2 with DATABASE_POSITIONS, so one attribute bit sets both
-    /// databaseHasPositions and ExtraPageInfo.
+    /// Set when each page record in the pages file carries the extra page information (page
+    /// text offset, file size, times and word count), whether or not positions are stored.
     /// </summary>
-    private static int DATABASE_PAGEINFO1 = 2;
+    private static int DATABASE_PAGEINFO1 = 128;
 
     private static DateTime JavaTimeStart;
 
@@ -80,7 +80,7 @@ public class SearchDb
 
 	public string[] BaseUrls;
 
-    private ArrayList Targets;		// target names
+    private ArrayList Targets = new ArrayList();		// target names
 
     public Hashtable StopWords;
     private Object StopWordValue = null;

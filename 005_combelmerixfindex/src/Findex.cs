@@ -58,13 +58,15 @@ namespace com.belmerix.findex {
 			fts.FileLimit = fileLimit;
 			int status = fts.DoScanPages();
 			if (QuietMode < 2) {
-				OutStream.WriteLine();
-				OutStream.WriteLine(fts.m_PageCount + " pages indexed into " + ii.SaveAsPath + ".his");
-				// Negative: the index was written, with that many errors (already shown as they came).
-				if (status < 0)
-					OutStream.WriteLine(-status + " errors");
-				else if (status > 0)
+				if (status > 0) {
 					ErrStream.WriteLine("Indexing failed (error " + status + ")");
+				} else {
+					OutStream.WriteLine();
+					OutStream.WriteLine(fts.m_PageCount + " pages indexed into " + ii.SaveAsPath + ".his");
+					// Negative: the index was written, with that many errors (already shown as they came).
+					if (status < 0)
+						OutStream.WriteLine(-status + " errors");
+				}
 			}
 			return status < 0 ? 1 : status;
 		}

@@ -1470,6 +1470,8 @@ namespace com.belmerix.findex {
 				filebits = (int) (filebits | (int) SystemFileBits.isFile_StoreLoneWords);
 			filebits = (int) (filebits | (int) SystemFileBits.isFile_WordListFileMarkCompacted);
 			filebits = (int) (filebits | (int) SystemFileBits.isFile_CompressedPages);
+			// Every page record in .hip carries the extra page information.
+			filebits = (int) (filebits | (int) SystemFileBits.isFile_PageInfo1);
 			if (ii.UseNoBaseURLs)
 				filebits = (int) (filebits | (int) SystemFileBits.isFile_UseNoBaseURLs);
 			

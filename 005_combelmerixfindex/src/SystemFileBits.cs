@@ -9,6 +9,7 @@ namespace com.belmerix.findex {
 		isFile_StoreLoneWords = 8,
 		isFile_UseNoBaseURLs = 16,
 		isFile_WordListFileMarkCompacted = 32,
-		isFile_CompressedPages = 64
+		isFile_CompressedPages = 64,
+		isFile_PageInfo1 = 128
 	}
 }

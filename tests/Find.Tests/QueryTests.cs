@@ -21,6 +21,8 @@ public class QueryTests
 			Parse("Big AND dog OR cat NOT \"red fox\" wal*"));
 		// A separator inside a word makes a soft phrase; full-width letters fold as the indexer folds them.
 		Assert.Equal("( 64 False ( 3 False e . 3 False mail .  ) 0 False big .  )", Parse("e-mail \uFF42\uFF49\uFF47"));
+		// An operator in the wrong place is reported, and is not glued to the next word.
+		Assert.Equal("( 0 False cat .  )", Parse("and cat"));
 	}
 
 	[Fact]

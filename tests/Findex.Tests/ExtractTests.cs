@@ -14,6 +14,13 @@ public class ExtractTests
 
 	internal static string Run(string program, string args)
 	{
+		int exit;
+		return Run(program, args, out exit);
+	}
+
+	/// <summary>Runs one of the built programs under mono; returns what it printed.</summary>
+	internal static string Run(string program, string args, out int exit)
+	{
 		ProcessStartInfo start = new ProcessStartInfo("mono", "\"" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, program) + "\" " + args);
 		start.UseShellExecute = false;
 		start.RedirectStandardOutput = true;
@@ -22,6 +29,7 @@ public class ExtractTests
 		{
 			string output = p.StandardOutput.ReadToEnd() + p.StandardError.ReadToEnd();
 			Assert.True(p.WaitForExit(60000), "timed out");
+			exit = p.ExitCode;
 			return output;
 		}
 	}
