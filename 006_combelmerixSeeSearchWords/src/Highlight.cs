@@ -218,6 +218,9 @@ namespace com.belmerix.SeeSearchWords
 							si.wordLenMin = wordLen;
 					}
 				}
+				// An item with no words (a wildcard, which has no index here) sets no range.
+				if (si.wordLenMax == 0)
+					continue;
 				if (si.wordLenMax > wordLenMaxExpr)
 					wordLenMaxExpr = si.wordLenMax;
 				if (wordLenMinExpr == 0 || si.wordLenMin < wordLenMinExpr)

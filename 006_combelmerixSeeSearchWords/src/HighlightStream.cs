@@ -79,7 +79,7 @@ namespace com.belmerix.SeeSearchWords {
 			// Add "&_nossw=true" so that the page is shown without highlighting.
 			if (URLincludesSearch)
 				ReferrerURL += "&_nossw=true";
-			string ArrowURL = "";
+			string ArrowURL = null;
 
 			string Preamble = "<div style='background-color:yellow; font-size:x-small;'>"
 				+ "<a href='http://www.seesearchwords.example/seesearchwords/' target='_blank' "
@@ -89,7 +89,7 @@ namespace com.belmerix.SeeSearchWords {
 				+ HttpUtility.HtmlEncode(SearchString) + "</b>&nbsp;&nbsp;&nbsp;&nbsp; <a href='"
 				+ HttpUtility.HtmlAttributeEncode(ReferrerURL) + "'>Show page without highlighting</a></div>";
 
-			// A null Epilog and an empty ArrowURL are passed as they are to Highlight.DoHighlight.
+			// A null Epilog and a null ArrowURL are passed as they are to Highlight.DoHighlight.
 			string Epilog = null;
 			string InfoMsg = "<p>SeeSearchWords: DoHighlight ssw null";
 
