@@ -1,6 +1,7 @@
 #!/usr/bin/env bash
-# Starts the example site on http://127.0.0.1:8090/ : builds the solution, lays out site/bin, and
-# runs nginx in front of fastcgi-mono-server4. Stop it with: bash site/stop.sh
+# Starts the example site on http://127.0.0.1:8090/ : starts MariaDB and loads the modules' schemas,
+# builds the solution, lays out site/bin, and runs nginx in front of fastcgi-mono-server4.
+# Stop it with: bash site/stop.sh (MariaDB keeps running).
 set -euo pipefail
 site="$(cd "$(dirname "$0")" && pwd)"
 root="$(dirname "$site")"
@@ -8,9 +9,17 @@ run="${BELMERIX_RUN:-/tmp/belmerix-site}"
 port="${BELMERIX_PORT:-8090}"
 export MONO_IOMAP=all
 
+# The modules' database: MariaDB, with each module's tables and procedures.
+service mariadb start >/dev/null
+mysql -e "CREATE DATABASE IF NOT EXISTS belmerix CHARACTER SET utf8mb4;
+  CREATE USER IF NOT EXISTS 'belmerix'@'localhost' IDENTIFIED BY 'belmerix';
+  GRANT ALL ON belmerix.* TO 'belmerix'@'localhost';"
+mysql belmerix < "$root/001_belmerixDataForm/belmerix.Data.Form.sql"
+
 dotnet build "$root/Belmerix.slnx" -v q -nologo >/dev/null
 mkdir -p "$site/bin" "$run"
 cp "$root"/006_combelmerixSeeSearchWords/bin/Debug/net48/{SeeSearchWords,Find}.* "$site/bin/"
+cp "$root"/001_belmerixDataForm/bin/Debug/net48/*.dll "$site/bin/"
 
 bash "$site/stop.sh" >/dev/null 2>&1 || true
 fastcgi-mono-server4 /applications=/:"$site" /socket=tcp:127.0.0.1:9090 \

@@ -16,10 +16,6 @@ using DotNetNuke.Common;
 using DotNetNuke.Common.Utilities;
 using DotNetNuke.Entities.Modules;
 using DotNetNuke.Services.Exceptions;
-using DotNetNuke.Security;
-using DotNetNuke.Security.Permissions;
-using DotNetNuke.Security.Roles;
-using DotNetNuke.Services.Mail;
 using DotNetNuke.Entities.Portals;
 using DotNetNuke.Entities.Users;
 
@@ -394,9 +390,9 @@ namespace belmerix.Data.Form
         /// </summary>
         public string ExportModule(int ModuleId)
         {
-            // The XML is built by joining strings. Only Text and Help are HTML encoded, so the
-            // other values must not contain markup characters or the output will not parse on
-            // import. Element names and nesting must match what ImportModule reads.
+            // The XML is built by joining strings. Values that may hold markup characters are
+            // encoded; id names cannot hold any. Element names and nesting must match what
+            // ImportModule reads.
             string SerializedForm = "";
 
             // data is stored as an xml string serialize (I didn't want to stray from xml)
@@ -409,8 +405,8 @@ namespace belmerix.Data.Form
 
             SerializedForm += "<FormIdName>" + fi.FormIdName + "</FormIdName>\r\n";
             SerializedForm += "<DefaultLangCode>" + fi.DefaultLangCode + "</DefaultLangCode>\r\n";
-            SerializedForm += "<ThankYouUrl>" + fi.ThankYouUrl + "</ThankYouUrl>\r\n";
-            SerializedForm += "<EmailTo>" + fi.EmailTo + "</EmailTo>\r\n";
+            SerializedForm += "<ThankYouUrl>" + HttpUtility.HtmlEncode(fi.ThankYouUrl) + "</ThankYouUrl>\r\n";
+            SerializedForm += "<EmailTo>" + HttpUtility.HtmlEncode(fi.EmailTo) + "</EmailTo>\r\n";
             SerializedForm += "<FormHookControl>" + fi.FormHookControl + "</FormHookControl>\r\n";
             SerializedForm += "<CssFile>" + fi.CssFile + "</CssFile>\r\n";
 
@@ -449,7 +445,7 @@ namespace belmerix.Data.Form
                     SerializedForm += "<DisplayStyle>" + qi.DisplayStyle + "</DisplayStyle>\r\n";
                     SerializedForm += "<Required>" + qi.Required + "</Required>\r\n";
                     SerializedForm += "<DNNProperty>" + qi.DNNProperty + "</DNNProperty>\r\n";
-                    SerializedForm += "<DefaultValue>" + qi.DefaultValue + "</DefaultValue>\r\n";
+                    SerializedForm += "<DefaultValue>" + HttpUtility.HtmlEncode(qi.DefaultValue) + "</DefaultValue>\r\n";
                     SerializedForm += "<QuestionControlName>" + qi.QuestionControlName + "</QuestionControlName>\r\n";
                     SerializedForm += "<QuestionTypeName>" + qi.QuestionTypeName + "</QuestionTypeName>\r\n";
                     SerializedForm += "<QuestionNo>" + qi.QuestionNo + "</QuestionNo>\r\n";
@@ -461,10 +457,10 @@ namespace belmerix.Data.Form
                         SerializedForm += "<questionoption>\r\n";
 
                         SerializedForm += "<QuestionOptionIdName>" + qoi.QuestionOptionIdName + "</QuestionOptionIdName>\r\n";
-                        SerializedForm += "<QuestionOption>" + qoi.QuestionOption + "</QuestionOption>\r\n";
+                        SerializedForm += "<QuestionOption>" + HttpUtility.HtmlEncode(qoi.QuestionOption) + "</QuestionOption>\r\n";
                         SerializedForm += "<Specify>" + qoi.Specify + "</Specify>\r\n";
                         SerializedForm += "<Checked>" + qoi.Checked + "</Checked>\r\n";
-                        SerializedForm += "<Javascript>" + qoi.Javascript + "</Javascript>\r\n";
+                        SerializedForm += "<Javascript>" + HttpUtility.HtmlEncode(qoi.Javascript) + "</Javascript>\r\n";
 
                         SerializedForm += "</questionoption>\r\n";
                     }
@@ -478,7 +474,7 @@ namespace belmerix.Data.Form
                         SerializedForm += "<DependsOnQuestionIdName>" + qdi.DependsOnQuestionIdName + "</DependsOnQuestionIdName>\r\n";
                         SerializedForm += "<ComparisonType>" + qdi.ComparisonType + "</ComparisonType>\r\n";
                         SerializedForm += "<ComparisonOperator>" + qdi.ComparisonOperator + "</ComparisonOperator>\r\n";
-                        SerializedForm += "<ComparisonValue>" + qdi.ComparisonValue + "</ComparisonValue>\r\n";
+                        SerializedForm += "<ComparisonValue>" + HttpUtility.HtmlEncode(qdi.ComparisonValue) + "</ComparisonValue>\r\n";
 
                         SerializedForm += "</questiondepend>\r\n";
                     }

@@ -4,15 +4,10 @@ using System.Web.UI.WebControls;
 using System.Web.UI.HtmlControls;
 
 using DotNetNuke;
-using DotNetNuke.Security;
 using DotNetNuke.Entities.Users;
 using DotNetNuke.Entities.Modules;
-using DotNetNuke.Entities.Modules.Actions;
 using DotNetNuke.Services.Exceptions;
-using DotNetNuke.Services.FileSystem;
-using DotNetNuke.Services.Localization;
 using DotNetNuke.Common.Utilities;
-using DotNetNuke.UI.Utilities;
 
 namespace belmerix.Data.Form
 {

@@ -8,7 +8,6 @@ using System.Web.UI.WebControls;
 using DotNetNuke.Entities.Users;
 using DotNetNuke.Entities.Profile;
 using DotNetNuke.Entities.Modules;
-using DotNetNuke.Services.Search;
 using System.Security.Cryptography;
 using System.Web.Security;
 
@@ -248,7 +247,7 @@ namespace belmerix.Data.Form
             }
             return new StringInfo(IDName, DefaultLangCode, IDName + " not found", "");
         }
-        public StringInfo GetStringInfo(string IDName, string defText, string defHelp)
+        public StringInfo GetStringInfo(string IDName, string defText, string defHelp = "")
         {
             if (Strings.ContainsKey(IDName))
             {

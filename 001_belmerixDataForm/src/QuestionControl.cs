@@ -68,7 +68,7 @@ namespace belmerix.Data.Form
                 hidesess = hidesess.ToLower();
 
                 // Hiding never applies in edit mode, so editors always see the real control.
-                if (hidesess == "hidden" && !form.moduleControl.EditMode)
+                if (hidesess == QuestionInfo.CommandHidden && !form.moduleControl.EditMode)
                 {
                     makehidden = true;
                 }

@@ -43,6 +43,9 @@ namespace belmerix.Data.Form
         private const string DefaultCurrencyPeriodChar = ".";
         private const string DefaultCurrencyThousandsChar = ",";
 
+        /// <summary>The session value, under a question's IdName, that hides the question outside edit mode.</summary>
+        public const string CommandHidden = "hidden";
+
         public const string ImageFileExtensions = "gif,png,jpg,jpeg,tif,tiff,bmp";
         private const string DefaultFileExtensions = ImageFileExtensions;
 

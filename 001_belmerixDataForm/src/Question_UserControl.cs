@@ -1,7 +1,6 @@
 using System;
 using DotNetNuke.Common.Utilities;
 using DotNetNuke.Entities.Users;
-using DotNetNuke.Security.Roles;
 using System.Drawing;
 using System.Web;
 using System.Web.UI;

@@ -1,0 +1,184 @@
+// Stands in for DotNetNuke's modules, portals and users: the module base class that the host
+// page fills in, module settings, and a user store with a few seeded users.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using DotNetNuke.Entities.Portals;
+using DotNetNuke.Entities.Profile;
+using DotNetNuke.Entities.Users;
+
+namespace DotNetNuke.Entities.Modules
+{
+	/// <summary>A module's content, exported and imported as XML.</summary>
+	public interface IPortable
+	{
+		string ExportModule(int ModuleID);
+
+		void ImportModule(int ModuleID, string Content, string Version, int UserID);
+	}
+
+	/// <summary>A module's view: the host page loads it and sets what DNN would.</summary>
+	public class PortalModuleBase : System.Web.UI.UserControl
+	{
+		public int ModuleId;
+		public int TabId;
+		public int PortalId;
+		public bool EditMode;
+		public UserInfo UserInfo;
+		public PortalSettings PortalSettings = new PortalSettings();
+
+		public int UserId
+		{
+			get { return UserInfo != null ? UserInfo.UserID : -1; }
+		}
+	}
+
+	/// <summary>Module settings, kept by this host while it runs.</summary>
+	public class ModuleController
+	{
+		private static Dictionary<int, Hashtable> settings = new Dictionary<int, Hashtable>();
+
+		public Hashtable GetModuleSettings(int ModuleId)
+		{
+			lock (settings)
+			{
+				Hashtable moduleSettings;
+				return settings.TryGetValue(ModuleId, out moduleSettings) ? (Hashtable)moduleSettings.Clone() : new Hashtable();
+			}
+		}
+
+		public void UpdateModuleSetting(int ModuleId, string SettingName, string SettingValue)
+		{
+			lock (settings)
+			{
+				if (!settings.ContainsKey(ModuleId))
+					settings[ModuleId] = new Hashtable();
+				settings[ModuleId][SettingName] = SettingValue;
+			}
+		}
+
+		public void DeleteModuleSetting(int ModuleId, string SettingName)
+		{
+			lock (settings)
+			{
+				if (settings.ContainsKey(ModuleId))
+					settings[ModuleId].Remove(SettingName);
+			}
+		}
+	}
+}
+
+namespace DotNetNuke.Entities.Portals
+{
+	public class PortalSettings
+	{
+		public string PortalName = "Example Portal";
+		/// <summary>The portal's folder as a URL, ending in "/".</summary>
+		public string HomeDirectory = "/Portals/0/";
+		/// <summary>The portal's folder on disk, ending in a separator.</summary>
+		public string HomeDirectoryMapPath = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "Portals", "0") + System.IO.Path.DirectorySeparatorChar;
+	}
+}
+
+namespace DotNetNuke.Entities.Profile
+{
+	public class ProfilePropertyDefinition
+	{
+		public string PropertyName;
+		public string PropertyValue;
+	}
+}
+
+namespace DotNetNuke.Entities.Users
+{
+	public class UserMembership
+	{
+	}
+
+	public class UserProfile
+	{
+		private Dictionary<string, string> properties = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+
+		/// <summary>The named profile property, or null when the user has none.</summary>
+		public ProfilePropertyDefinition GetProperty(string propName)
+		{
+			string value;
+			if (!properties.TryGetValue(propName, out value))
+				return null;
+			ProfilePropertyDefinition definition = new ProfilePropertyDefinition();
+			definition.PropertyName = propName;
+			definition.PropertyValue = value;
+			return definition;
+		}
+
+		internal void SetProfileProperty(string propName, string propValue)
+		{
+			properties[propName] = propValue;
+		}
+
+		private string Get(string name)
+		{
+			ProfilePropertyDefinition definition = GetProperty(name);
+			return definition != null ? definition.PropertyValue : null;
+		}
+
+		public string FirstName { get { return Get("FirstName"); } set { SetProfileProperty("FirstName", value); } }
+		public string LastName { get { return Get("LastName"); } set { SetProfileProperty("LastName", value); } }
+		public string Unit { get { return Get("Unit"); } set { SetProfileProperty("Unit", value); } }
+		public string Street { get { return Get("Street"); } set { SetProfileProperty("Street", value); } }
+		public string City { get { return Get("City"); } set { SetProfileProperty("City", value); } }
+		public string PostalCode { get { return Get("PostalCode"); } set { SetProfileProperty("PostalCode", value); } }
+		public string Region { get { return Get("Region"); } set { SetProfileProperty("Region", value); } }
+		public string Country { get { return Get("Country"); } set { SetProfileProperty("Country", value); } }
+	}
+
+	public class UserInfo
+	{
+		public int UserID = -1;
+		public int PortalID;
+		public string Username;
+		public string DisplayName;
+		public string Email;
+		public bool IsSuperUser;
+		public UserProfile Profile = new UserProfile();
+		public UserMembership Membership = new UserMembership();
+
+		public bool IsDeleted { get; set; }
+	}
+
+	/// <summary>The site's users, kept by this host: a few seeded ones.</summary>
+	public class UserController
+	{
+		private static List<UserInfo> users = new List<UserInfo>();
+
+		static UserController()
+		{
+			Add(1, "host", "Host Account", "host@example.org", true, null, null);
+			Add(2, "admin", "Site Administrator", "admin@example.org", false, null, null);
+			Add(3, "ann", "Ann Smith", "ann@example.org", false, "Ann", "Smith");
+			Add(4, "bob", "Bob Jones", "bob@example.org", false, "Bob", "Jones");
+		}
+
+		private static void Add(int id, string username, string displayName, string email, bool superUser, string firstName, string lastName)
+		{
+			UserInfo user = new UserInfo();
+			user.UserID = id;
+			user.Username = username;
+			user.DisplayName = displayName;
+			user.Email = email;
+			user.IsSuperUser = superUser;
+			user.Profile.FirstName = firstName;
+			user.Profile.LastName = lastName;
+			users.Add(user);
+		}
+
+		/// <summary>The user of that id, or null.</summary>
+		public static UserInfo GetUser(int portalId, int userId, bool isHydrated)
+		{
+			lock (users)
+			{
+				return users.Find(u => u.UserID == userId && (u.PortalID == portalId || u.IsSuperUser));
+			}
+		}
+	}
+}
