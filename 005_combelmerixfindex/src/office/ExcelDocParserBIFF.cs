@@ -103,13 +103,9 @@ namespace com.belmerix.findex.office
 						FormattedOutput(row, col, ixfe, 0.0, SST[isst]);
 					break;
 				}
-				case 0x0204: case 0x00D6: {	// LABEL, RSTRING
-					int next = 0;
-					FormattedOutput(row, col, ixfe, 0.0, Version == 8
-						? GetBIFF8UnicodeString(ref rec, ref reclen, 10, stream, ref next)
-						: GetRL2String(rec, 10));
+				case 0x0204: case 0x00D6:	// LABEL, RSTRING
+					FormattedOutput(row, col, ixfe, 0.0, GetLabelString(ref rec, ref reclen, 10, stream));
 					break;
-				}
 				case 0x0004:	// LABEL, BIFF2
 					FormattedOutput(row, col, -1, 0.0, GetRLString(rec, 11));
 					break;
@@ -149,13 +145,9 @@ namespace com.belmerix.findex.office
 					} else
 						OutputNUMBERRec(row, col, ixfe, numrec);
 					break;
-				case 0x0207: {	// STRING, the text result of the formula before
-					int next = 0;
-					FormattedOutput(LastFormulaRow, LastFormulaCol, LastFormulaIxfe, 0.0, Version == 8
-						? GetBIFF8UnicodeString(ref rec, ref reclen, 4, stream, ref next)
-						: GetRL2String(rec, 4));
+				case 0x0207:	// STRING, the text result of the formula before
+					FormattedOutput(LastFormulaRow, LastFormulaCol, LastFormulaIxfe, 0.0, GetLabelString(ref rec, ref reclen, 4, stream));
 					break;
-				}
 				case 0x0007:	// STRING, BIFF2
 					FormattedOutput(LastFormulaRow, LastFormulaCol, LastFormulaIxfe, 0.0, GetRLString(rec, 4));
 					break;
@@ -199,6 +191,12 @@ namespace com.belmerix.findex.office
 				}
 			}
 			return (short)(id & 0xFF);
+		}
+
+		/// <summary>A string with a two-byte length: Unicode in BIFF8, bytes before it.</summary>
+		string GetLabelString(ref byte[] rec, ref short reclen, int offset, Stream stream) {
+			int next = 0;
+			return Version == 8 ? GetBIFF8UnicodeString(ref rec, ref reclen, offset, stream, ref next) : GetRL2String(rec, offset);
 		}
 
 		static int ShortAt(byte[] rec, int offset) {
