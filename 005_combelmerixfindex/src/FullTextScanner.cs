@@ -3906,7 +3906,7 @@ namespace com.belmerix.findex {
 				// Leading components are removed while they match, then one "../" is added for
 				// each directory left in the from path. For example, to "a/x/f.htm" from "a/y/"
 				// gives "../x/f.htm".
-				if (ToSlashPosn == - 1 || FromPathname.Length < ToSlashPosn) {
+				if (ToSlashPosn == - 1 || FromPathname.Length <= ToSlashPosn) {
 					break;
 				}
 				

@@ -19,9 +19,10 @@ public class ExtractTests
 	}
 
 	/// <summary>Runs one of the built programs under mono; returns what it printed.</summary>
-	internal static string Run(string program, string args, out int exit)
+	internal static string Run(string program, string args, out int exit, string workingDirectory = "")
 	{
 		ProcessStartInfo start = new ProcessStartInfo("mono", "\"" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, program) + "\" " + args);
+		start.WorkingDirectory = workingDirectory;
 		start.UseShellExecute = false;
 		start.RedirectStandardOutput = true;
 		start.RedirectStandardError = true;

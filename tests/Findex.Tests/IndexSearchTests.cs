@@ -116,6 +116,20 @@ public class IndexSearchTests
 	}
 
 	[Fact]
+	public void IndexesAgainFromAnIndexNamedInTheCurrentFolder()
+	{
+		string pages = Path.Combine(Path.GetTempPath(), "pages-" + Guid.NewGuid().ToString("N"));
+		Directory.CreateDirectory(pages);
+		File.WriteAllText(Path.Combine(pages, "oak.txt"), "oak wood");
+		string his = IndexSite("<SaveAsPathname>HIS</SaveAsPathname><ScanType>dir</ScanType><ScanDirectory>" + pages + "/</ScanDirectory><ParseTXT>true</ParseTXT>");
+		File.WriteAllText(Path.Combine(pages, "willow.txt"), "willow wood");
+		int exit;
+		ExtractTests.Run("Findex.exe", "site.his -quiet 1", out exit, Path.GetDirectoryName(his));
+		Assert.Equal(0, exit);
+		Assert.Equal("willow.txt", Pages(Search(his, "willow")));
+	}
+
+	[Fact]
 	public void ReadsAnIndexWithoutPositions()
 	{
 		string his = IndexSite(Folder + "<StorePositions>false</StorePositions>");
