@@ -7,19 +7,22 @@ site="$(cd "$(dirname "$0")" && pwd)"
 root="$(dirname "$site")"
 run="${BELMERIX_RUN:-/tmp/belmerix-site}"
 port="${BELMERIX_PORT:-8090}"
-export MONO_IOMAP=all
 
 # The modules' database: MariaDB, with each module's tables and procedures.
 service mariadb start >/dev/null
 mysql -e "CREATE DATABASE IF NOT EXISTS belmerix CHARACTER SET utf8mb4;
   CREATE USER IF NOT EXISTS 'belmerix'@'localhost' IDENTIFIED BY 'belmerix';
   GRANT ALL ON belmerix.* TO 'belmerix'@'localhost';"
+mysql belmerix < "$root/stubs/DotNetNuke/DotNetNuke.sql"
 mysql belmerix < "$root/001_belmerixDataForm/belmerix.Data.Form.sql"
 
 dotnet build "$root/Belmerix.slnx" -v q -nologo >/dev/null
 mkdir -p "$site/bin" "$run"
 cp "$root"/006_combelmerixSeeSearchWords/bin/Debug/net48/{SeeSearchWords,Find}.* "$site/bin/"
 cp "$root"/001_belmerixDataForm/bin/Debug/net48/*.dll "$site/bin/"
+# Each module's views and style under DesktopModules/<module>/, where the host page loads them.
+mkdir -p "$site/DesktopModules/belmerix.Data.Form"
+cp "$root"/001_belmerixDataForm/*.{ascx,css} "$site/DesktopModules/belmerix.Data.Form/"
 
 bash "$site/stop.sh" >/dev/null 2>&1 || true
 fastcgi-mono-server4 /applications=/:"$site" /socket=tcp:127.0.0.1:9090 \
@@ -42,6 +45,7 @@ http {
     listen 127.0.0.1:$port;
     root $site;
     index index.html;
+    rewrite ^/tabid/([0-9]+)/Default\.aspx$ /Default.aspx?tabid=\$1 last;
     location / {
       include /etc/nginx/fastcgi_params;
       fastcgi_param SCRIPT_FILENAME \$document_root\$fastcgi_script_name;

@@ -372,7 +372,7 @@ namespace belmerix.Data.Form
                 Extension = Path.GetExtension(fileUp.FileName).ToLower();
 
                 qFile = HomeDir + "belmerix.Data/";
-                saveFilename = HomeDirMapped + "belmerix.Data\\";
+                saveFilename = HomeDirMapped + "belmerix.Data/";
                 if (!Directory.Exists(saveFilename))
                 {
                     Directory.CreateDirectory(saveFilename);
@@ -380,7 +380,7 @@ namespace belmerix.Data.Form
                 /**/
                 if (qc.form.FormTypeIsProfile())
                 {
-                    saveFilename += StoreUserId.ToString() + "\\";
+                    saveFilename += StoreUserId.ToString() + "/";
                     qFile += StoreUserId.ToString() + "/";
                     if (!Directory.Exists(saveFilename))
                     {
@@ -388,7 +388,7 @@ namespace belmerix.Data.Form
                     }
                 }
                 /**/
-                saveFilename += qc.form.FormIdName + "\\";
+                saveFilename += qc.form.FormIdName + "/";
                 qFile += qc.form.FormIdName + "/";
                 if (!Directory.Exists(saveFilename))
                 {

@@ -309,7 +309,7 @@ namespace belmerix.Data.Form
                         }
                     }
                 }
-                reporter(qc.group, qc.question, null, allAnswers);
+                reporter(qc.group, qc.question, "", allAnswers);
             }
         }
     }

@@ -32,6 +32,8 @@ namespace belmerix.Data.Form
 
             isUsername = (qc.question.DNNProperty != null &&
                 (qc.question.DNNProperty == FormInfo.DNNPropertyUsername));
+            isEmail = (qc.question.DNNProperty != null &&
+                (qc.question.DNNProperty == FormInfo.DNNPropertyEmail));
             if (isUsername)
             {
                 qc.question.Required = true;

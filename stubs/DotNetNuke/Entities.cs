@@ -1,8 +1,13 @@
 // Stands in for DotNetNuke's modules, portals and users: the module base class that the host
-// page fills in, module settings, and a user store with a few seeded users.
+// page fills in, the site's modules and their settings, and a user store with a few seeded users.
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Configuration;
+using System.Data;
+using DotNetNuke.Common.Utilities;
+using DotNetNuke.Framework.Providers;
+using MySqlConnector;
 using DotNetNuke.Entities.Portals;
 using DotNetNuke.Entities.Profile;
 using DotNetNuke.Entities.Users;
@@ -33,37 +38,88 @@ namespace DotNetNuke.Entities.Modules
 		}
 	}
 
-	/// <summary>Module settings, kept by this host while it runs.</summary>
+	/// <summary>A module on one of the site's pages (tabs), and the view and controller of its kind.</summary>
+	public class ModuleInfo
+	{
+		public int ModuleID { get; set; }
+		public int PortalID { get; set; }
+		public int TabID { get; set; }
+		public string ModuleTitle { get; set; }
+		public string FolderName { get; set; }
+		public string ControlSrc { get; set; }
+		public string BusinessControllerClass { get; set; }
+	}
+
+	/// <summary>The site's modules and their settings, kept in this host's tables Modules and
+	/// ModuleSettings (DotNetNuke.sql) on the site's database.</summary>
 	public class ModuleController
 	{
-		private static Dictionary<int, Hashtable> settings = new Dictionary<int, Hashtable>();
-
-		public Hashtable GetModuleSettings(int ModuleId)
+		private static MySqlConnection Open()
 		{
-			lock (settings)
+			ProviderConfiguration configuration = ProviderConfiguration.GetProviderConfiguration("data");
+			Provider provider = (Provider)configuration.Providers[configuration.DefaultProvider];
+			ConnectionStringSettings named = ConfigurationManager.ConnectionStrings[provider.Attributes["connectionStringName"] ?? ""];
+			MySqlConnection connection = new MySqlConnection(named != null ? named.ConnectionString : provider.Attributes["connectionString"]);
+			connection.Open();
+			return connection;
+		}
+
+		private static MySqlCommand Command(MySqlConnection connection, string sql, params object[] values)
+		{
+			MySqlCommand command = new MySqlCommand(sql, connection);
+			for (int i = 0; i < values.Length; i++)
+				command.Parameters.AddWithValue("@p" + i, values[i] ?? DBNull.Value);
+			return command;
+		}
+
+		private static Dictionary<int, ModuleInfo> GetModules(string where, int id)
+		{
+			using (MySqlConnection connection = Open())
 			{
-				Hashtable moduleSettings;
-				return settings.TryGetValue(ModuleId, out moduleSettings) ? (Hashtable)moduleSettings.Clone() : new Hashtable();
+				List<ModuleInfo> modules = CBO.FillCollection<ModuleInfo>(Command(connection, "SELECT * FROM Modules WHERE " + where + " = @p0 ORDER BY ModuleID", id).ExecuteReader());
+				Dictionary<int, ModuleInfo> byId = new Dictionary<int, ModuleInfo>();
+				foreach (ModuleInfo module in modules)
+					byId[module.ModuleID] = module;
+				return byId;
 			}
 		}
 
+		/// <summary>The module of that id, or null.</summary>
+		public ModuleInfo GetModule(int ModuleId)
+		{
+			ModuleInfo module;
+			return GetModules("ModuleID", ModuleId).TryGetValue(ModuleId, out module) ? module : null;
+		}
+
+		/// <summary>The modules on a page, by module id.</summary>
+		public Dictionary<int, ModuleInfo> GetTabModules(int TabId)
+		{
+			return GetModules("TabID", TabId);
+		}
+
+		public Hashtable GetModuleSettings(int ModuleId)
+		{
+			Hashtable settings = new Hashtable();
+			using (MySqlConnection connection = Open())
+			using (IDataReader reader = Command(connection, "SELECT SettingName, SettingValue FROM ModuleSettings WHERE ModuleID = @p0", ModuleId).ExecuteReader())
+			{
+				while (reader.Read())
+					settings[reader.GetString(0)] = reader.IsDBNull(1) ? null : reader.GetString(1);
+			}
+			return settings;
+		}
+
+		/// <summary>Sets a setting; a null value is kept as null.</summary>
 		public void UpdateModuleSetting(int ModuleId, string SettingName, string SettingValue)
 		{
-			lock (settings)
-			{
-				if (!settings.ContainsKey(ModuleId))
-					settings[ModuleId] = new Hashtable();
-				settings[ModuleId][SettingName] = SettingValue;
-			}
+			using (MySqlConnection connection = Open())
+				Command(connection, "REPLACE INTO ModuleSettings (ModuleID, SettingName, SettingValue) VALUES (@p0, @p1, @p2)", ModuleId, SettingName, SettingValue).ExecuteNonQuery();
 		}
 
 		public void DeleteModuleSetting(int ModuleId, string SettingName)
 		{
-			lock (settings)
-			{
-				if (settings.ContainsKey(ModuleId))
-					settings[ModuleId].Remove(SettingName);
-			}
+			using (MySqlConnection connection = Open())
+				Command(connection, "DELETE FROM ModuleSettings WHERE ModuleID = @p0 AND SettingName = @p1", ModuleId, SettingName).ExecuteNonQuery();
 		}
 	}
 }
@@ -170,6 +226,15 @@ namespace DotNetNuke.Entities.Users
 			user.Profile.FirstName = firstName;
 			user.Profile.LastName = lastName;
 			users.Add(user);
+		}
+
+		/// <summary>The users of a portal, super users included.</summary>
+		public static ArrayList GetUsers(int portalId)
+		{
+			lock (users)
+			{
+				return new ArrayList(users.FindAll(u => u.PortalID == portalId || u.IsSuperUser));
+			}
 		}
 
 		/// <summary>The user of that id, or null.</summary>

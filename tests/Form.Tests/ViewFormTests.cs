@@ -1,0 +1,129 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Http;
+using System.Text.RegularExpressions;
+using belmerix.Data.Form;
+using Xunit;
+
+// The example form filled in and submitted through its view on the example site (started by
+// site/start.sh), where module 1 on page 1 is a form module.
+public class ViewFormTests
+{
+	const string Site = "http://127.0.0.1:8090";
+	const string Png = "iVBORw0KGgoAAAANSUhEUgAAAAQAAAADCAIAAAA7ljmRAAAAEElEQVR4nGP4z8AARww4OQD1MQv1NXv7ggAAAABJRU5ErkJggg==";
+
+	HttpClient client = new HttpClient(new HttpClientHandler { CookieContainer = new CookieContainer(), AllowAutoRedirect = false });
+	FormController fc = new FormController();
+	Dictionary<string, int> questionIds = new Dictionary<string, int>();
+	string page;
+
+	public ViewFormTests()
+	{
+		fc.ImportModule(1, File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "example-form.xml")), "1.0", 1);
+		foreach (GroupInfo group in fc.GetGroups(fc.GetForm(1).FormId))
+			foreach (QuestionInfo question in fc.GetQuestions(group.GroupId))
+				questionIds[question.QuestionIdName] = question.QuestionId;
+	}
+
+	void SignIn(int userId)
+	{
+		client.GetAsync(Site + "/Login.aspx?UserId=" + userId).Wait();
+	}
+
+	void Open()
+	{
+		page = client.GetStringAsync(Site + "/tabid/1/Default.aspx").Result;
+	}
+
+	/// <summary>The name of a question's field whose name ends so.</summary>
+	string Field(string question, string ending = "")
+	{
+		Match field = Regex.Match(page, "name=\"([^\"]*\\$Question_\\d+_\\d+_" + questionIds[question] + "\\$[^\"]*" + Regex.Escape(ending) + ")\"");
+		Assert.True(field.Success, question + ending);
+		return field.Groups[1].Value;
+	}
+
+	/// <summary>Posts the page back with its hidden fields and the given fields, as a browser would.</summary>
+	HttpResponseMessage Submit(Dictionary<string, string> fields, HttpContent upload = null)
+	{
+		MultipartFormDataContent content = new MultipartFormDataContent();
+		foreach (Match hidden in Regex.Matches(page, "<input type=\"hidden\" (?:name=\"([^\"]+)\" id=\"[^\"]*\"|id=\"[^\"]*\" name=\"([^\"]+)\") value=\"([^\"]*)\""))
+			content.Add(new StringContent(WebUtility.HtmlDecode(hidden.Groups[3].Value)), hidden.Groups[1].Value + hidden.Groups[2].Value);
+		foreach (KeyValuePair<string, string> field in fields)
+			content.Add(new StringContent(field.Value), field.Key);
+		if (upload != null)
+			content.Add(upload, Field("photo"), "river.png");
+		content.Add(new StringContent("Submit"), "Module1$btnSubmit");
+		return client.PostAsync(Site + "/tabid/1/Default.aspx", content).Result;
+	}
+
+	/// <summary>The newest result set of the form and its answers, by question and option.</summary>
+	ResultSetInfo Newest(out Dictionary<string, string> answers)
+	{
+		ResultSetInfo set = fc.GetResultSets("contact", 0, false, null).OrderBy(s => s.ResultsetId).Last();
+		answers = fc.GetResultsForResultSetId(set.ResultsetId).ToDictionary(r => r.QuestionIdName + "/" + r.QuestionOptionIdName, r => r.ResultValue);
+		return set;
+	}
+
+	[Fact]
+	public void AVisitorSubmitsEveryQuestionType()
+	{
+		Open();
+		string captcha = Regex.Match(page, "NAME='(form_\\d+_captcha_\\d+_js)'").Groups[1].Value;
+		HttpResponseMessage response = Submit(new Dictionary<string, string> {
+			{ Field("name"), "Carl Visitor" }, { Field("email"), "carl@example.org" }, { Field("notes"), "Otters & herons" },
+			{ Field("age"), "42" }, { Field("country"), "France" }, { Field("newsletter", "_yes"), "on" },
+			{ Field("interests", "_birds"), "on" }, { Field("interests", "_other"), "on" }, { Field("interests", "_specify_other"), "badgers" },
+			{ Field("visits"), Regex.Match(page, "value=\"(form_\\d+_sel_\\d+_some)\"").Groups[1].Value }, { Field("donation"), "5.50" },
+			{ Field("check"), "1234" }, { captcha, "1234" }, { Field("extra", "txtExtra"), "by the mill" } },
+			new ByteArrayContent(Convert.FromBase64String(Png)));
+		Assert.Equal(HttpStatusCode.Found, response.StatusCode);
+		Assert.Equal("/thanks.html?form=contact&sent=1", response.Headers.Location.OriginalString);
+
+		Dictionary<string, string> answers;
+		ResultSetInfo set = Newest(out answers);
+		Assert.True(set.Validates && set.Authorised);
+		Assert.Equal(-1, set.UserId);
+		Assert.Equal("Carl Visitor", answers["name/"]);
+		Assert.Equal("Otters & herons", answers["notes/"]);
+		Assert.Equal("42", answers["age/"]);
+		Assert.Equal("France", answers["country/"]);
+		Assert.Equal("Yes", answers["newsletter/"]);
+		Assert.Equal("Birds,badgers", answers["interests/"]);
+		Assert.Equal("badgers", answers["interests/other"]);
+		Assert.Equal("Some", answers["visits/some"]);
+		Assert.Equal("5.50", answers["donation/"]);
+		Assert.Equal("web", answers["source/"]);
+		Assert.Equal("by the mill", answers["extra/"]);
+		Assert.True(DateTime.Parse(answers["SubmitTime/"]) > DateTime.Now.AddMinutes(-5));
+		Assert.Matches("^/Portals/0/belmerix.Data/contact/photo_.*\\.jpg$", answers["photo/"]);
+		Assert.Equal("image/jpeg", client.GetAsync(Site + answers["photo/"]).Result.Content.Headers.ContentType.MediaType);
+	}
+
+	[Fact]
+	public void ShowsWhatIsWrongAndStoresTheAnswersAsNotValid()
+	{
+		SignIn(3);
+		Open();
+		// A signed-in user's email comes from the user and can't be changed.
+		Assert.Matches("value=\"ann@example.org\"[^>]*disabled=\"disabled\"", page);
+		string shown = Submit(new Dictionary<string, string> { { Field("name"), "" }, { Field("age"), "7000" } }).Content.ReadAsStringAsync().Result;
+		Assert.Contains("Sorry, please fill in and check the fields below<ul><li>Your name <i>required</i></li>", shown);
+		Assert.Contains("<li>Age <i>", shown);
+
+		Dictionary<string, string> answers;
+		ResultSetInfo set = Newest(out answers);
+		Assert.False(set.Validates);
+		Assert.Equal("ann", set.UserName);
+		Assert.Equal("ann@example.org", answers["email/"]);
+
+		// Visitors answer the captcha; a wrong answer stores nothing.
+		SignIn(-1);
+		Open();
+		Assert.Contains("Answer did not match the challenge value", Submit(new Dictionary<string, string> { { Field("check"), "1" } }).Content.ReadAsStringAsync().Result);
+		Assert.Equal(set.ResultsetId, Newest(out answers).ResultsetId);
+	}
+}
