@@ -33,7 +33,8 @@ protected void Page_Init(object sender, EventArgs e)
 <html>
 <head runat="server"><title>Riverside Wildlife</title></head>
 <body>
-<p><a href="/index.html">Home</a> | <a href="/tabid/1/Default.aspx">Contact us</a> |
+<p><a href="/index.html">Home</a> | <a href="/tabid/1/Default.aspx">Contact us</a> | <a href="/tabid/2/Default.aspx">Messages</a> |
+   <a href="/tabid/4/Default.aspx">Your profile</a> | <a href="/tabid/5/Default.aspx">Members</a> |
    <asp:Literal ID="SignedIn" runat="server" /> (<a href="/Login.aspx">sign in or out</a>)</p>
 <form runat="server">
 <asp:PlaceHolder ID="Modules" runat="server" />

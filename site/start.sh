@@ -15,14 +15,19 @@ mysql -e "CREATE DATABASE IF NOT EXISTS belmerix CHARACTER SET utf8mb4;
   GRANT ALL ON belmerix.* TO 'belmerix'@'localhost';"
 mysql belmerix < "$root/stubs/DotNetNuke/DotNetNuke.sql"
 mysql belmerix < "$root/001_belmerixDataForm/belmerix.Data.Form.sql"
+mysql belmerix < "$root/002_belmerixDataList/belmerix.Data.List.sql"
+mysql belmerix < "$root/003_belmerixDataView/belmerix.Data.View.sql"
 
 dotnet build "$root/Belmerix.slnx" -v q -nologo >/dev/null
 mkdir -p "$site/bin" "$run"
 cp "$root"/006_combelmerixSeeSearchWords/bin/Debug/net48/{SeeSearchWords,Find}.* "$site/bin/"
-cp "$root"/001_belmerixDataForm/bin/Debug/net48/*.dll "$site/bin/"
-# Each module's views and style under DesktopModules/<module>/, where the host page loads them.
-mkdir -p "$site/DesktopModules/belmerix.Data.Form"
-cp "$root"/001_belmerixDataForm/*.{ascx,css} "$site/DesktopModules/belmerix.Data.Form/"
+# Each module's assembly in bin/, and its views and style under DesktopModules/<module>/, where the
+# host page loads them.
+for part in 001_belmerixDataForm:Form 002_belmerixDataList:List 003_belmerixDataView:View; do
+  cp "$root/${part%%:*}"/bin/Debug/net48/*.dll "$site/bin/"
+  mkdir -p "$site/DesktopModules/belmerix.Data.${part##*:}"
+  cp "$root/${part%%:*}"/*.ascx "$root/${part%%:*}"/*.css "$site/DesktopModules/belmerix.Data.${part##*:}/" 2>/dev/null || true
+done
 
 bash "$site/stop.sh" >/dev/null 2>&1 || true
 fastcgi-mono-server4 /applications=/:"$site" /socket=tcp:127.0.0.1:9090 \

@@ -10,6 +10,7 @@ using System;
 using System.Collections.Generic;
 using System.Data.SqlClient;
 using System.Data;
+using System.Security;
 
 namespace belmerix.Data.List
 {
@@ -162,15 +163,21 @@ namespace belmerix.Data.List
             string CssFile = settings["CssFile"] as string;
             string CssClass = settings["CssClass"] as string;
             string ItemTemplateFile = settings["ItemTemplateFile"] as string;
+            // A module with settings from an import has only the imported display page.
+            if (DisplayPage == null)
+            {
+                DisplayPage = settings["ImportedDisplayPage"] as string;
+                DisplayPageName = settings["ImportedDisplayPageName"] as string;
+            }
             // write XML
-            XML += "<FormId>" + FormIdName + "</FormId>\r\n";
-            XML += "<FormTabId>" + FormTabId + "</FormTabId>\r\n";
-            XML += "<FormDefaultLangCode>" + FormDefaultLangCode + "</FormDefaultLangCode>\r\n";
-            XML += "<DisplayPage>" + DisplayPage + "</DisplayPage>\r\n";
-            XML += "<DisplayPageName>" + DisplayPageName + "</DisplayPageName>\r\n";
-            XML += "<SearchAnywhere>" + SearchAnywhere + "</SearchAnywhere>\r\n";
-            XML += "<SearchQuestion>" + SearchQuestion + "</SearchQuestion>\r\n";
-            XML += "<CssClass>" + CssClass + "</CssClass>\r\n";
+            XML += "<FormId>" + SecurityElement.Escape(FormIdName) + "</FormId>\r\n";
+            XML += "<FormTabId>" + SecurityElement.Escape(FormTabId) + "</FormTabId>\r\n";
+            XML += "<FormDefaultLangCode>" + SecurityElement.Escape(FormDefaultLangCode) + "</FormDefaultLangCode>\r\n";
+            XML += "<DisplayPage>" + SecurityElement.Escape(DisplayPage) + "</DisplayPage>\r\n";
+            XML += "<DisplayPageName>" + SecurityElement.Escape(DisplayPageName) + "</DisplayPageName>\r\n";
+            XML += "<SearchAnywhere>" + SecurityElement.Escape(SearchAnywhere) + "</SearchAnywhere>\r\n";
+            XML += "<SearchQuestion>" + SecurityElement.Escape(SearchQuestion) + "</SearchQuestion>\r\n";
+            XML += "<CssClass>" + SecurityElement.Escape(CssClass) + "</CssClass>\r\n";
             // Supporting files need to be handled specially. 
             string filePath = HttpContext.Current.Server.MapPath("~/DesktopModules/belmerix.Data.List/");
             string FilterSortContents = null;
@@ -185,7 +192,7 @@ namespace belmerix.Data.List
                     FilterSortContents = "";
                 }
             }
-            XML += "<FilterSortFile>" + FilterSortFile + "</FilterSortFile>\r\n";
+            XML += "<FilterSortFile>" + SecurityElement.Escape(FilterSortFile) + "</FilterSortFile>\r\n";
             // Contents still null here mean a local file name was set, so the file is read from
             // the module folder; a read failure leaves contents null and drops the contents
             // element.
@@ -218,7 +225,7 @@ namespace belmerix.Data.List
                     CssContents = "";
                 }
             }
-            XML += "<CssFile>" + CssFile + "</CssFile>\r\n";
+            XML += "<CssFile>" + SecurityElement.Escape(CssFile) + "</CssFile>\r\n";
             if (CssContents == null && !string.IsNullOrEmpty(CssFile))
             {
                 try
@@ -245,7 +252,7 @@ namespace belmerix.Data.List
                     ItemTemplateContents = "";
                 }
             }
-            XML += "<ItemTemplateFile>" + ItemTemplateFile + "</ItemTemplateFile>\r\n";
+            XML += "<ItemTemplateFile>" + SecurityElement.Escape(ItemTemplateFile) + "</ItemTemplateFile>\r\n";
             if (ItemTemplateContents == null && !string.IsNullOrEmpty(ItemTemplateFile))
             {
                 try

@@ -1,12 +1,21 @@
 <%@ Page Language="C#" ValidateRequest="false" %>
-<%@ Import Namespace="belmerix.Data.Form" %>
+<%@ Import Namespace="DotNetNuke.Entities.Modules" %>
 <script runat="server">
-// DNN's "Import Content" and "Export Content" for the form module: the posted XML goes into a
-// module through the module's IPortable controller, and the module's form is shown as XML.
+// DNN's "Import Content" and "Export Content": the posted XML goes into a module through the
+// IPortable controller of the module's kind (the stand-in's table Modules), and the module's
+// content is shown as XML.
+IPortable Controller()
+{
+	ModuleInfo module = new ModuleController().GetModule(int.Parse(ModuleId.Text));
+	if (module == null || module.BusinessControllerClass == "")
+		throw new Exception("Module " + ModuleId.Text + " has no content to import or export.");
+	return (IPortable)Activator.CreateInstance(Type.GetType(module.BusinessControllerClass, true));
+}
+
 void Import_Click(object sender, EventArgs e)
 {
 	try {
-		new FormController().ImportModule(int.Parse(ModuleId.Text), Content.Text, "1.0", 1);
+		Controller().ImportModule(int.Parse(ModuleId.Text), Content.Text, "1.0", 1);
 		Message.Text = "Imported into module " + ModuleId.Text + ".";
 		Show();
 	} catch (Exception ex) {
@@ -25,10 +34,10 @@ void Export_Click(object sender, EventArgs e)
 
 void Show()
 {
-	Content.Text = new FormController().ExportModule(int.Parse(ModuleId.Text));
+	Content.Text = Controller().ExportModule(int.Parse(ModuleId.Text));
 }
 </script>
-<html><head><title>Import and export a form</title></head>
+<html><head><title>Import and export a module's content</title></head>
 <body>
 <form runat="server">
   <p>Module: <asp:TextBox ID="ModuleId" runat="server" Text="1" Columns="6" />

@@ -80,6 +80,12 @@ namespace DotNetNuke.Common
 {
 	public class Globals
 	{
+		/// <summary>The address of a page (tab) of the site, without a query.</summary>
+		public static string NavigateURL(int TabID)
+		{
+			return "/tabid/" + TabID + "/Default.aspx";
+		}
+
 		/// <summary>The element named contentType of the XML content.</summary>
 		public static XmlNode GetContent(string Content, string ContentType)
 		{

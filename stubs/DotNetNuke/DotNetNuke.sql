@@ -19,4 +19,12 @@ CREATE TABLE IF NOT EXISTS ModuleSettings (
 );
 
 REPLACE INTO Modules (ModuleID, PortalID, TabID, ModuleTitle, FolderName, ControlSrc, BusinessControllerClass) VALUES
-  (1, 0, 1, 'Contact us', 'belmerix.Data.Form', 'ViewForm.ascx', 'belmerix.Data.Form.FormController, belmerix.Data.Form');
+  (1, 0, 1, 'Contact us', 'belmerix.Data.Form', 'ViewForm.ascx', 'belmerix.Data.Form.FormController, belmerix.Data.Form'),
+  (2, 0, 2, 'Messages', 'belmerix.Data.List', 'ViewList.ascx', 'belmerix.Data.List.ListController, belmerix.Data.List'),
+  (3, 0, 3, 'Message', 'belmerix.Data.View', 'ViewData.ascx', ''),
+  (4, 0, 4, 'Your profile', 'belmerix.Data.Form', 'ViewForm.ascx', 'belmerix.Data.Form.FormController, belmerix.Data.Form'),
+  (5, 0, 5, 'Members', 'belmerix.Data.List', 'ViewList.ascx', 'belmerix.Data.List.ListController, belmerix.Data.List');
+
+-- The view module's settings: the form whose users' sets it shows, and its template.
+INSERT IGNORE INTO ModuleSettings (ModuleID, SettingName, SettingValue) VALUES
+  (3, 'FormId', 'contact'), (3, 'TemplateFile', 'DefaultTemplate.ascx');

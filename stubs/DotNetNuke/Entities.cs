@@ -36,6 +36,14 @@ namespace DotNetNuke.Entities.Modules
 		{
 			get { return UserInfo != null ? UserInfo.UserID : -1; }
 		}
+
+		private Hashtable settings;
+
+		/// <summary>The module's settings, read once a request.</summary>
+		public Hashtable Settings
+		{
+			get { return settings ?? (settings = new ModuleController().GetModuleSettings(ModuleId)); }
+		}
 	}
 
 	/// <summary>A module on one of the site's pages (tabs), and the view and controller of its kind.</summary>

@@ -1,0 +1,67 @@
+-- The list module's procedures, for MariaDB, over the tables that the form module writes
+-- (001_belmerixDataForm/belmerix.Data.Form.sql); a form's portal and page come from the module that
+-- holds it (the DNN stand-in's table Modules). Load after those two.
+
+DELIMITER //
+
+CREATE OR REPLACE PROCEDURE belmerix_Data_List_GetForm(p_FormIdName VARCHAR(50), p_PortalId INT)
+BEGIN
+  SELECT f.FormId, f.FormIdName, f.FormType, f.DefaultLangCode, m.TabID
+    FROM belmerix_Forms f JOIN Modules m ON m.ModuleID = f.ModuleId
+   WHERE f.FormIdName = p_FormIdName AND m.PortalID = p_PortalId ORDER BY f.FormId;
+END //
+
+CREATE OR REPLACE PROCEDURE belmerix_Data_List_GetForms(p_PortalId INT)
+BEGIN
+  SELECT f.FormId, f.FormIdName, f.FormType, f.DefaultLangCode, m.TabID
+    FROM belmerix_Forms f JOIN Modules m ON m.ModuleID = f.ModuleId
+   WHERE m.PortalID = p_PortalId ORDER BY f.FormIdName, f.FormId;
+END //
+
+CREATE OR REPLACE PROCEDURE belmerix_Data_List_GetFormDefinition(p_FormId INT)
+BEGIN
+  SELECT f.FormIdName, g.GroupIdName, q.QuestionIdName AS QuestionIDName, q.QuestionTypeName, q.QuestionNo
+    FROM belmerix_Forms f JOIN belmerix_FormGroups g ON g.FormId = f.FormId JOIN belmerix_Questions q ON q.GroupId = g.GroupId
+   WHERE f.FormId = p_FormId ORDER BY g.GroupNo, q.QuestionNo;
+END //
+
+CREATE OR REPLACE PROCEDURE belmerix_Data_List_GetStrings(p_FormId INT, p_DefaultLangCode VARCHAR(6))
+BEGIN
+  SELECT IDName, Text FROM belmerix_FormStrings WHERE FormId = p_FormId AND LangCode = p_DefaultLangCode ORDER BY IDName;
+END //
+
+-- The newest authorised set of a user in a form.
+CREATE OR REPLACE PROCEDURE belmerix_Data_List_GetLastAuthorisedProfileResultSet(p_PortalId INT, p_FormIdName VARCHAR(50), p_UserId INT)
+BEGIN
+  SELECT ResultSetId, PortalId, FormIdName, UserId, UserName, ResultTime, Validates, Authorised
+    FROM belmerix_ResultSets
+   WHERE PortalId = p_PortalId AND FormIdName = p_FormIdName AND UserId = p_UserId AND Authorised = 1 AND Deleted = 0
+   ORDER BY ResultTime DESC, ResultSetId DESC LIMIT 1;
+END //
+
+CREATE OR REPLACE PROCEDURE belmerix_Data_List_GetResultSet(p_ResultSetId INT, p_PortalId INT)
+BEGIN
+  SELECT ResultSetId, PortalId, FormIdName, UserId, UserName, ResultTime, Validates, Authorised
+    FROM belmerix_ResultSets WHERE ResultSetId = p_ResultSetId AND PortalId = p_PortalId AND Deleted = 0;
+END //
+
+CREATE OR REPLACE PROCEDURE belmerix_Data_List_GetResultsForResultSetId(p_ResultSetId INT)
+BEGIN
+  SELECT QuestionIdName, QuestionOptionIdName AS QuestionOptionIDName, ResultValue
+    FROM belmerix_Results WHERE ResultSetId = p_ResultSetId ORDER BY ResultId;
+END //
+
+-- The valid, authorised sets of a form, newest first; with a question, only sets answering it,
+-- and with search text, only sets with an answer (of that question) holding it.
+CREATE OR REPLACE PROCEDURE belmerix_Data_List_GetResultSets(p_PortalId INT, p_FormIdName VARCHAR(50), p_QuestionIdName VARCHAR(50), p_SearchAnywhere VARCHAR(256))
+BEGIN
+  SELECT s.ResultSetId, s.PortalId, s.FormIdName, s.UserId, s.UserName, s.ResultTime, s.Validates, s.Authorised
+    FROM belmerix_ResultSets s
+   WHERE s.PortalId = p_PortalId AND s.FormIdName = p_FormIdName AND s.Authorised = 1 AND s.Validates = 1 AND s.Deleted = 0
+     AND EXISTS (SELECT 1 FROM belmerix_Results r WHERE r.ResultSetId = s.ResultSetId
+                   AND (p_QuestionIdName IS NULL OR r.QuestionIdName = p_QuestionIdName)
+                   AND (p_SearchAnywhere IS NULL OR r.ResultValue LIKE CONCAT('%', p_SearchAnywhere, '%')))
+   ORDER BY s.ResultSetId DESC;
+END //
+
+DELIMITER ;
