@@ -9,7 +9,7 @@
     <asp:BoundField DataField="ResultTime" HeaderText="When" SortExpression="ResultTime" DataFormatString="{0:yyyy-MM-dd HH:mm}" />
   </Columns>
 </asp:GridView>
-<asp:ObjectDataSource ID="odsList" runat="server" TypeName="belmerix.Data.List.ResultSets" SelectMethod="GetResultsForForm">
+<asp:ObjectDataSource ID="odsList" runat="server" TypeName="belmerix.Data.List.ResultSets" SelectMethod="GetResultsForForm" OnSelected="odsList_Selected">
   <SelectParameters>
     <asp:Parameter Name="sPortalId" />
     <asp:Parameter Name="FormIdName" />

@@ -82,6 +82,14 @@ namespace belmerix.Data.List
                 grdList.PageIndex = PageIndex;
         }
 
+        // Mono's data source sorts only a returned DataTable, so the grid's sort is put on the view.
+        protected void odsList_Selected(object sender, ObjectDataSourceStatusEventArgs e)
+        {
+            System.Data.DataView view = e.ReturnValue as System.Data.DataView;
+            if (view != null && !String.IsNullOrEmpty(grdList.SortExpression))
+                view.Sort = grdList.SortExpression + (grdList.SortDirection == SortDirection.Descending ? " DESC" : "");
+        }
+
         public ResultSetInfo SetResultSet(int ResultSetId)
         {
             current = ResultSets.GetLoadedRSI(ResultSetId, this);

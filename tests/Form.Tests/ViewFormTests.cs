@@ -12,10 +12,9 @@ using Xunit;
 // site/start.sh), where module 1 on page 1 is a form module.
 public class ViewFormTests
 {
-	const string Site = "http://127.0.0.1:8090";
 	const string Png = "iVBORw0KGgoAAAANSUhEUgAAAAQAAAADCAIAAAA7ljmRAAAAEElEQVR4nGP4z8AARww4OQD1MQv1NXv7ggAAAABJRU5ErkJggg==";
 
-	HttpClient client = new HttpClient(new HttpClientHandler { CookieContainer = new CookieContainer(), AllowAutoRedirect = false });
+	SiteClient client = new SiteClient();
 	FormController fc = new FormController();
 	Dictionary<string, int> questionIds = new Dictionary<string, int>();
 	string page;
@@ -28,14 +27,9 @@ public class ViewFormTests
 				questionIds[question.QuestionIdName] = question.QuestionId;
 	}
 
-	void SignIn(int userId)
-	{
-		client.GetAsync(Site + "/Login.aspx?UserId=" + userId).Wait();
-	}
-
 	void Open()
 	{
-		page = client.GetStringAsync(Site + "/tabid/1/Default.aspx").Result;
+		page = client.Get("/tabid/1/Default.aspx");
 	}
 
 	/// <summary>The name of a question's field whose name ends so.</summary>
@@ -46,18 +40,10 @@ public class ViewFormTests
 		return field.Groups[1].Value;
 	}
 
-	/// <summary>Posts the page back with its hidden fields and the given fields, as a browser would.</summary>
 	HttpResponseMessage Submit(Dictionary<string, string> fields, HttpContent upload = null)
 	{
-		MultipartFormDataContent content = new MultipartFormDataContent();
-		foreach (Match hidden in Regex.Matches(page, "<input type=\"hidden\" (?:name=\"([^\"]+)\" id=\"[^\"]*\"|id=\"[^\"]*\" name=\"([^\"]+)\") value=\"([^\"]*)\""))
-			content.Add(new StringContent(WebUtility.HtmlDecode(hidden.Groups[3].Value)), hidden.Groups[1].Value + hidden.Groups[2].Value);
-		foreach (KeyValuePair<string, string> field in fields)
-			content.Add(new StringContent(field.Value), field.Key);
-		if (upload != null)
-			content.Add(upload, Field("photo"), "river.png");
-		content.Add(new StringContent("Submit"), "Module1$btnSubmit");
-		return client.PostAsync(Site + "/tabid/1/Default.aspx", content).Result;
+		fields["Module1$btnSubmit"] = "Submit";
+		return client.Post("/tabid/1/Default.aspx", page, fields, upload, upload != null ? Field("photo") : null);
 	}
 
 	/// <summary>The newest result set of the form and its answers, by question and option.</summary>
@@ -100,13 +86,13 @@ public class ViewFormTests
 		Assert.Equal("by the mill", answers["extra/"]);
 		Assert.True(DateTime.Parse(answers["SubmitTime/"]) > DateTime.Now.AddMinutes(-5));
 		Assert.Matches("^/Portals/0/belmerix.Data/contact/photo_.*\\.jpg$", answers["photo/"]);
-		Assert.Equal("image/jpeg", client.GetAsync(Site + answers["photo/"]).Result.Content.Headers.ContentType.MediaType);
+		Assert.Equal("image/jpeg", client.Response(answers["photo/"]).Content.Headers.ContentType.MediaType);
 	}
 
 	[Fact]
 	public void ShowsWhatIsWrongAndStoresTheAnswersAsNotValid()
 	{
-		SignIn(3);
+		client.SignIn(3);
 		Open();
 		// A signed-in user's email comes from the user and can't be changed.
 		Assert.Matches("value=\"ann@example.org\"[^>]*disabled=\"disabled\"", page);
@@ -121,7 +107,7 @@ public class ViewFormTests
 		Assert.Equal("ann@example.org", answers["email/"]);
 
 		// Visitors answer the captcha; a wrong answer stores nothing.
-		SignIn(-1);
+		client.SignIn(-1);
 		Open();
 		Assert.Contains("Answer did not match the challenge value", Submit(new Dictionary<string, string> { { Field("check"), "1" } }).Content.ReadAsStringAsync().Result);
 		Assert.Equal(set.ResultsetId, Newest(out answers).ResultsetId);
