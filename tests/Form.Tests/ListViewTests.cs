@@ -81,6 +81,7 @@ public class ListViewTests
 	[Fact]
 	public void ViewsASetByItsIdOrItsUserWhenAuthorised()
 	{
+		client.Import(1, File.ReadAllText(Path.Combine(Base, "example-form.xml")));
 		int bob = Store("contact", 4, "bob", true, "name", "Bob", "notes", "Otters <seen>");
 		string view = client.Get("/tabid/3/Default.aspx?ResultSetId=" + bob).Replace("\n", "");
 		Assert.Contains("Sent by bob", view);
