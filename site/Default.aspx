@@ -10,7 +10,7 @@ protected void Page_Init(object sender, EventArgs e)
 	Form.Action = Request.RawUrl;
 	int tabId;
 	int.TryParse(Request.QueryString["tabid"], out tabId);
-	UserInfo user = Session["UserId"] is int ? UserController.GetUser(0, (int)Session["UserId"], true) : null;
+	UserInfo user = UserController.GetCurrentUserInfo();
 	if (user != null)
 		Context.User = new GenericPrincipal(new GenericIdentity(user.Username), new string[0]);
 	SignedIn.Text = user != null ? "Signed in as " + Server.HtmlEncode(user.DisplayName) : "Not signed in";

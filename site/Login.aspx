@@ -8,10 +8,11 @@ protected void Page_Load(object sender, EventArgs e)
 	int userId;
 	if (int.TryParse(Request.QueryString["UserId"], out userId))
 	{
-		if (userId >= 0 && UserController.GetUser(0, userId, true) != null)
-			Session["UserId"] = userId;
+		UserInfo user = UserController.GetUser(0, userId, true);
+		if (user != null)
+			UserController.UserLogin(0, user, "", Request.UserHostAddress, false);
 		else
-			Session.Remove("UserId");
+			Session.Abandon();
 		Response.Redirect(Request.QueryString["ReturnUrl"] ?? "/tabid/1/Default.aspx");
 	}
 	Users.DataSource = UserController.GetUsers(0);

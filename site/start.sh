@@ -19,7 +19,8 @@ mysql belmerix < "$root/002_belmerixDataList/belmerix.Data.List.sql"
 mysql belmerix < "$root/003_belmerixDataView/belmerix.Data.View.sql"
 
 dotnet build "$root/Belmerix.slnx" -v q -nologo >/dev/null
-mkdir -p "$site/bin" "$run"
+# Mail from the modules goes to this folder (site/web.config).
+mkdir -p "$site/bin" "$run" /tmp/belmerix-site/mail
 cp "$root"/006_combelmerixSeeSearchWords/bin/Debug/net48/{SeeSearchWords,Find}.* "$site/bin/"
 # Each module's assembly in bin/, and its views and style under DesktopModules/<module>/, where the
 # host page loads them.

@@ -5,12 +5,15 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Configuration;
 using System.Data;
+using System.Linq;
+using System.Web;
 using DotNetNuke.Common.Utilities;
 using DotNetNuke.Framework.Providers;
 using MySqlConnector;
 using DotNetNuke.Entities.Portals;
 using DotNetNuke.Entities.Profile;
 using DotNetNuke.Entities.Users;
+using DotNetNuke.Security.Membership;
 
 namespace DotNetNuke.Entities.Modules
 {
@@ -157,6 +160,8 @@ namespace DotNetNuke.Entities.Users
 {
 	public class UserMembership
 	{
+		public bool Approved = true;
+		public string Password;
 	}
 
 	public class UserProfile
@@ -236,6 +241,44 @@ namespace DotNetNuke.Entities.Users
 			users.Add(user);
 		}
 
+		/// <summary>Adds a user with a new id, unless the user name is taken.</summary>
+		public static UserCreateStatus CreateUser(ref UserInfo objUser)
+		{
+			lock (users)
+			{
+				string username = objUser.Username;
+				if (String.IsNullOrEmpty(username) || users.Exists(u => String.Equals(u.Username, username, StringComparison.OrdinalIgnoreCase)))
+					return UserCreateStatus.DuplicateUserName;
+				objUser.UserID = users.Max(u => u.UserID) + 1;
+				if (String.IsNullOrEmpty(objUser.DisplayName))
+					objUser.DisplayName = username;
+				users.Add(objUser);
+				return UserCreateStatus.Success;
+			}
+		}
+
+		/// <summary>The user of a portal with that email, or null.</summary>
+		public static UserInfo GetUserByEmail(int portalId, string emailAddress)
+		{
+			lock (users)
+			{
+				return users.Find(u => u.PortalID == portalId && String.Equals(u.Email, emailAddress, StringComparison.OrdinalIgnoreCase));
+			}
+		}
+
+		/// <summary>Signs the user in for this session: the sign-in stand-in of the example site.</summary>
+		public static void UserLogin(int portalId, UserInfo user, string portalName, string ip, bool createPersistentCookie)
+		{
+			HttpContext.Current.Session["UserId"] = user.UserID;
+		}
+
+		/// <summary>The user signed in for this session, or null for a visitor.</summary>
+		public static UserInfo GetCurrentUserInfo()
+		{
+			object userId = HttpContext.Current.Session["UserId"];
+			return userId is int ? GetUser(0, (int)userId, true) : null;
+		}
+
 		/// <summary>The users of a portal, super users included.</summary>
 		public static ArrayList GetUsers(int portalId)
 		{
@@ -253,5 +296,14 @@ namespace DotNetNuke.Entities.Users
 				return users.Find(u => u.UserID == userId && (u.PortalID == portalId || u.IsSuperUser));
 			}
 		}
+	}
+}
+
+namespace DotNetNuke.Security.Membership
+{
+	public enum UserCreateStatus
+	{
+		Success,
+		DuplicateUserName
 	}
 }

@@ -17,39 +17,56 @@ public class ViewFormTests
 	SiteClient client = new SiteClient();
 	FormController fc = new FormController();
 	Dictionary<string, int> questionIds = new Dictionary<string, int>();
+	int module;
 	string page;
 
+	// Module 1 holds the example form "contact", module 4 the profile form "profile".
 	public ViewFormTests()
 	{
-		fc.ImportModule(1, File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "example-form.xml")), "1.0", 1);
-		foreach (GroupInfo group in fc.GetGroups(fc.GetForm(1).FormId))
-			foreach (QuestionInfo question in fc.GetQuestions(group.GroupId))
-				questionIds[question.QuestionIdName] = question.QuestionId;
+		Import(4, "example-profile.xml");
+		Import(1, "example-form.xml");
 	}
 
-	void Open()
+	void Import(int moduleId, string file, string formType = null)
 	{
-		page = client.Get("/tabid/1/Default.aspx");
+		string content = File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, file));
+		if (formType != null)
+			content = Regex.Replace(content, "<FormType>\\d+</FormType>", "<FormType>" + formType + "</FormType>");
+		fc.ImportModule(moduleId, content, "1.0", 1);
+		foreach (GroupInfo group in fc.GetGroups(fc.GetForm(moduleId).FormId))
+			foreach (QuestionInfo question in fc.GetQuestions(group.GroupId))
+				questionIds[moduleId + "/" + question.QuestionIdName] = question.QuestionId;
+	}
+
+	void Open(int moduleId = 1)
+	{
+		module = moduleId;
+		page = client.Get("/tabid/" + module + "/Default.aspx");
 	}
 
 	/// <summary>The name of a question's field whose name ends so.</summary>
 	string Field(string question, string ending = "")
 	{
-		Match field = Regex.Match(page, "name=\"([^\"]*\\$Question_\\d+_\\d+_" + questionIds[question] + "\\$[^\"]*" + Regex.Escape(ending) + ")\"");
+		Match field = Regex.Match(page, "name=\"([^\"]*\\$Question_\\d+_\\d+_" + questionIds[module + "/" + question] + "\\$[^\"]*" + Regex.Escape(ending) + ")\"");
 		Assert.True(field.Success, question + ending);
 		return field.Groups[1].Value;
 	}
 
 	HttpResponseMessage Submit(Dictionary<string, string> fields, HttpContent upload = null)
 	{
-		fields["Module1$btnSubmit"] = "Submit";
-		return client.Post("/tabid/1/Default.aspx", page, fields, upload, upload != null ? Field("photo") : null);
+		fields["Module" + module + "$btnSubmit"] = "Submit";
+		return client.Post("/tabid/" + module + "/Default.aspx", page, fields, upload, upload != null ? Field("photo") : null);
 	}
 
-	/// <summary>The newest result set of the form and its answers, by question and option.</summary>
-	ResultSetInfo Newest(out Dictionary<string, string> answers)
+	string SubmitText(Dictionary<string, string> fields)
 	{
-		ResultSetInfo set = fc.GetResultSets("contact", 0, false, null).OrderBy(s => s.ResultsetId).Last();
+		return Submit(fields).Content.ReadAsStringAsync().Result;
+	}
+
+	/// <summary>The newest result set of a form and its answers, by question and option.</summary>
+	ResultSetInfo Newest(out Dictionary<string, string> answers, string form = "contact")
+	{
+		ResultSetInfo set = fc.GetResultSets(form, 0, false, null).OrderBy(s => s.ResultsetId).Last();
 		answers = fc.GetResultsForResultSetId(set.ResultsetId).ToDictionary(r => r.QuestionIdName + "/" + r.QuestionOptionIdName, r => r.ResultValue);
 		return set;
 	}
@@ -87,6 +104,61 @@ public class ViewFormTests
 		Assert.True(DateTime.Parse(answers["SubmitTime/"]) > DateTime.Now.AddMinutes(-5));
 		Assert.Matches("^/Portals/0/belmerix.Data/contact/photo_.*\\.jpg$", answers["photo/"]);
 		Assert.Equal("image/jpeg", client.Response(answers["photo/"]).Content.Headers.ContentType.MediaType);
+
+		// The form mails its answers (to the site's pickup folder).
+		string mail = File.ReadAllText(new DirectoryInfo("/tmp/belmerix-site/mail").GetFiles().OrderBy(f => f.LastWriteTimeUtc).Last().FullName);
+		Assert.Contains("To: riverside@example.org", mail);
+		Assert.Contains("Your name: Carl Visitor", mail);
+	}
+
+	[Fact]
+	public void ASignedInUserAmendsTheirEarlierAnswers()
+	{
+		client.SignIn(4);
+		string town = "Town" + Guid.NewGuid().ToString("N").Substring(0, 6);
+		Open(4);
+		Assert.Matches("value=\"bob\"[^>]*disabled=\"disabled\"", page);
+		Assert.Contains("Thank you.", SubmitText(new Dictionary<string, string> { { Field("town"), town } }));
+		Dictionary<string, string> answers;
+		ResultSetInfo first = Newest(out answers, "profile");
+		Assert.Equal(town, answers["town/"]);
+		Assert.Equal("bob@example.org", answers["email/"]);
+
+		Open(4);
+		Assert.Matches("title=\"You have already filled in this form.\"[^>]*>Amend Form</span>", page);
+		Assert.Matches("value=\"" + town + "\"", page);
+		SubmitText(new Dictionary<string, string> { { Field("town"), town + "2" } });
+		Assert.True(Newest(out answers, "profile").ResultsetId > first.ResultsetId);
+		Assert.Equal(town + "2", answers["town/"]);
+	}
+
+	[Fact]
+	public void AVisitorRegistersThroughTheProfileFormOnceForAnEmail()
+	{
+		string name = "u" + Guid.NewGuid().ToString("N").Substring(0, 8);
+		Open(4);
+		Assert.Contains("This form will register you at this site.", page);
+		Dictionary<string, string> answers = new Dictionary<string, string> {
+			{ Field("username"), name }, { Field("email"), name + "@example.org" }, { Field("firstname"), "Dora" }, { Field("town"), "Weirton" } };
+		Assert.Contains("Thank you.", SubmitText(answers));
+		Assert.Contains("Signed in as " + name, client.Get("/tabid/4/Default.aspx"));
+		Dictionary<string, string> stored;
+		ResultSetInfo set = Newest(out stored, "profile");
+		Assert.Equal(name, set.UserName);
+		Assert.True(set.UserId > 4);
+		Assert.Equal("Dora", stored["firstname/"]);
+
+		client = new SiteClient();
+		Open(4);
+		answers[Field("username")] = name + "x";
+		Assert.Contains("There is already a user with this email.", SubmitText(answers));
+		Assert.Equal(set.ResultsetId, Newest(out stored, "profile").ResultsetId);
+
+		// Without the Register flag, the profile form is for signed-in users only.
+		Import(4, "example-profile.xml", "1");
+		Open(4);
+		Assert.Contains("Not logged in", page);
+		Assert.DoesNotContain("btnSubmit", page);
 	}
 
 	[Fact]
