@@ -4,7 +4,8 @@
 <%@ Import Namespace="DotNetNuke.Entities.Users" %>
 <script runat="server">
 // DNN's part (a stand-in): shows the modules of the page (tab) named by ?tabid=, each through its
-// kind's main view from DesktopModules/, as the user signed in through Login.aspx, or a visitor.
+// kind's main view from DesktopModules/, as the user signed in through Login.aspx, or a visitor;
+// in edit mode for an administrator.
 protected void Page_Init(object sender, EventArgs e)
 {
 	Form.Action = Request.RawUrl;
@@ -22,7 +23,7 @@ protected void Page_Init(object sender, EventArgs e)
 		view.TabId = module.TabID;
 		view.PortalId = module.PortalID;
 		view.UserInfo = user;
-		view.EditMode = user != null && user.IsSuperUser;
+		view.EditMode = user != null && user.IsInRole("Administrators");
 		view.PortalSettings.HomeDirectory = ResolveUrl("~/Portals/0/");
 		view.PortalSettings.HomeDirectoryMapPath = Server.MapPath("~/Portals/0/");
 		Modules.Controls.Add(new LiteralControl("<h2>" + Server.HtmlEncode(module.ModuleTitle) + "</h2>"));

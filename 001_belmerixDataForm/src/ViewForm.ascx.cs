@@ -21,10 +21,21 @@ namespace belmerix.Data.Form
         protected Label lblMessage;
         protected PlaceHolder phForm;
         protected Button btnSubmit;
+        protected Panel pnlAdmin;
+        protected Panel pnlModerate;
+        protected TextBox txtUserSearch;
+        protected CheckBox chkShowDeleted;
+        protected TextBox txtAddUser;
+        protected Repeater rptResultSets;
+        protected Repeater rptModerate;
+        protected Label lblNoResultSets;
 
         private FormController fc = new FormController();
         private FormInfo form;
         private FormHookBase hook;
+        private int ResultUserId;
+        private string ResultUserName;
+        private List<int> NotDeleted;
 
         // Built on every request, postbacks included, so the posted answers find their controls.
         protected void Page_Load(object sender, EventArgs e)
@@ -74,10 +85,28 @@ namespace belmerix.Data.Form
                 lblMessage.Text = form.GetStringInfo(StringInfo.idForceRegistration).Text;
             }
 
-            // A signed-in user's earlier answers are shown to amend.
-            form.SetUserInfo(UserInfo);
-            form.LoadLastResults(UserId, form.FormTypeRequiresAuthorisation(), false);
-            if (form.LastResults != null)
+            if (EditMode)
+            {
+                pnlAdmin.Visible = true;
+                if (!IsPostBack)
+                    BindAdmin();
+            }
+            if (EditMode && (Request.QueryString["moderate"] ?? Request.QueryString["amend"] ?? Request.QueryString["add"]) != null)
+            {
+                if (!OpenForAdministrator())
+                {
+                    form = null;
+                    btnSubmit.Visible = false;
+                    return;
+                }
+            }
+            else
+            {
+                // A signed-in user's earlier answers are shown to amend.
+                form.SetUserInfo(UserInfo);
+                form.LoadLastResults(UserId, form.FormTypeRequiresAuthorisation(), false);
+            }
+            if (form.FormMode == FormInfo.FormModes.Loaded && form.LastResults != null)
             {
                 form.FormMode = FormInfo.FormModes.UserEdit;
                 StringInfo amend = form.GetStringInfo(StringInfo.idAmend);
@@ -96,6 +125,108 @@ namespace belmerix.Data.Form
                 phForm.Controls.Add(gi.control);
             }
             btnSubmit.Text = form.siSubmit.Text;
+        }
+
+        /// <summary>
+        /// Opens, for an administrator, a set to moderate or amend (its id in "moderate" or "amend"
+        /// on the query string), or a new set for a user (the user's id in "add"), answered for
+        /// that user. False when there is no such set or user.
+        /// </summary>
+        private bool OpenForAdministrator()
+        {
+            int id;
+            int.TryParse(Request.QueryString["moderate"] ?? Request.QueryString["amend"] ?? Request.QueryString["add"], out id);
+            ResultSetInfo chosen = fc.GetResultSets(form.FormIdName, PortalId, true, null).Find(rs => rs.ResultsetId == id);
+            if (Request.QueryString["add"] != null)
+            {
+                chosen = null;
+                form.ResultUserInfo = UserController.GetUser(PortalId, id, true);
+                if (form.ResultUserInfo != null)
+                {
+                    ResultUserId = id;
+                    ResultUserName = form.ResultUserInfo.Username;
+                }
+            }
+            else if (chosen != null)
+            {
+                form.ResultUserInfo = UserController.GetUser(PortalId, chosen.UserId, true);
+                ResultUserId = chosen.UserId;
+                ResultUserName = chosen.UserName;
+            }
+            if (ResultUserName == null)
+            {
+                lblMessage.Text = "There is no such result set or user.";
+                return false;
+            }
+            form.SetUserInfo(form.ResultUserInfo);
+            if (Request.QueryString["moderate"] != null)
+            {
+                form.FormMode = FormInfo.FormModes.AdminModerateEdit;
+                form.LoadLastResults(ResultUserId, true, false);
+                if (hook != null)
+                    hook.FormModerating(this, form, ResultUserId);
+            }
+            else if (chosen != null)
+            {
+                form.FormMode = FormInfo.FormModes.AdminAmendEdit;
+                form.LoadLastResults(chosen.ResultsetId);
+                if (hook != null)
+                    hook.FormAmending(this, form, ResultUserId);
+            }
+            else
+            {
+                form.FormMode = FormInfo.FormModes.AdminAddEdit;
+                if (hook != null)
+                    hook.FormAdding(this, form, ResultUserId);
+            }
+            lblMessage.Text = form.FormMode + ": " + Server.HtmlEncode(ResultUserName);
+            return true;
+        }
+
+        /// <summary>The administrator's lists: the form's result sets, and those waiting for moderation.</summary>
+        private void BindAdmin()
+        {
+            string search = txtUserSearch.Text.Trim() == "" ? null : txtUserSearch.Text.Trim();
+            List<ResultSetInfo> sets = fc.GetResultSets(form.FormIdName, PortalId, chkShowDeleted.Checked, search);
+            NotDeleted = fc.GetResultSets(form.FormIdName, PortalId, false, search).ConvertAll(rs => rs.ResultsetId);
+            rptResultSets.DataSource = sets;
+            rptResultSets.DataBind();
+            lblNoResultSets.Visible = sets.Count == 0;
+            pnlModerate.Visible = form.FormTypeRequiresAuthorisation();
+            rptModerate.DataSource = pnlModerate.Visible ? fc.GetResultSetsToModerate(form.FormIdName, PortalId, search) : null;
+            rptModerate.DataBind();
+        }
+
+        protected bool IsDeleted(int ResultSetId)
+        {
+            return !NotDeleted.Contains(ResultSetId);
+        }
+
+        protected void btnSearch_Click(object sender, EventArgs e)
+        {
+            BindAdmin();
+        }
+
+        protected void btnAdd_Click(object sender, EventArgs e)
+        {
+            Response.Redirect(Request.RawUrl.Split('?')[0] + "?add=" + Server.UrlEncode(txtAddUser.Text.Trim()));
+        }
+
+        /// <summary>Deletes a set (restorably, or for good) when the hook agrees, or restores one.</summary>
+        protected void ResultSet_Command(object source, RepeaterCommandEventArgs e)
+        {
+            int id = int.Parse(e.CommandArgument.ToString());
+            ResultSetInfo rsi = fc.GetResultSets(form.FormIdName, PortalId, true, null).Find(rs => rs.ResultsetId == id);
+            if (rsi != null && e.CommandName == "Restore")
+                fc.SetResultSetDeletedFlag(id, false);
+            else if (rsi != null && (hook == null || hook.ResultsDeleted(this, form, rsi.UserId)))
+            {
+                if (e.CommandName == "Delete")
+                    fc.SetResultSetDeletedFlag(id, true);
+                else
+                    fc.DeleteResultSet(id);
+            }
+            BindAdmin();
         }
 
         protected override void OnPreRender(EventArgs e)
@@ -142,18 +273,21 @@ namespace belmerix.Data.Form
                 return;
 
             bool RegisterAsUserFailed = false;
-            if (Validates && UserInfo == null && form.FormTypeForceRegistration())
+            if (Validates && UserInfo == null && form.FormTypeForceRegistration() && form.FormMode < FormInfo.FormModes.AdminAddEdit)
             {
                 if (!Register(questions, out RegisterAsUserFailed))
                     return;
             }
 
-            string UserName = UserInfo != null ? UserInfo.Username : "";
-            bool Authorised = !form.FormTypeRequiresAuthorisation();
-            int ResultSetId = fc.AddResultSet(form.FormIdName, PortalId, UserId, UserName, form.DefaultLangCode, Validates, Authorised, Request.UserHostAddress, "Submit");
+            // An administrator answers for the chosen user, and what an administrator stores is authorised.
+            bool ForAdministrator = form.FormMode >= FormInfo.FormModes.AdminAddEdit;
+            int StoreUserId = ForAdministrator ? ResultUserId : UserId;
+            string UserName = ForAdministrator ? ResultUserName : UserInfo != null ? UserInfo.Username : "";
+            bool Authorised = !form.FormTypeRequiresAuthorisation() || ForAdministrator;
+            int ResultSetId = fc.AddResultSet(form.FormIdName, PortalId, StoreUserId, UserName, form.DefaultLangCode, Validates, Authorised, Request.UserHostAddress, ForAdministrator ? form.FormMode.ToString() : "Submit");
             fc.AddResult(ResultSetId, "", FormInfo.SubmitTimeQuestionId, "", DateTime.Now.ToString("s"));
             foreach (QuestionInfo qi in questions)
-                qi.control.Store((g, q, opt, val) => fc.AddResult(ResultSetId, g.GroupIdName, q.QuestionIdName, opt, val), UserId, UserName);
+                qi.control.Store((g, q, opt, val) => fc.AddResult(ResultSetId, g.GroupIdName, q.QuestionIdName, opt, val), StoreUserId, UserName);
             if (!Validates)
                 return;
 
@@ -167,13 +301,15 @@ namespace belmerix.Data.Form
                 ResultSetInfo rsi = new ResultSetInfo();
                 rsi.ResultsetId = ResultSetId;
                 rsi.FormIdName = form.FormIdName;
-                rsi.UserId = UserId;
+                rsi.UserId = StoreUserId;
                 rsi.UserName = UserName;
                 rsi.Validates = Validates;
                 rsi.Authorised = Authorised;
                 rsi.RegisterAsUserFailed = RegisterAsUserFailed;
                 rsi.Results = fc.GetResultsForResultSetId(ResultSetId);
                 hook.FormStored(this, form, rsi);
+                if (form.FormMode == FormInfo.FormModes.AdminModerateEdit)
+                    hook.FormAuthorised(this, form, rsi);
             }
             if (!String.IsNullOrEmpty(form.ThankYouUrl))
                 Response.Redirect(form.ThankYouUrl);

@@ -211,6 +211,13 @@ namespace DotNetNuke.Entities.Users
 		public bool IsSuperUser;
 		public UserProfile Profile = new UserProfile();
 		public UserMembership Membership = new UserMembership();
+		public string[] Roles = new string[0];
+
+		/// <summary>True for a super user, or a member of the role.</summary>
+		public bool IsInRole(string role)
+		{
+			return IsSuperUser || Array.IndexOf(Roles, role) >= 0;
+		}
 
 		public bool IsDeleted { get; set; }
 	}
@@ -223,12 +230,12 @@ namespace DotNetNuke.Entities.Users
 		static UserController()
 		{
 			Add(1, "host", "Host Account", "host@example.org", true, null, null);
-			Add(2, "admin", "Site Administrator", "admin@example.org", false, null, null);
+			Add(2, "admin", "Site Administrator", "admin@example.org", false, null, null).Roles = new string[] { "Administrators" };
 			Add(3, "ann", "Ann Smith", "ann@example.org", false, "Ann", "Smith");
 			Add(4, "bob", "Bob Jones", "bob@example.org", false, "Bob", "Jones");
 		}
 
-		private static void Add(int id, string username, string displayName, string email, bool superUser, string firstName, string lastName)
+		private static UserInfo Add(int id, string username, string displayName, string email, bool superUser, string firstName, string lastName)
 		{
 			UserInfo user = new UserInfo();
 			user.UserID = id;
@@ -239,6 +246,7 @@ namespace DotNetNuke.Entities.Users
 			user.Profile.FirstName = firstName;
 			user.Profile.LastName = lastName;
 			users.Add(user);
+			return user;
 		}
 
 		/// <summary>Adds a user with a new id, unless the user name is taken.</summary>

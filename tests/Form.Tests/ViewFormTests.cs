@@ -18,7 +18,7 @@ public class ViewFormTests
 	FormController fc = new FormController();
 	Dictionary<string, int> questionIds = new Dictionary<string, int>();
 	int module;
-	string page;
+	string path, page;
 
 	// Module 1 holds the example form "contact", module 4 the profile form "profile".
 	public ViewFormTests()
@@ -38,10 +38,11 @@ public class ViewFormTests
 				questionIds[moduleId + "/" + question.QuestionIdName] = question.QuestionId;
 	}
 
-	void Open(int moduleId = 1)
+	void Open(int moduleId = 1, string query = "")
 	{
 		module = moduleId;
-		page = client.Get("/tabid/" + module + "/Default.aspx");
+		path = "/tabid/" + module + "/Default.aspx" + query;
+		page = client.Get(path);
 	}
 
 	/// <summary>The name of a question's field whose name ends so.</summary>
@@ -55,7 +56,7 @@ public class ViewFormTests
 	HttpResponseMessage Submit(Dictionary<string, string> fields, HttpContent upload = null)
 	{
 		fields["Module" + module + "$btnSubmit"] = "Submit";
-		return client.Post("/tabid/" + module + "/Default.aspx", page, fields, upload, upload != null ? Field("photo") : null);
+		return client.Post(path, page, fields, upload, upload != null ? Field("photo") : null);
 	}
 
 	string SubmitText(Dictionary<string, string> fields)
@@ -183,5 +184,88 @@ public class ViewFormTests
 		Open();
 		Assert.Contains("Answer did not match the challenge value", Submit(new Dictionary<string, string> { { Field("check"), "1" } }).Content.ReadAsStringAsync().Result);
 		Assert.Equal(set.ResultsetId, Newest(out answers).ResultsetId);
+	}
+
+	/// <summary>Posts the page back as a click on the administrator's link for a set.</summary>
+	void Click(int resultSetId, string text)
+	{
+		string target = Regex.Match(page, "\\?amend=" + resultSetId + "\">Amend</a>.*?__doPostBack\\(&#39;([^&]*)&#39;,&#39;&#39;\\)\">" + text + "<", RegexOptions.Singleline).Groups[1].Value;
+		Assert.NotEqual("", target);
+		page = client.PostText(path, page, new Dictionary<string, string> { { "__EVENTTARGET", target } });
+	}
+
+	[Fact]
+	public void AnAdministratorAuthorisesAnswersWaitingForModeration()
+	{
+		Import(4, "example-profile.xml", "33");
+		string town = "Town" + Guid.NewGuid().ToString("N").Substring(0, 6);
+		SiteClient ann = client, admin = new SiteClient();
+		ann.SignIn(3);
+		admin.SignIn(2);
+		Open(4);
+		SubmitText(new Dictionary<string, string> { { Field("town"), town + "1" } });
+		Dictionary<string, string> answers;
+		ResultSetInfo waiting = Newest(out answers, "profile");
+		Assert.False(waiting.Authorised);
+		Assert.Contains("There is nothing to show here.", client.Get("/tabid/3/Default.aspx?ResultSetId=" + waiting.ResultsetId));
+
+		client = admin;
+		Open(4);
+		Assert.Contains("?moderate=" + waiting.ResultsetId + "\">ann", page);
+		Open(4, "?moderate=" + waiting.ResultsetId);
+		Assert.Matches("value=\"" + town + "1\"", page);
+		SubmitText(new Dictionary<string, string> { { Field("town"), town + "1" } });
+		ResultSetInfo authorised = Newest(out answers, "profile");
+		Assert.True(authorised.Authorised);
+		Assert.Equal("ann", authorised.UserName);
+		Assert.Equal(town + "1", answers["town/"]);
+		Assert.Contains("Sent by ann", client.Get("/tabid/3/Default.aspx?ResultSetId=" + authorised.ResultsetId));
+		Open(4);
+		Assert.DoesNotContain("?moderate=", page);
+
+		// The next answers wait again, and show the authorised ones before them.
+		client = ann;
+		Open(4);
+		SubmitText(new Dictionary<string, string> { { Field("town"), town + "2" } });
+		client = admin;
+		Open(4, "?moderate=" + Newest(out answers, "profile").ResultsetId);
+		Assert.Matches("value=\"" + town + "2\"", page);
+		Assert.Matches("Previously: <span[^>]*>" + town + "1</span>", page);
+	}
+
+	[Fact]
+	public void AnAdministratorAddsAmendsDeletesRestoresAndFindsSets()
+	{
+		string town = "Town" + Guid.NewGuid().ToString("N").Substring(0, 6);
+		client.SignIn(2);
+		Open(4, "?add=4");
+		SubmitText(new Dictionary<string, string> { { Field("town"), town + "A" } });
+		Dictionary<string, string> answers;
+		ResultSetInfo added = Newest(out answers, "profile");
+		Assert.Equal("bob", added.UserName);
+		Assert.Equal(town + "A", answers["town/"]);
+
+		Open(4, "?amend=" + added.ResultsetId);
+		Assert.Matches("value=\"" + town + "A\"", page);
+		SubmitText(new Dictionary<string, string> { { Field("town"), town + "B" } });
+		ResultSetInfo amended = Newest(out answers, "profile");
+		Assert.Equal("bob", amended.UserName);
+		Assert.Equal(town + "B", answers["town/"]);
+
+		Open(4);
+		Click(amended.ResultsetId, "Delete");
+		Assert.DoesNotContain(fc.GetResultSets("profile", 0, false, null), rs => rs.ResultsetId == amended.ResultsetId);
+		Assert.DoesNotContain("?amend=" + amended.ResultsetId + "\"", page);
+		page = client.PostText(path, page, new Dictionary<string, string> { { "Module4$chkShowDeleted", "on" }, { "Module4$btnSearch", "Find answers" } });
+		Click(amended.ResultsetId, "Restore");
+		Assert.Contains(fc.GetResultSets("profile", 0, false, null), rs => rs.ResultsetId == amended.ResultsetId);
+		Click(amended.ResultsetId, "Delete for good");
+		Assert.DoesNotContain(fc.GetResultSets("profile", 0, true, null), rs => rs.ResultsetId == amended.ResultsetId);
+
+		page = client.PostText(path, page, new Dictionary<string, string> { { "Module4$txtUserSearch", "bob" }, { "Module4$btnSearch", "Find answers" } });
+		Assert.Contains("?amend=" + added.ResultsetId + "\"", page);
+		Assert.DoesNotContain("<td>ann</td>", page);
+		page = client.PostText(path, page, new Dictionary<string, string> { { "Module4$txtUserSearch", "nobody" }, { "Module4$btnSearch", "Find answers" } });
+		Assert.Contains(">No result sets.</span>", page);
 	}
 }
