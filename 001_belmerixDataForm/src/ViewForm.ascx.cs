@@ -91,9 +91,10 @@ namespace belmerix.Data.Form
                 if (!IsPostBack)
                     BindAdmin();
             }
-            if (EditMode && (Request.QueryString["moderate"] ?? Request.QueryString["amend"] ?? Request.QueryString["add"]) != null)
+            string AdminChoice = Request.QueryString["moderate"] ?? Request.QueryString["amend"] ?? Request.QueryString["add"];
+            if (EditMode && AdminChoice != null)
             {
-                if (!OpenForAdministrator())
+                if (!OpenForAdministrator(AdminChoice))
                 {
                     form = null;
                     btnSubmit.Visible = false;
@@ -132,14 +133,13 @@ namespace belmerix.Data.Form
         /// on the query string), or a new set for a user (the user's id in "add"), answered for
         /// that user. False when there is no such set or user.
         /// </summary>
-        private bool OpenForAdministrator()
+        private bool OpenForAdministrator(string AdminChoice)
         {
             int id;
-            int.TryParse(Request.QueryString["moderate"] ?? Request.QueryString["amend"] ?? Request.QueryString["add"], out id);
-            ResultSetInfo chosen = fc.GetResultSets(form.FormIdName, PortalId, true, null).Find(rs => rs.ResultsetId == id);
+            int.TryParse(AdminChoice, out id);
+            ResultSetInfo chosen = null;
             if (Request.QueryString["add"] != null)
             {
-                chosen = null;
                 form.ResultUserInfo = UserController.GetUser(PortalId, id, true);
                 if (form.ResultUserInfo != null)
                 {
@@ -147,7 +147,7 @@ namespace belmerix.Data.Form
                     ResultUserName = form.ResultUserInfo.Username;
                 }
             }
-            else if (chosen != null)
+            else if ((chosen = FindResultSet(id)) != null)
             {
                 form.ResultUserInfo = UserController.GetUser(PortalId, chosen.UserId, true);
                 ResultUserId = chosen.UserId;
@@ -188,13 +188,19 @@ namespace belmerix.Data.Form
         {
             string search = txtUserSearch.Text.Trim() == "" ? null : txtUserSearch.Text.Trim();
             List<ResultSetInfo> sets = fc.GetResultSets(form.FormIdName, PortalId, chkShowDeleted.Checked, search);
-            NotDeleted = fc.GetResultSets(form.FormIdName, PortalId, false, search).ConvertAll(rs => rs.ResultsetId);
+            NotDeleted = (chkShowDeleted.Checked ? fc.GetResultSets(form.FormIdName, PortalId, false, search) : sets).ConvertAll(rs => rs.ResultsetId);
             rptResultSets.DataSource = sets;
             rptResultSets.DataBind();
             lblNoResultSets.Visible = sets.Count == 0;
             pnlModerate.Visible = form.FormTypeRequiresAuthorisation();
             rptModerate.DataSource = pnlModerate.Visible ? fc.GetResultSetsToModerate(form.FormIdName, PortalId, search) : null;
             rptModerate.DataBind();
+        }
+
+        /// <summary>The form's result set of that id, deleted or not, or null.</summary>
+        private ResultSetInfo FindResultSet(int ResultSetId)
+        {
+            return fc.GetResultSets(form.FormIdName, PortalId, true, null).Find(rs => rs.ResultsetId == ResultSetId);
         }
 
         protected bool IsDeleted(int ResultSetId)
@@ -216,7 +222,7 @@ namespace belmerix.Data.Form
         protected void ResultSet_Command(object source, RepeaterCommandEventArgs e)
         {
             int id = int.Parse(e.CommandArgument.ToString());
-            ResultSetInfo rsi = fc.GetResultSets(form.FormIdName, PortalId, true, null).Find(rs => rs.ResultsetId == id);
+            ResultSetInfo rsi = FindResultSet(id);
             if (rsi != null && e.CommandName == "Restore")
                 fc.SetResultSetDeletedFlag(id, false);
             else if (rsi != null && (hook == null || hook.ResultsDeleted(this, form, rsi.UserId)))
