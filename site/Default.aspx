@@ -12,9 +12,9 @@ protected void Page_Init(object sender, EventArgs e)
 	int tabId;
 	int.TryParse(Request.QueryString["tabid"], out tabId);
 	UserInfo user = UserController.GetCurrentUserInfo();
-	if (user != null)
+	if (user.UserID >= 0)
 		Context.User = new GenericPrincipal(new GenericIdentity(user.Username), new string[0]);
-	SignedIn.Text = user != null ? "Signed in as " + Server.HtmlEncode(user.DisplayName) : "Not signed in";
+	SignedIn.Text = Request.IsAuthenticated ? "Signed in as " + Server.HtmlEncode(user.DisplayName) : "Not signed in";
 	foreach (ModuleInfo module in new ModuleController().GetTabModules(tabId).Values)
 	{
 		PortalModuleBase view = (PortalModuleBase)LoadControl("~/DesktopModules/" + module.FolderName + "/" + module.ControlSrc);
@@ -23,7 +23,7 @@ protected void Page_Init(object sender, EventArgs e)
 		view.TabId = module.TabID;
 		view.PortalId = module.PortalID;
 		view.UserInfo = user;
-		view.EditMode = user != null && user.IsInRole("Administrators");
+		view.EditMode = user.IsInRole("Administrators");
 		view.PortalSettings.HomeDirectory = ResolveUrl("~/Portals/0/");
 		view.PortalSettings.HomeDirectoryMapPath = Server.MapPath("~/Portals/0/");
 		Modules.Controls.Add(new LiteralControl("<h2>" + Server.HtmlEncode(module.ModuleTitle) + "</h2>"));

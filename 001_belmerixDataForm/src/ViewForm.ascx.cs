@@ -8,6 +8,7 @@ using System.Web.UI.WebControls;
 using DotNetNuke.Entities.Modules;
 using DotNetNuke.Entities.Users;
 using DotNetNuke.Security.Membership;
+using DotNetNuke.Services.Mail;
 
 namespace belmerix.Data.Form
 {
@@ -34,6 +35,7 @@ namespace belmerix.Data.Form
         private FormInfo form;
         private FormHookBase hook;
         private int ResultUserId;
+        private bool RegistrationMailFailed;
         private string ResultUserName;
         private List<int> NotDeleted;
 
@@ -73,7 +75,7 @@ namespace belmerix.Data.Form
             }
 
             // A form for signed-in users only, unless it signs a visitor up.
-            if (form.FormTypeRequiresLoggedOn() && UserInfo == null)
+            if (form.FormTypeRequiresLoggedOn() && !Request.IsAuthenticated)
             {
                 if (!form.FormTypeForceRegistration())
                 {
@@ -279,7 +281,7 @@ namespace belmerix.Data.Form
                 return;
 
             bool RegisterAsUserFailed = false;
-            if (Validates && UserInfo == null && form.FormTypeForceRegistration() && form.FormMode < FormInfo.FormModes.AdminAddEdit)
+            if (Validates && !Request.IsAuthenticated && form.FormTypeForceRegistration() && form.FormMode < FormInfo.FormModes.AdminAddEdit)
             {
                 if (!Register(questions, out RegisterAsUserFailed))
                     return;
@@ -288,7 +290,7 @@ namespace belmerix.Data.Form
             // An administrator answers for the chosen user, and what an administrator stores is authorised.
             bool ForAdministrator = form.FormMode >= FormInfo.FormModes.AdminAddEdit;
             int StoreUserId = ForAdministrator ? ResultUserId : UserId;
-            string UserName = ForAdministrator ? ResultUserName : UserInfo != null ? UserInfo.Username : "";
+            string UserName = ForAdministrator ? ResultUserName : UserId >= 0 ? UserInfo.Username : "";
             bool Authorised = !form.FormTypeRequiresAuthorisation() || ForAdministrator;
             int ResultSetId = fc.AddResultSet(form.FormIdName, PortalId, StoreUserId, UserName, form.DefaultLangCode, Validates, Authorised, Request.UserHostAddress, ForAdministrator ? form.FormMode.ToString() : "Submit");
             fc.AddResult(ResultSetId, "", FormInfo.SubmitTimeQuestionId, "", DateTime.Now.ToString("s"));
@@ -317,16 +319,17 @@ namespace belmerix.Data.Form
                 if (form.FormMode == FormInfo.FormModes.AdminModerateEdit)
                     hook.FormAuthorised(this, form, rsi);
             }
-            if (!String.IsNullOrEmpty(form.ThankYouUrl))
+            if (!RegistrationMailFailed && !String.IsNullOrEmpty(form.ThankYouUrl))
                 Response.Redirect(form.ThankYouUrl);
-            lblMessage.Text = form.GetStringInfo(StringInfo.idThankYou).Text;
+            lblMessage.Text = form.GetStringInfo(RegistrationMailFailed ? StringInfo.idRegisterSendEmailError : StringInfo.idThankYou).Text;
             phForm.Visible = false;
             btnSubmit.Visible = false;
         }
 
         /// <summary>
         /// Makes a new user of the answers that name the user's properties and, when the form's
-        /// registration needs no approval, signs the user in. False when the email is in use.
+        /// registration needs no approval, signs the user in; the user is mailed about the registration.
+        /// False when the email is in use.
         /// </summary>
         private bool Register(List<QuestionInfo> questions, out bool RegisterAsUserFailed)
         {
@@ -354,6 +357,9 @@ namespace belmerix.Data.Form
                 RegisterAsUserFailed = true;
                 return true;
             }
+            MessageType registration = form.FormTypeRegisterPrivate() ? MessageType.UserRegistrationPrivate
+                : form.FormTypeRegisterVerified() ? MessageType.UserRegistrationVerified : MessageType.UserRegistrationPublic;
+            RegistrationMailFailed = Mail.SendMail(NewUser, registration, PortalSettings) != "";
             if (NewUser.Membership.Approved)
                 UserController.UserLogin(PortalId, NewUser, PortalSettings.PortalName, Request.UserHostAddress, false);
             UserInfo = NewUser;

@@ -280,11 +280,11 @@ namespace DotNetNuke.Entities.Users
 			HttpContext.Current.Session["UserId"] = user.UserID;
 		}
 
-		/// <summary>The user signed in for this session, or null for a visitor.</summary>
+		/// <summary>The user signed in for this session, or for a visitor a new, empty user (UserID -1).</summary>
 		public static UserInfo GetCurrentUserInfo()
 		{
 			object userId = HttpContext.Current.Session["UserId"];
-			return userId is int ? GetUser(0, (int)userId, true) : null;
+			return (userId is int ? GetUser(0, (int)userId, true) : null) ?? new UserInfo();
 		}
 
 		/// <summary>The users of a portal, super users included.</summary>

@@ -76,6 +76,7 @@ public class ViewFormTests
 	public void AVisitorSubmitsEveryQuestionType()
 	{
 		Open();
+		Assert.DoesNotContain("=UserInfo.DisplayName", page);
 		string captcha = Regex.Match(page, "NAME='(form_\\d+_captcha_\\d+_js)'").Groups[1].Value;
 		HttpResponseMessage response = Submit(new Dictionary<string, string> {
 			{ Field("name"), "Carl Visitor" }, { Field("email"), "carl@example.org" }, { Field("notes"), "Otters & herons" },
@@ -148,6 +149,9 @@ public class ViewFormTests
 		Assert.Equal(name, set.UserName);
 		Assert.True(set.UserId > 4);
 		Assert.Equal("Dora", stored["firstname/"]);
+		// The new user is mailed about the registration (to the site's pickup folder).
+		Assert.Contains(Directory.GetFiles("/tmp/belmerix-site/mail"),
+			f => File.ReadAllText(f).Contains("To: " + name + "@example.org") && File.ReadAllText(f).Contains("the user name " + name));
 
 		client = new SiteClient();
 		Open(4);
