@@ -90,8 +90,8 @@ namespace belmerix.Data.Form
             // consolidate the list into a dictionary matching BestMatch strings against the idname
             Dictionary<string, StringInfo> BestMatchStringsDict = new Dictionary<string, StringInfo>();
             // The first row for an IDName wins unless a later row has the exact user code or the
-            // two letter base code. A default language row seen after an exact match never
-            // replaces it, so the result depends on which user codes exist, not on row order
+            // two letter base code. A default language or base code row seen after an exact match
+            // never replaces it, so the result depends on which user codes exist, not on row order
             // alone. When neither code matches, the row that came first is kept, whatever its
             // language.
             foreach (StringInfo si in AllStrings)
@@ -109,7 +109,7 @@ namespace belmerix.Data.Form
                     {
                         BestMatchStringsDict[si.IDName] = si;
                     }
-                    else if (si.LangCode == UserLangLike)
+                    else if (si.LangCode == UserLangLike && BestMatchStringsDict[si.IDName].LangCode != UserLangCode)
                     {
                         BestMatchStringsDict[si.IDName] = si;
                     }
@@ -494,11 +494,9 @@ namespace belmerix.Data.Form
 
         public void ImportModule(int ModuleId, string Content, string Version, int UserId)
         {
+            int FormId = 0;
             try
             {
-                // remove the current form associated with the module if there is one
-                DeleteForm(ModuleId, 0);
-
                 // the content will be xml that is exactly the same as what export saves in SerializedForm above
 
                 XmlNode RootNode = Globals.GetContent(Content, "Belmerix_Form");
@@ -515,7 +513,7 @@ namespace belmerix.Data.Form
                 // then become an empty string.
                 string FormHookControl = GetEmptyNodeText(RootNode, "FormHookControl");
                 string CssFile= GetEmptyNodeText(RootNode, "CssFile");
-                int FormId = AddForm(ModuleId, FormIdName, FormType, DefaultLangCode, UserId, ThankYouUrl, EmailTo, FormHookControl, CssFile);
+                FormId = AddForm(ModuleId, FormIdName, FormType, DefaultLangCode, UserId, ThankYouUrl, EmailTo, FormHookControl, CssFile);
 
                 // the strings in the form
                 foreach (XmlNode stringNode in RootNode.SelectNodes("string"))
@@ -588,9 +586,21 @@ namespace belmerix.Data.Form
                         }
                     }
                 }
+
+                // remove the forms the module had before, now that the new one is whole: GetForm
+                // gives the oldest first
+                for (FormInfo OldForm = GetForm(ModuleId); OldForm.FormId != FormId; OldForm = GetForm(ModuleId))
+                {
+                    DeleteForm(ModuleId, OldForm.FormId);
+                }
             }
             catch (Exception ex)
             {
+                // a part-imported form goes, and the module keeps the form it had
+                if (FormId != 0)
+                {
+                    DeleteForm(ModuleId, FormId);
+                }
                 Exceptions.LogException(ex);
                 // Using "throw ex" starts the stack trace again here; the full trace is still
                 // written by LogException on the line above.

@@ -365,8 +365,8 @@ namespace belmerix.Data.Form
                 }
                 else if (DNNProperty == DNNPropertyPassword && ui.Membership != null && (!ui.IsSuperUser) && ui.Username != null)
                 {
-                    MembershipUser user = System.Web.Security.Membership.GetUser(ui.Username);
-                    return user.GetPassword();
+                    // a password is never read back: its box starts empty
+                    return "";
                 }
             }
             

@@ -274,16 +274,16 @@ namespace belmerix.Data.Form
 
 				if (depends.ComparisonOperator == "=")
 				{
-					// "=" means the other answer contains the value, not that it equals it: "1,12"
-					// matches "2". A null ComparisonValue would throw.
-					if (dependsAnswer != null && dependsAnswer.Contains(depends.ComparisonValue))
+					// "=" means the other answer is the value or holds it as one of its parts: "1,12"
+					// matches "12", not "2". A null ComparisonValue would throw.
+					if (dependsAnswer != null && AnswerHolds(dependsAnswer, depends.ComparisonValue))
 					{
 						OtherAnswerIs = true;
 					}
 				}
 				else if (depends.ComparisonOperator == "!=")
 				{
-					if (dependsAnswer != null && !dependsAnswer.Contains(depends.ComparisonValue))
+					if (dependsAnswer != null && !AnswerHolds(dependsAnswer, depends.ComparisonValue))
 					{
 						OtherAnswerIs = true;
 					}
@@ -323,6 +323,15 @@ namespace belmerix.Data.Form
 				CompleteErrorList += ErrorMessage;
 			}
 		}
+
+        /// <summary>
+        /// True when the answer is the value, or one of its parts: countries are joined with commas,
+        /// ticked boxes with spaces.
+        /// </summary>
+        private static bool AnswerHolds(string Answer, string Value)
+        {
+            return Answer.Trim() == Value || Array.IndexOf(Answer.Split(','), Value) != -1 || Array.IndexOf(Answer.Split(' '), Value) != -1;
+        }
 
         /// <summary>
         /// Stores the answer by delegating to the question type.

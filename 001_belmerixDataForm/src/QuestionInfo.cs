@@ -256,11 +256,10 @@ namespace belmerix.Data.Form
 
                 if (option.QuestionOptionIdName == "ImageGenerateThumbnail")
                 {
-                    // ImageGenerateThumbnail already starts true, so this option can't switch it
-                    // off.
-                    if (OptionIsTrue(option.QuestionOption))
+                    // ImageGenerateThumbnail starts true, so only an explicit false value changes it.
+                    if (OptionIsFalse(option.QuestionOption))
                     {
-                        ImageGenerateThumbnail = true;
+                        ImageGenerateThumbnail = false;
                     }
                 }
 

@@ -126,9 +126,9 @@ namespace belmerix.Data.Form
             ref string CompleteErrorList,
             ref string ControlToGetFocusId,
             ref bool DoNotStore) {
-            // In multiple mode index 0 is the first selected country moved to the top, so this
-            // check only fails when nothing is chosen.
-            bool hasItem = countryListControl.SelectedIndex > 0;
+            // In multiple mode index 0 may be a chosen country moved to the top, so what counts is
+            // a chosen entry with a value: "Not specified" has none.
+            bool hasItem = !string.IsNullOrEmpty(GetAnswer());
             string errorMenu = null;
             if(qc.question.Required && !hasItem)
                 errorMenu = qc.form.siAnswerRequired.Text;

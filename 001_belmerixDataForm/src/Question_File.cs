@@ -490,9 +490,11 @@ namespace belmerix.Data.Form
                         }
 
                         // Resize the ordinary image
+                        System.Drawing.Image imgUploaded = imgPhoto;
                         imgPhoto = this.ResizeImage(imgPhoto, qc.question.GotImageMaxWidth, qc.question.ImageMaxWidth,
                                                               qc.question.GotImageMaxHeight, qc.question.ImageMaxHeight, 
                                                               qc.question.ImageUseAspectRatio);
+                        if (imgUploaded != imgPhoto && imgUploaded != tn) imgUploaded.Dispose();
 
                         // Save the image(s)
                         if (qc.question.ConvertToJPEG || WasJPEG)
@@ -554,6 +556,8 @@ namespace belmerix.Data.Form
                             imgPhoto.Save(saveFilename);
                             if (tn != null) tn.Save(saveThumbnailFilename);
                         }
+                        if (tn != null) tn.Dispose();
+                        if (imgPhoto != null) imgPhoto.Dispose();
                         /**/
                         imgBr2.Visible = true;
                         aImgExisting.Visible = true;
@@ -675,8 +679,8 @@ namespace belmerix.Data.Form
 
             System.Drawing.Image imgOut = new Bitmap(NewWidth, NewHeight);
 
-            Graphics g = System.Drawing.Graphics.FromImage(imgOut);
-            g.DrawImage(imgSrc, 0, 0, NewWidth, NewHeight);
+            using (Graphics g = System.Drawing.Graphics.FromImage(imgOut))
+                g.DrawImage(imgSrc, 0, 0, NewWidth, NewHeight);
 
             foreach (PropertyItem propertyItem in imgSrc.PropertyItems)
             {
@@ -715,10 +719,12 @@ namespace belmerix.Data.Form
 
     public class Question_Captcha : QuestionType
     {
-        private const string CaptchaJSbase = "<script type='text/javascript'> var date = new Date(); var cfm = 1000+(date.getTime() % 9000); document.write(\"<INPUT NAME='{0}' value='\"+cfm+\"' TYPE='hidden'>\"); var lbl = document.getElementById('{1}'); if( lbl) lbl.innerHTML = '\\\"'+cfm+'\\\"'; </script>\r\n";
+        private const string CaptchaJSbase = "<script type='text/javascript'> var cfm = {2}; document.write(\"<INPUT NAME='{0}' value='\"+cfm+\"' TYPE='hidden'>\"); var lbl = document.getElementById('{1}'); if( lbl) lbl.innerHTML = '\\\"'+cfm+'\\\"'; </script>\r\n";
         /**/
 
         string jsCaptcha_ID;
+        // The challenge shown by the page before, kept in the session.
+        string Challenge;
 
         TextBox txtCaptcha = new TextBox();
         Label lblCaptcha = new Label();
@@ -752,7 +758,11 @@ namespace belmerix.Data.Form
 
             qc.addQuestionControl(lblCaptcha);
 
-            string JS = string.Format(CaptchaJSbase, jsCaptcha_ID, lblCaptcha.ClientID);
+            // A new challenge is made for each showing of the page and kept in the session, so that
+            // the answer is checked against a number the browser did not send.
+            Challenge = qc.Page.Session[jsCaptcha_ID] as string;
+            qc.Page.Session[jsCaptcha_ID] = new Random().Next(1000, 10000).ToString();
+            string JS = string.Format(CaptchaJSbase, jsCaptcha_ID, lblCaptcha.ClientID, qc.Page.Session[jsCaptcha_ID]);
             qc.addQuestionControl(new LiteralControl(JS));
 
             /**/
@@ -826,7 +836,7 @@ namespace belmerix.Data.Form
 
             if (DoingSubmitValidate && !this.qc.form.moduleControl.Request.IsAuthenticated)
             {
-                string fv = this.qc.Page.Request.Form[jsCaptcha_ID];
+                string fv = Challenge;
 
                 if (string.IsNullOrEmpty(fv) 
                 || (fv != this.txtCaptcha.Text))

@@ -45,8 +45,8 @@ namespace belmerix.Data.Form
                     string lastValue = qc.form.GetLastResult(qc.question, qo.QuestionOptionIdName, out bool gotIt);
                     // A stored result overrides the default, and matches only when it equals the
                     // displayed option text, so renaming the option's string stops earlier answers
-                    // from restoring.
-                    if (gotIt) { rb.Checked = lastValue == rb.Text;  }
+                    // from restoring; a specify option stored its typed text, so any value checks it.
+                    if (gotIt) { rb.Checked = qo.Specify ? lastValue != null : lastValue == rb.Text;  }
                     if (qc.question.CssClass != null) { rb.CssClass = qc.question.CssClass; } else { rb.CssClass = "belmerix_Form_Question_Selector"; }
                     qc.addQuestionControl(rb);
                     if (rb.Checked) {
@@ -98,10 +98,10 @@ namespace belmerix.Data.Form
                     if (gotIt && lastValue != null) {
                         // Stored tick-box answers are comma separated; each part is trimmed and
                         // compared with the option text, so an option text containing a comma can
-                        // never match.
+                        // never match. A specify option stored its typed text, so any value ticks it.
                         string[] vals = lastValue.Split(CommaSeparators);
                         foreach (string s in vals) {
-                            if (s.Trim() == rb.Text) { rb.Checked = true; }
+                            if (qo.Specify || s.Trim() == rb.Text) { rb.Checked = true; }
                         }
                     }
                     if (rb.Checked) {
@@ -223,10 +223,9 @@ namespace belmerix.Data.Form
                                     }
                                 }
                                 maxLength = Math.Max(maxLength, tb.Text.Length);
-                                // Assigned rather than or-ed, so with several ticked boxes the
-                                // last checked one decides; an empty specify box after a filled
-                                // one counts as no answer.
-                                hasItem = tb.Text.Length > 0;
+                                // An empty specify box is no answer, but takes nothing from
+                                // another ticked option.
+                                hasItem = hasItem || tb.Text.Length > 0;
                             }
                         } else {
                             maxLength = Math.Max(maxLength, rb.Text.Length);
@@ -252,7 +251,7 @@ namespace belmerix.Data.Form
                                     }
                                 }
                                 maxLength = Math.Max(maxLength, tb.Text.Length);
-                                hasItem = tb.Text.Length > 0;
+                                hasItem = hasItem || tb.Text.Length > 0;
                             }
                         } else {
                             maxLength = Math.Max(maxLength, rb.Text.Length);

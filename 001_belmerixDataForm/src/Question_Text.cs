@@ -98,9 +98,9 @@ namespace belmerix.Data.Form
                 txtText.MaxLength = qc.question.RangeMax;
             }
 
-            // last authorised value
+            // last authorised value, never shown for a password
             string LastAuthorisedValue = qc.form.GetLastResultAuthorised(qc.question, null);
-            if (LastAuthorisedValue != null)
+            if (LastAuthorisedValue != null && !isPassword)
             {
                 qc.addQuestionControl(new LiteralControl("<br />Previously: "));
                 Label lblLastAuthorised = new Label();
@@ -198,7 +198,7 @@ namespace belmerix.Data.Form
                 {
                     // Regular expression from http://regexlib.com/REDetails.aspx?regexp_id=41
                     // our new RE includes ' and + characters for valid email addresses
-                    Regex r = new Regex(@"\b[a-zA-Z0-9._%-+']+@[a-zA-Z0-9.-]+\.[a-zA-Z]{2,4}\b");
+                    Regex r = new Regex(@"^[a-zA-Z0-9._%-+']+@[a-zA-Z0-9.-]+\.[a-zA-Z]{2,4}$");
                     if (!r.IsMatch(answer))
                     {
                         StringInfo si = qc.form.GetStringInfo("idAnswerBadEmail", "Answer is not an email", null);

@@ -12,8 +12,9 @@ using belmerix.Data.Form;
 namespace belmerix.Data.Form
 {
     /// <summary>
-    /// Hosts a user control named by the ControlFilename option. Every call is wrapped so that a
-    /// failure is shown on the page as text, not thrown.
+    /// Hosts a user control named by the ControlFilename option. Every call but Store is wrapped so
+    /// that a failure is shown on the page as text, not thrown; a failing Store is thrown on, so that
+    /// the answers are not taken as stored.
     /// </summary>
     public class Question_UserControl : QuestionType
     {
@@ -195,13 +196,15 @@ namespace belmerix.Data.Form
             catch (Exception e)
             {
                 litErrorMessage.Text += FormatException("Store", e);
+                throw;
             }
         }
 
         private string FormatException(string MethodName, Exception e)
         {
-            // Message and stack trace go into the HTML as they are, without encoding.
-            return "<span style='color:red;'>Control.<b>" + MethodName + ":</b> " + e.Message + "</span><pre>" + e.StackTrace + "</pre><br />";
+            // The message goes into the HTML encoded; the stack trace goes to the exception log.
+            DotNetNuke.Services.Exceptions.Exceptions.LogException(e);
+            return "<span style='color:red;'>Control.<b>" + MethodName + ":</b> " + HttpUtility.HtmlEncode(e.Message) + "</span><br />";
         }
 
     }

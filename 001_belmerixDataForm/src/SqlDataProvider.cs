@@ -48,7 +48,7 @@ namespace belmerix.Data.Form
                 _connectionString = connectionStringSetting.ConnectionString;
             }
             //could have been supplied with an appSettings style connectionStringName reference
-            else if (objProvider.Attributes["connectionStringName"] != "" && System.Configuration.ConfigurationManager.AppSettings[objProvider.Attributes["connectionStringName"]] != "")
+            else if (objProvider.Attributes["connectionStringName"] != "" && !String.IsNullOrEmpty(System.Configuration.ConfigurationManager.AppSettings[objProvider.Attributes["connectionStringName"]]))
             {
                 _connectionString = System.Configuration.ConfigurationManager.AppSettings[objProvider.Attributes["connectionStringName"]];
             }

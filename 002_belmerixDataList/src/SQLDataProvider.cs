@@ -38,7 +38,7 @@ namespace belmerix.Data.List
                 ConnectionStringSettings connectionStringSettings = ConfigurationManager.ConnectionStrings[objProvider.Attributes["connectionStringName"]];
                 _connectionString = connectionStringSettings.ConnectionString;
             }
-            else if (objProvider.Attributes["connectionStringName"] != "" && ConfigurationManager.AppSettings[objProvider.Attributes["connectionStringName"]] != "")
+            else if (objProvider.Attributes["connectionStringName"] != "" && !String.IsNullOrEmpty(ConfigurationManager.AppSettings[objProvider.Attributes["connectionStringName"]]))
             {
                 // get from appSettings
                 _connectionString = ConfigurationManager.AppSettings[objProvider.Attributes["connectionStringName"]];

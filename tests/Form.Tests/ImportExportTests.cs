@@ -27,12 +27,17 @@ public class ImportExportTests
 	}
 
 	[Fact]
-	public void RefusesXmlWithoutAFormOrWithABadIdName()
+	public void RefusesXmlWithoutAFormOrWithABadIdNameAndKeepsTheFormItHad()
 	{
 		FormController fc = new FormController();
+		fc.ImportModule(9103, Example, "1.0", 1);
 		Assert.ThrowsAny<Exception>(() => fc.ImportModule(9103, "<Other_Form><FormType>2</FormType></Other_Form>", "1.0", 1));
 		Exception e = Assert.ThrowsAny<Exception>(() => fc.ImportModule(9103, Example.Replace("<FormIdName>contact</FormIdName>", "<FormIdName>contact form</FormIdName>"), "1.0", 1));
 		Assert.Contains("verify fail", e.Message);
-		Assert.Null(fc.GetForm(9103));
+		Assert.ThrowsAny<FormatException>(() => fc.ImportModule(9103, Example.Replace("<Required>False</Required>", "<Required>No</Required>"), "1.0", 1));
+		FormInfo form = fc.GetForm(9103);
+		Assert.Equal("contact", form.FormIdName);
+		Assert.Equal(3, fc.GetGroups(form.FormId).Count);
+		Assert.Equal(5, fc.GetQuestions(fc.GetGroups(form.FormId)[0].GroupId).Count);
 	}
 }

@@ -27,11 +27,14 @@ public class ViewFormTests
 		Import(1, "example-form.xml");
 	}
 
-	void Import(int moduleId, string file, string formType = null)
+	/// <summary>Imports an example form, with another form type and with changes: pairs of a pattern and its replacement.</summary>
+	void Import(int moduleId, string file, string formType = null, params string[] changes)
 	{
 		string content = File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, file));
 		if (formType != null)
 			content = Regex.Replace(content, "<FormType>\\d+</FormType>", "<FormType>" + formType + "</FormType>");
+		for (int i = 0; i < changes.Length; i += 2)
+			content = Regex.Replace(content, changes[i], changes[i + 1], RegexOptions.Singleline);
 		fc.ImportModule(moduleId, content, "1.0", 1);
 		foreach (GroupInfo group in fc.GetGroups(fc.GetForm(moduleId).FormId))
 			foreach (QuestionInfo question in fc.GetQuestions(group.GroupId))
@@ -77,13 +80,12 @@ public class ViewFormTests
 	{
 		Open();
 		Assert.DoesNotContain("=UserInfo.DisplayName", page);
-		string captcha = Regex.Match(page, "NAME='(form_\\d+_captcha_\\d+_js)'").Groups[1].Value;
 		HttpResponseMessage response = Submit(new Dictionary<string, string> {
 			{ Field("name"), "Carl Visitor" }, { Field("email"), "carl@example.org" }, { Field("notes"), "Otters & herons" },
 			{ Field("age"), "42" }, { Field("country"), "France" }, { Field("newsletter", "_yes"), "on" },
 			{ Field("interests", "_birds"), "on" }, { Field("interests", "_other"), "on" }, { Field("interests", "_specify_other"), "badgers" },
 			{ Field("visits"), Regex.Match(page, "value=\"(form_\\d+_sel_\\d+_some)\"").Groups[1].Value }, { Field("donation"), "5.50" },
-			{ Field("check"), "1234" }, { captcha, "1234" }, { Field("extra", "txtExtra"), "by the mill" } },
+			{ Field("check"), Challenge() }, { Field("extra", "txtExtra"), "by the mill" } },
 			new ByteArrayContent(Convert.FromBase64String(Png)));
 		Assert.Equal(HttpStatusCode.Found, response.StatusCode);
 		Assert.Equal("/thanks.html?form=contact&sent=1", response.Headers.Location.OriginalString);
@@ -187,7 +189,81 @@ public class ViewFormTests
 		client.SignIn(-1);
 		Open();
 		Assert.Contains("Answer did not match the challenge value", Submit(new Dictionary<string, string> { { Field("check"), "1" } }).Content.ReadAsStringAsync().Result);
+		// The challenge is the one the page showed, not a number the browser sends with the answer.
+		Open();
+		string hidden = Regex.Match(page, "NAME='(form_\\d+_captcha_\\d+_js)'").Groups[1].Value;
+		Assert.Contains("Answer did not match the challenge value", SubmitText(new Dictionary<string, string> { { Field("check"), "123" }, { hidden, "123" } }));
 		Assert.Equal(set.ResultsetId, Newest(out answers).ResultsetId);
+	}
+
+	/// <summary>The number that the page's captcha asks for.</summary>
+	string Challenge()
+	{
+		return Regex.Match(page, "var cfm = (\\d+);").Groups[1].Value;
+	}
+
+	[Fact]
+	public void ASignedInUserSeesTheirChoicesAgainAndEachQuestionsOptionsHold()
+	{
+		// Visits (its last option with typed text) is required when the age is 2; several countries may
+		// be chosen, France at first, and one must be; the photo gets no thumbnail; the extra control is
+		// missing.
+		Import(1, "example-form.xml", null,
+			"<DependsOnQuestionIdName>member<", "<DependsOnQuestionIdName>age<", "<ComparisonValue>member<", "<ComparisonValue>2<",
+			"(many</QuestionOptionIdName>\\s*<QuestionOption>3</QuestionOption>\\s*<Specify>)False", "${1}True",
+			"(country</QuestionIdName>\\s*<DisplayStyle>vert</DisplayStyle>\\s*<Required>)False(.*?<DefaultValue>)(</DefaultValue>.*?)(</question>)",
+			"${1}True${2}France${3}" + Option("SelectionMode", "multiple") + "${4}",
+			"(<QuestionIdName>photo</QuestionIdName>.*?)(<questionoption>)", "${1}" + Option("ImageGenerateThumbnail", "false") + "${2}",
+			"ExtraQuestion.ascx", "Missing.ascx");
+		client.SignIn(4);
+		Open();
+		Assert.Contains("Control.<b>Page_Load:</b>", page);
+		Assert.DoesNotContain("<pre>", page);
+		HttpResponseMessage response = Submit(new Dictionary<string, string> {
+			{ Field("name"), "Bob Jones" }, { Field("age"), "12" }, { Field("country"), "France" },
+			{ Field("interests", "_other"), "on" }, { Field("interests", "_specify_other"), "badgers" } },
+			new ByteArrayContent(Convert.FromBase64String(Png)));
+		Assert.Equal(HttpStatusCode.Found, response.StatusCode);
+		Dictionary<string, string> answers;
+		Newest(out answers);
+		Assert.Equal("France", answers["country/"]);
+		Assert.Equal(HttpStatusCode.OK, client.Response(answers["photo/"]).StatusCode);
+		Assert.Equal(HttpStatusCode.NotFound, client.Response(answers["photo/"].Replace(".jpg", "_Thumbnail.jpg")).StatusCode);
+
+		Open();
+		Assert.Matches("type=\"checkbox\" [^>]*_other\"[^>]* checked=\"checked\"", page);
+		Submit(new Dictionary<string, string> { { Field("name"), "Bob Jones" }, { Field("age"), "2" }, { Field("visits"), Regex.Match(page, "value=\"(form_\\d+_sel_\\d+_many)\"").Groups[1].Value }, { Field("visits", "_specify_many"), "weekly" } });
+		Newest(out answers);
+		Assert.Equal("weekly", answers["visits/many"]);
+		Open();
+		Assert.Matches("_many\"[^>]* checked=\"checked\"", page);
+	}
+
+	static string Option(string name, string value)
+	{
+		return "<questionoption><QuestionOptionIdName>" + name + "</QuestionOptionIdName><QuestionOption>" + value + "</QuestionOption><Specify>False</Specify><Checked>False</Checked><Javascript></Javascript></questionoption>";
+	}
+
+	[Fact]
+	public void APasswordIsNeverShown()
+	{
+		Import(4, "example-profile.xml", "33", "Profile.LastName", "Password");
+		string secret = "Secret" + Guid.NewGuid().ToString("N").Substring(0, 6);
+		client.SignIn(2);
+		Open(4, "?add=3");
+		SubmitText(new Dictionary<string, string> { { Field("town"), "Weirton" }, { Field("lastname"), secret } });
+		Dictionary<string, string> answers;
+		Assert.True(Newest(out answers, "profile").Authorised);
+		Assert.Equal(secret, answers["lastname/"]);
+
+		// Ann's next answers wait for moderation; the authorised ones are shown before them.
+		client.SignIn(3);
+		Open(4);
+		SubmitText(new Dictionary<string, string> { { Field("town"), "Weirton" } });
+		Open(4);
+		Assert.Contains("type=\"password\"", page);
+		Assert.Contains("Previously:", page);
+		Assert.DoesNotContain(secret, page);
 	}
 
 	/// <summary>Posts the page back as a click on the administrator's link for a set.</summary>
