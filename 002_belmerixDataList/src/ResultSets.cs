@@ -186,47 +186,57 @@ namespace belmerix.Data.List
         /// </summary>
         public static ResultSetInfo GetLoadedRSI(int ResultSetId, object Caller)
         {
-            if (LoadedResultSets.ContainsKey(ResultSetId))
+            // The cache is static and shared between requests, so access is locked.
+            lock (LoadedResultSets)
             {
-                ResultSetInfo tmpRSI = LoadedResultSets[ResultSetId];
-                tmpRSI.Caller = Caller;
-                return tmpRSI;
+                if (LoadedResultSets.ContainsKey(ResultSetId))
+                {
+                    ResultSetInfo tmpRSI = LoadedResultSets[ResultSetId];
+                    tmpRSI.Caller = Caller;
+                    return tmpRSI;
+                }
             }
             return null;
         }
 
         private static ResultSetInfo LoadOrGetRSI(int rsid, int PortalId)
         {
-            if (LoadedResultSets.ContainsKey(rsid))
+            lock (LoadedResultSets)
             {
-                return LoadedResultSets[rsid];
-            }
-            else
-            {
-                // Loads the set together with its answers; a null result is not cached, so it is
-                // fetched again next time.
-                ResultSetInfo tmpRSI = ListController.GetResultSetAndResults(rsid, PortalId);
-                if (tmpRSI != null)
+                if (LoadedResultSets.ContainsKey(rsid))
                 {
-                    LoadedResultSets.Add(tmpRSI.ResultSetId, tmpRSI);
+                    return LoadedResultSets[rsid];
                 }
-                return tmpRSI;
+                else
+                {
+                    // Loads the set together with its answers; a null result is not cached, so it is
+                    // fetched again next time.
+                    ResultSetInfo tmpRSI = ListController.GetResultSetAndResults(rsid, PortalId);
+                    if (tmpRSI != null)
+                    {
+                        LoadedResultSets.Add(tmpRSI.ResultSetId, tmpRSI);
+                    }
+                    return tmpRSI;
+                }
             }
         }
 
         private static ResultSetInfo LoadOrGetRSI(ResultSetInfo FoundRSI, int PortalId)
         {
-            if (LoadedResultSets.ContainsKey(FoundRSI.ResultSetId))
+            lock (LoadedResultSets)
             {
-                return LoadedResultSets[FoundRSI.ResultSetId];
-            }
-            else
-            {
-                // The set came from the list query without answers, so its answers are loaded
-                // before it is cached.
-                FoundRSI.Results = ListController.GetResultsForResultSetId(FoundRSI.ResultSetId);
-                LoadedResultSets.Add(FoundRSI.ResultSetId, FoundRSI);
-                return FoundRSI;
+                if (LoadedResultSets.ContainsKey(FoundRSI.ResultSetId))
+                {
+                    return LoadedResultSets[FoundRSI.ResultSetId];
+                }
+                else
+                {
+                    // The set came from the list query without answers, so its answers are loaded
+                    // before it is cached.
+                    FoundRSI.Results = ListController.GetResultsForResultSetId(FoundRSI.ResultSetId);
+                    LoadedResultSets.Add(FoundRSI.ResultSetId, FoundRSI);
+                    return FoundRSI;
+                }
             }
         }
 
@@ -239,35 +249,40 @@ namespace belmerix.Data.List
         {
             if (PortalId < 0 || UserId <= 0 || string.IsNullOrEmpty(FormIdName))
                 return null;
-            int LoadedResultSetId = -1;
-            foreach (ResultSetInfo rsi in LoadedResultSets.Values)
+            lock (LoadedResultSets)
             {
-                if (rsi.PortalId == PortalId && rsi.UserId == UserId && rsi.FormIdName == FormIdName)
+                // Every cached set of the user and form is dropped, so the reloaded set is not
+                // still cached.
+                List<int> LoadedResultSetIds = new List<int>();
+                foreach (ResultSetInfo rsi in LoadedResultSets.Values)
                 {
-                    // Reference comparison; a null caller never matches, so callers passing null
-                    // always reload.
-                    if (rsi.Caller != null && rsi.Caller == Caller){
-                        return rsi;
-                    }
-                    else
+                    if (rsi.PortalId == PortalId && rsi.UserId == UserId && rsi.FormIdName == FormIdName)
                     {
-                        LoadedResultSetId = rsi.ResultSetId;
+                        // Reference comparison; a null caller never matches, so callers passing null
+                        // always reload.
+                        if (rsi.Caller != null && rsi.Caller == Caller){
+                            return rsi;
+                        }
+                        else
+                        {
+                            LoadedResultSetIds.Add(rsi.ResultSetId);
+                        }
                     }
                 }
-            }
-            if (LoadedResultSetId != -1)
-            {
-                LoadedResultSets.Remove(LoadedResultSetId);
-            }
-            ResultSetInfo tmpRSI = ListController.GetLastAuthorisedProfileResultSet(PortalId, FormIdName, UserId);
+                foreach (int LoadedResultSetId in LoadedResultSetIds)
+                {
+                    LoadedResultSets.Remove(LoadedResultSetId);
+                }
+                ResultSetInfo tmpRSI = ListController.GetLastAuthorisedProfileResultSet(PortalId, FormIdName, UserId);
 
-            if (tmpRSI != null)
-            {
-                tmpRSI.Caller = Caller;
-                LoadedResultSets.Add(tmpRSI.ResultSetId, tmpRSI);
-            }
+                if (tmpRSI != null)
+                {
+                    tmpRSI.Caller = Caller;
+                    LoadedResultSets.Add(tmpRSI.ResultSetId, tmpRSI);
+                }
 
-            return tmpRSI;
+                return tmpRSI;
+            }
         }
 
     }

@@ -62,11 +62,20 @@ public class ListViewTests
 		client.Import(5, ListSettings("profile").Replace("ExampleItemTemplate.ascx", "DefaultItemTemplate.ascx"));
 		int bob = Store("profile", 4, "bob", true, "town", "Oldbridge");
 		int ann = Store("profile", 3, "ann", true, "town", "Millbrook");
+		Assert.Contains("ResultSetId=" + ann + "&", client.Get("/tabid/5/Default.aspx"));
 		int ann2 = Store("profile", 3, "ann", true, "town", "Newmill");
 		string page = client.Get("/tabid/5/Default.aspx");
 		Assert.Contains("ResultSetId=" + ann2 + "&", page);
 		Assert.Contains("ResultSetId=" + bob + "&", page);
 		Assert.DoesNotContain("ResultSetId=" + ann + "&", page);
+
+		// Both of ann's sets have been listed; with the newer one deleted, a list of another form shows
+		// her home town from the one before it.
+		fc.SetResultSetDeletedFlag(ann2, true);
+		string form = "list" + Guid.NewGuid().ToString("N").Substring(0, 8);
+		client.Import(2, ListSettings(form));
+		Store(form, 3, "ann", true, "name", "Ann");
+		Assert.Contains("home town: Millbrook)", client.Get("/tabid/2/Default.aspx"));
 	}
 
 	[Fact]
