@@ -305,6 +305,7 @@ namespace com.belmerix.find {
 					bool terminate = false;
 					while(terminate == false) {
 						if(ip == NUM_PRIORITIES) {
+							db.PriorityList.stopUsing();
 							return false;
 						}
 						db.PriorityList.moveTo(inpos);
@@ -355,6 +356,7 @@ namespace com.belmerix.find {
 			}
 		}
 		catch(Exception exc) {
+			db.PriorityList.stopUsing();
 			caller.ReportException(exc);
 			return false;
 		}
@@ -427,6 +429,7 @@ namespace com.belmerix.find {
 			db.PageList.stopUsing();
 		}
 		catch(Exception ioe) {
+			db.PageList.stopUsing();
 			caller.ReportException(ioe);
 			return false;
 		}
@@ -821,8 +824,9 @@ namespace com.belmerix.find {
 						//
 						// Read the positions
 						//
+						// A page entry without a positions list can hold no phrase.
 						int[] positionsj = ReadPositions(pplj);
-						int[] newPositions = LookforContiguity(ThisPositions, positionsj, WordDifference);
+						int[] newPositions = positionsj == null ? null : LookforContiguity(ThisPositions, positionsj, WordDifference);
 						if(newPositions != null) {
 							proximalPositions.Add(newPositions);
 							if(pplj.anchorno < OldAnchor) {
@@ -846,7 +850,7 @@ namespace com.belmerix.find {
 		// have been set elsewhere
 		//
 		ppl.wordcount = ThisPositions.Length;
-		if(OldAnchor != 32 && OldAnchor > ppl.anchorno) {
+		if(OldAnchor != 32 && OldAnchor < ppl.anchorno) {
 			ppl.anchorno = OldAnchor;
 		}
 		return true;

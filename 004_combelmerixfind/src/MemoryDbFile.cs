@@ -39,8 +39,9 @@ namespace com.belmerix.find {
 
 	public virtual bool Load(Uri url)
 	{
+		Stream strm = null;
 		try {
-			Stream strm = WebRequest.Create(url).GetResponse().GetResponseStream();
+			strm = WebRequest.Create(url).GetResponse().GetResponseStream();
 			// The buffer grows from 10000 bytes by a factor of four each time it fills, so 10000,
 			// 40000, 160000.
 			int size = 10000;
@@ -107,6 +108,9 @@ namespace com.belmerix.find {
 			// off.
 			if(reportLoadError && caller != null) caller.ReportException(ex);
 			return false;
+		}
+		finally {
+			if(strm != null) strm.Close();
 		}
 		return true;
 	}

@@ -127,23 +127,27 @@ namespace com.belmerix.find {
 						vdb = new VirtualDbFile(new DiskDbFile(), db.PageTextURL);
 					}
 					vdb.startUsing();
-					// The offset is cast to int, so texts stored beyond 2 GB would be read from
-					// the wrong place.
-					vdb.moveTo((int)PageTextOffset);
-					int comp = vdb.ReadByte();
-					//
-					// Only compression type 0 is supported
-					//
-					if(comp == 0) {
-						rv = vdb.ReadString();
+					try {
+						// The offset is cast to int, so texts stored beyond 2 GB would be read from
+						// the wrong place.
+						vdb.moveTo((int)PageTextOffset);
+						int comp = vdb.ReadByte();
+						//
+						// Only compression type 0 is supported
+						//
+						if(comp == 0) {
+							rv = vdb.ReadString();
+						}
 					}
-					vdb.stopUsing();
+					finally {
+						vdb.stopUsing();
+					}
 				}
 				if(!isHTTP && rv != null) {
 					try {
 						// Each text cached gets a new id, so an old entry for this page stays in
 						// the cache until evicted.
-						PageTextCacheId = NextFreeCacheId++;
+						PageTextCacheId = System.Threading.Interlocked.Increment(ref NextFreeCacheId) - 1;
 						cache.Insert(PageTextCacheId.ToString(),
 							rv,
 							null,

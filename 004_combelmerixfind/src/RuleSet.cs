@@ -98,6 +98,11 @@ public class RuleSet
             loaderror = ""+ex;
             return false;
         }
+        finally
+        {
+            // closing the response stream also releases a web response
+            if (rfis != null) rfis.Close();
+        }
 
         return true;
     }

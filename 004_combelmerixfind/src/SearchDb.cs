@@ -769,8 +769,7 @@ AnchorName_Renamed_Field	    = new VirtualDbFile(caller.MakeDbFile(),AnchorNameU
 
     /// <summary>
     /// Returns null on any failure, including an out-of-range anchor number. startUsing and
-    /// stopUsing bracket the seek and read on the shared file; stopUsing is skipped when the read
-    /// throws.
+    /// stopUsing bracket the seek and read on the shared file, also when the read throws.
     /// </summary>
     public String AnchorName(int AnchorNo)
     {
@@ -797,6 +796,7 @@ AnchorName_Renamed_Field	    = new VirtualDbFile(caller.MakeDbFile(),AnchorNameU
         }
         catch (Exception)
         {
+            AnchorName_Renamed_Field.stopUsing();
             return null;
         }
     }

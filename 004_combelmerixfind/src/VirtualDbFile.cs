@@ -214,7 +214,8 @@ namespace com.belmerix.find
 						msk >>= 1;
 					}
 				}
-				sb.Append((char) c);
+				// A code point beyond 16 bits takes two chars.
+				if (c > 0xFFFF && c <= 0x10FFFF) sb.Append(char.ConvertFromUtf32(c)); else sb.Append((char) c);
 			}
 			return sb.ToString();
 		}
@@ -289,7 +290,7 @@ namespace com.belmerix.find
                         msk >>= 1;
                     }
                 }
-                sb.Append((char)c);
+                if (c > 0xFFFF && c <= 0x10FFFF) sb.Append(char.ConvertFromUtf32(c)); else sb.Append((char)c);
             }
             return sb.ToString();
         }

@@ -130,6 +130,18 @@ public class IndexSearchTests
 	}
 
 	[Fact]
+	public void APhraseSkipsAPageWhereAWordHasNoPositions()
+	{
+		// "big" stands between stop words and lone words keep no position, so that page has none for it.
+		string pages = Path.Combine(Path.GetTempPath(), "pages-" + Guid.NewGuid().ToString("N"));
+		Directory.CreateDirectory(pages);
+		File.WriteAllText(Path.Combine(pages, "lone.txt"), "the big the dog runs");
+		File.WriteAllText(Path.Combine(pages, "pair.txt"), "a big dog runs");
+		string his = IndexSite("<SaveAsPathname>HIS</SaveAsPathname><ScanType>dir</ScanType><ScanDirectory>" + pages + "/</ScanDirectory><ParseTXT>true</ParseTXT><StoreLoneWords>false</StoreLoneWords><StoreStopWords>false</StoreStopWords><StopWordFile>DIR/stop.txt</StopWordFile>", "the\na\n");
+		Assert.Equal("pair.txt", Pages(Search(his, "\"big dog\"")));
+	}
+
+	[Fact]
 	public void ReadsAnIndexWithoutPositions()
 	{
 		string his = IndexSite(Folder + "<StorePositions>false</StorePositions>");

@@ -338,15 +338,15 @@ namespace com.belmerix.lang
 			}
 			// Fallback chain: plural from L_FOUND, zero-found from plural, zero pages from
 			// L_PAGES.
-			if (LanguageStrings[(int) L_FOUND_PLURAL].Length == 0)
+			if (String.IsNullOrEmpty(LanguageStrings[(int) L_FOUND_PLURAL]))
 			{
 				LanguageStrings[(int) L_FOUND_PLURAL] = LanguageStrings[(int) L_FOUND];
 			}
-			if (LanguageStrings[(int) L_FOUND_ZERO].Length == 0)
+			if (String.IsNullOrEmpty(LanguageStrings[(int) L_FOUND_ZERO]))
 			{
 				LanguageStrings[(int) L_FOUND_ZERO] = LanguageStrings[(int) L_FOUND_PLURAL];
 			}
-			if (LanguageStrings[(int) L_PAGES_ZERO].Length == 0)
+			if (String.IsNullOrEmpty(LanguageStrings[(int) L_PAGES_ZERO]))
 			{
 				LanguageStrings[(int) L_PAGES_ZERO] = LanguageStrings[(int) L_PAGES];
 			}
