@@ -890,6 +890,10 @@ namespace com.belmerix.findex {
 							m_BaseURLsubdir = m_BaseURLsubdir.Substring(0, (SlashPosn + 1) - (0));
 						}
 					}
+					else {
+						// the base is the site's root
+						m_BaseURLhost = m_BaseURL;
+					}
 				}
 			}
 			else if (m_FileBaseURL != null) {
@@ -2057,6 +2061,9 @@ namespace com.belmerix.findex {
 			try {
 				if (ii.ScanType == fisScanType.url) {
 					m_InputFile = null;
+					// Redirects are followed ten times at most, so a page that sends the scanner
+					// back to itself can't hold it.
+					int redirects = 0;
 					for (; ; ) {
 						System.Net.WebRequest req = HttpWebRequest.Create(uInput);
 						if (req is HttpWebRequest) {
@@ -2074,6 +2081,11 @@ namespace com.belmerix.findex {
 							if (code == HttpStatusCode.Redirect ||
 								code == HttpStatusCode.Moved ||
 								code == HttpStatusCode.Found) {
+								if (++redirects > 10) {
+									response.Close();
+									this.ReportError(uInput + ": Server redirected too many times.");
+									return;
+								}
 								System.String location = response.Headers.Get("Location");
 								if (location == null) {
 									this.ReportError(uInput + ": Server reported URL moved, but no new URL given.");
@@ -3921,7 +3933,8 @@ namespace com.belmerix.findex {
 					cmpResult = !ToComponent.ToUpper().Equals(FromComponent.ToUpper());
 				}
 				
-				if (cmpResult) {
+				// the from component must end there too: "site/" is no part of "site2/"
+				if (cmpResult || FromPathname[ToSlashPosn] != '/') {
 					break;
 				}
 				ToPathname = ToPathname.Substring(ToSlashPosn + 1);

@@ -195,9 +195,10 @@ namespace com.belmerix.findex
 		public virtual int ReadIndexingInstructionsFromExistingDb(System.String Pathname, int QuietMode, System.IO.TextWriter ErrStream)
 		{
 			SaveAsPath = Pathname;
+			FileStream is_Renamed = null;
 			try
 			{
-				FileStream is_Renamed = new FileStream(Pathname, FileMode.Open, FileAccess.Read);
+				is_Renamed = new FileStream(Pathname, FileMode.Open, FileAccess.Read);
 				
 				// The first byte is the format: 0 means two-byte counters, 1 means four-byte
 				// counters, and anything above 1 is rejected.
@@ -400,6 +401,11 @@ namespace com.belmerix.findex
 				if (QuietMode < 2)
 					SupportClass.WriteStackTrace(e, ErrStream);
 				return FileNamesAndData.FNDStrings.INSTR_FILE_TOO_NEW;
+			}
+			finally
+			{
+				if (is_Renamed != null)
+					is_Renamed.Close();
 			}
 			
 			return FileNamesAndData.FNDStrings.OK;

@@ -30,7 +30,7 @@ namespace com.belmerix.findex
 
         /// <summary>
         /// Once an HTTP-supplied charset has been applied, this stops SetCharset and the meta-tag
-        /// scan from overriding it. Nothing shown clears it again.
+        /// scan from overriding it. doparse clears it for each document.
         /// </summary>
         private bool charsetFixed = false;
 
@@ -93,6 +93,7 @@ namespace com.belmerix.findex
             ReadFirstChunk = false;
 
             CharSet = 0;
+            charsetFixed = false;
             m_InGB = false; // Chinese HZ GB2312 extension used?
             m_JISmode = JIS_ASCII; // JIS mode - ASCII or DOUBLE byte?
 
@@ -175,7 +176,7 @@ namespace com.belmerix.findex
                                 // Drop the closing "-->" from the buffer. For "<!-- hi -->" the
                                 // buffer holds " hi -->" and becomes " hi ". The length check
                                 // keeps an empty comment from going negative.
-                                if (bufComment.Length > 3)
+                                if (bufComment.Length >= 3)
                                     bufComment.Length -= 3;
 
                                 // Any pending plain text is flushed first, so the callback sees
@@ -245,8 +246,12 @@ namespace com.belmerix.findex
                     }
                     else switch (state) {
                         case STATE_TAG_START:
-                            if (thisch == ' ') // Found tag start followed by space, so just treat as normal text
+                            if (thisch == ' ') { // Found tag start followed by space, so just treat as normal text
+                                bufPlainText.Append('<');
+                                bufPlainText.Append(thisch);
+                                state = STATE_PLAIN_TEXT;
                                 continue;
+                            }
                             // Only '/', '!', '?' or an ASCII letter can start a tag. Anything
                             // else, for example "< 3" or "<5", is treated as text.
                             bool b = (thisch == '/' || thisch == '!' ||
@@ -983,7 +988,7 @@ namespace com.belmerix.findex
             }
             byte lf0 = lfmc[0];
 
-            for (i = 0; i < balen - lflen; i++)
+            for (i = 0; i <= balen - lflen; i++)
             {
                 b = ASCIILowerCase(ba[i]);
                 if (b == lf0)

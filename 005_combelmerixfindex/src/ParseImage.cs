@@ -111,6 +111,7 @@ namespace com.belmerix.findex
 						DecodeXMPData(item.Value);
 					}
 				}
+				image.Dispose();
 
 				if (filename != null)
 				{
@@ -341,7 +342,7 @@ namespace com.belmerix.findex
 						{
 							ReportLiElements(nChild.Name, nChild, nsmgrRDF);
 						}
-						else if (nChild.Name == "xmp:Rating" || nChild.Name == "tiff:artist")
+						else if (nChild.Name == "xmp:Rating" || nChild.Name == "tiff:Artist")
 						{
 							// simple
 							UserCallback.Tag("meta");

@@ -30,8 +30,8 @@ namespace com.belmerix.findex {
 
 			int FileSpecsCount = FileSpecs.Count;
 			for (int i = 0; i < FileSpecsCount; i++) {
-				// Each spec scans the whole directory again, so a file matching two specs is added
-				// twice.
+				// Each spec scans the whole directory again; a file that an earlier spec took is
+				// left out.
 				Found += FindDirScanFiles(FullDir, RelDir, (string)FileSpecs[i], FileType, i);
 			}
 
@@ -43,7 +43,13 @@ namespace com.belmerix.findex {
 			FileInfo callingDirFileObj = new FileInfo(FullDir);
 
 
-			string[] fileNameSearch = Directory.GetFileSystemEntries(callingDirFileObj.FullName);
+			// A folder that can't be read gives no list, and is skipped.
+			string[] fileNameSearch;
+			try {
+				fileNameSearch = Directory.GetFileSystemEntries(callingDirFileObj.FullName);
+			} catch (Exception) {
+				fileNameSearch = null;
+			}
 
 			if (fileNameSearch == null) {
 				return 0;
@@ -79,7 +85,13 @@ namespace com.belmerix.findex {
 			FileInfo callingDirFileObj = new FileInfo(FullDir);
 
 
-			string[] fileNameSearch = Directory.GetFileSystemEntries(callingDirFileObj.FullName);
+			// A folder that can't be read gives no list, and is skipped.
+			string[] fileNameSearch;
+			try {
+				fileNameSearch = Directory.GetFileSystemEntries(callingDirFileObj.FullName);
+			} catch (Exception) {
+				fileNameSearch = null;
+			}
 
 			if (fileNameSearch == null) {
 				return 0;
@@ -97,7 +109,10 @@ namespace com.belmerix.findex {
 						// just says this is a file.  You need to check next whether it is openable.
 
 						// filter here by extension
-						if (thisFullTextScanner.CheckFileType(name, FileType, ExtNo)) {
+						bool takenBefore = false;
+						for (int j = 0; j < ExtNo && !takenBefore; j++)
+							takenBefore = thisFullTextScanner.CheckFileType(name, FileType, j);
+						if (!takenBefore && thisFullTextScanner.CheckFileType(name, FileType, ExtNo)) {
 
 							URLtoParse item;
 							if (name.IndexOf('#') != -1) {

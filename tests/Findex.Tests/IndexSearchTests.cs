@@ -1,7 +1,10 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Text;
+using System.Threading;
 using com.belmerix.find;
 using Xunit;
 
@@ -147,6 +150,52 @@ public class IndexSearchTests
 		string his = IndexSite(Folder + "<StorePositions>false</StorePositions>");
 		Assert.Equal("herons.aspx log.txt", Pages(Search(his, "heron")));
 		Assert.Contains("Sorry, adjacent word searches are not supported by this search database", Search(his, "\"big dog\""));
+	}
+
+	[Fact]
+	public void ScansASiteFromItsRootWithCredentialsAndStopsARedirectLoop()
+	{
+		// A site whose root asks for a login, and whose other page redirects to itself.
+		TcpListener free = new TcpListener(IPAddress.Loopback, 0);
+		free.Start();
+		string site = "http://127.0.0.1:" + ((IPEndPoint)free.LocalEndpoint).Port + "/";
+		free.Stop();
+		HttpListener server = new HttpListener();
+		server.Prefixes.Add(site);
+		server.Start();
+		new Thread(() => {
+			try {
+				while (true) {
+					HttpListenerContext context = server.GetContext();
+					HttpListenerResponse response = context.Response;
+					string path = context.Request.Url.AbsolutePath;
+					if (path == "/" && context.Request.Headers["Authorization"] == null) {
+						response.StatusCode = 401;
+						response.AddHeader("WWW-Authenticate", "Basic realm=\"site\"");
+					} else if (path == "/") {
+						byte[] page = Encoding.UTF8.GetBytes("<html><body><a href=\"loop.html\">kingfishers</a></body></html>");
+						response.ContentType = "text/html";
+						response.OutputStream.Write(page, 0, page.Length);
+					} else if (path == "/loop.html") {
+						response.StatusCode = 302;
+						response.AddHeader("Location", "loop.html");
+					} else {
+						response.StatusCode = 404;
+					}
+					response.Close();
+				}
+			} catch (Exception) {
+				// the server was stopped
+			}
+		}) { IsBackground = true }.Start();
+		try {
+			string his, output;
+			Index("<SaveAsPathname>HIS</SaveAsPathname><ScanType>url</ScanType><ScanURL>" + site + "</ScanURL><Credentials>ann,secret</Credentials>", out his, out output);
+			Assert.Contains("Server redirected too many times", output);
+			Assert.Contains(site + "?Search=kingfishers", Search(his, "kingfishers"));
+		} finally {
+			server.Stop();
+		}
 	}
 
 	[Theory]

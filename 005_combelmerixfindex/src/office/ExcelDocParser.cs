@@ -1484,7 +1484,7 @@ namespace com.belmerix.findex.office {
 				return v;
 			}
 			
-			if (num < 0.0001) {
+			if (num > 0 && num < 0.0001) {
 				string result = null;
 				for (int i = 6; i >= 0; i--) {
 					result = num.ToString("E" + i);
@@ -1517,7 +1517,7 @@ namespace com.belmerix.findex.office {
 					if (r[k] != '0') break;
 					r = r.Substring(0, k) ;
 				}
-				if (r.EndsWith(".")) r = r.Substring(0, r.Length - 1);
+				if (r.EndsWith(NumberFormatInfo.CurrentInfo.NumberDecimalSeparator)) r = r.Substring(0, r.Length - 1);
 
 				if (r.Length <= 11) break;
 			}
@@ -1752,7 +1752,8 @@ namespace com.belmerix.findex.office {
 
 			OpenXMLCommon.LoadFileHyperlinks(UserCallback, zFile, SheetPath);
 
-			
+			// Hidden columns belong to one sheet.
+			AllHiddenCols.Clear();
 			XmlNodeList nodesCols = docSheet.SelectNodes("descendant::def:cols/def:col", nsmgrSheet);
 			foreach (XmlNode nodeCol in nodesCols) {
 				if (nodeCol.Attributes == null) continue;
@@ -1799,13 +1800,16 @@ namespace com.belmerix.findex.office {
 							isString = true;
 						} else if (nodeType.Value == "b") {
 							isBool = true;
-						} else if (nodeType.Value == "str" || nodeType.Value == "e") {
+						} else if (nodeType.Value == "str" || nodeType.Value == "e" || nodeType.Value == "d" || nodeType.Value == "inlineStr") {
+							// formula text, an error, a date (ISO text) or an inline string: its
+							// text as it is
 							isError = true;
 						} else if (nodeType.Value != "n") {	// "n", a number, is also the default
 							throw new Exception("FindSheetWords: Bad c:t=" + nodeType.Value);
 						}
 					}
-					XmlNode nodeValue = nodeCell.SelectSingleNode("def:v", nsmgrSheet);
+					// an inline string holds its text in <is>
+					XmlNode nodeValue = nodeCell.SelectSingleNode("def:v", nsmgrSheet) ?? nodeCell.SelectSingleNode("def:is", nsmgrSheet);
 					if (nodeValue != null) {
 						string cellValueInFile = nodeValue.InnerText;
 						string sval = null;
@@ -1816,7 +1820,7 @@ namespace com.belmerix.findex.office {
 							try { 
 								// A value that is not a number (other than str/e) is skipped
 								// without output.
-								dval = Double.Parse(cellValueInFile);
+								dval = Double.Parse(cellValueInFile, CultureInfo.InvariantCulture);
 							} catch (Exception e) {
 								continue;
 							}

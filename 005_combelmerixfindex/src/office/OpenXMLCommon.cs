@@ -117,7 +117,8 @@ namespace com.belmerix.findex.office
 								ZipEntry zipEntryWorkBook = zFile.GetEntry(WorkBookPath);
 								XmlDocument workbookDocument = new XmlDocument();
 								workbookDocument.XmlResolver = null;
-								workbookDocument.Load(zFile.GetInputStream(zipEntryWorkBook));
+								using (System.IO.Stream workbookStream = zFile.GetInputStream(zipEntryWorkBook))
+									workbookDocument.Load(workbookStream);
 								return workbookDocument;
 							}
 						}
@@ -164,7 +165,8 @@ namespace com.belmerix.findex.office
 				ZipEntry zipDocEntry = zFile.GetEntry(relsPath);
 				XmlDocument docDocument = new XmlDocument();
 				docDocument.XmlResolver = null;
-				docDocument.Load(zFile.GetInputStream(zipDocEntry));
+				using (System.IO.Stream relsStream = zFile.GetInputStream(zipDocEntry))
+					docDocument.Load(relsStream);
 				XmlNamespaceManager nsmgr = CreateNsMgr(docDocument, "def");
 				string xpath = "descendant::def:Relationship[@Type='http://schemas.openxmlformats.org/officeDocument/2006/relationships/hyperlink'][@TargetMode='External']";
 				XmlNodeList hlinks = docDocument.SelectNodes(xpath, nsmgr);

@@ -92,9 +92,16 @@ namespace com.belmerix.findex.office
 					return ret;
 				}
 
-				// Get the document properties
-				DocumentInputStream summstream = fs.createDocumentInputStream("\u0005SummaryInformation");
-				ReadSummary(summstream);
+				// Get the document properties, when there are any
+				try
+				{
+					DocumentInputStream summstream = fs.createDocumentInputStream("\u0005SummaryInformation");
+					ReadSummary(summstream);
+				}
+				catch (IOException)
+				{
+					// no properties
+				}
 
 				// Grab the "PowerPoint Document" stream, which contains the text
 				mainstream = fs.createDocumentInputStream("PowerPoint Document");
@@ -149,8 +156,9 @@ namespace com.belmerix.findex.office
 				}
 				return s;
 			}
-			catch (IOException)
+			catch (Exception)
 			{
+				// a short property set, a value of another type or an unsupported code page
 				return null;
 			}
 		}
@@ -296,6 +304,7 @@ namespace com.belmerix.findex.office
 			}
 			else
 			{
+				CheckRecordLength(header.recLen);
 				System.IO.Stream s = mainstream;
 				long p = s.Position;
 				// Record data - skip over it
@@ -317,7 +326,7 @@ namespace com.belmerix.findex.office
 
 		private void ConvertToSB(byte[] curtext, System.Text.StringBuilder sb)
 		{
-			for (int j = 0; j < curtext.Length; j += 2)
+			for (int j = 0; j + 1 < curtext.Length; j += 2)
 			{
 				int charval = getWord(curtext, j);
 				char ch = (char)charval;

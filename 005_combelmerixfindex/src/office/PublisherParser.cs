@@ -41,6 +41,7 @@ namespace com.belmerix.findex.office
 				{
 					DocumentInputStream summstream = pfs.createDocumentInputStream("\u0005SummaryInformation");
 					ReadSummary(summstream);
+					summstream.Close();
 				}
 				catch (IOException)
 				{
@@ -65,7 +66,9 @@ namespace com.belmerix.findex.office
 				int totalLength = (int)contentsIS.Length;
 
 				byte[] buffer = new byte[totalLength];
-				if (contentsIS.Read(buffer, 0, totalLength) != totalLength)
+				int contentsRead = contentsIS.Read(buffer, 0, totalLength);
+				contentsIS.Close();
+				if (contentsRead != totalLength)
 				{
 					throw new WDPException("Could not read CONTENTS");
 				}

@@ -85,8 +85,15 @@ namespace com.belmerix.findex.office
                 FIB.read(mainstream);
 
                 // get the summary info, if present and use it if so
-                DocumentInputStream sumstream = ps.createDocumentInputStream("\u0005SummaryInformation");
-                ReadSummary(sumstream);
+                try
+                {
+                    DocumentInputStream sumstream = ps.createDocumentInputStream("\u0005SummaryInformation");
+                    ReadSummary(sumstream);
+                }
+                catch (IOException)
+                {
+                    // no properties
+                }
 
                 // The FIB names which table stream ("0Table" or "1Table") holds the piece table
                 // and formatting tables, so it must be read before either table is opened.

@@ -89,11 +89,18 @@ namespace com.belmerix.findex.pdf
             {
                 string s = this.Passwords[i].ToString();
 
-                // if user password ok then other one must be too
-                if (UserPasswordOK(s)) return true;
-                // if owner password ok then user one must also be, and
-                // this will also get the encryption key, so return it now
-                if (OwnerPasswordOK(s)) return true;
+                // a password with a character above 255 can't be this file's; the next is tried
+                try
+                {
+                    // if user password ok then other one must be too
+                    if (UserPasswordOK(s)) return true;
+                    // if owner password ok then user one must also be, and
+                    // this will also get the encryption key, so return it now
+                    if (OwnerPasswordOK(s)) return true;
+                }
+                catch (Exception)
+                {
+                }
             }
             return false;
 
@@ -187,12 +194,13 @@ namespace com.belmerix.findex.pdf
             // do 50 times for 128 bit encryption
             if (EncryptRvalue.value_Renamed == 3)
             {
-                // For revision 3 the digest is hashed 50 more times, each time over all 16 bytes.
+                // For revision 3 the digest is hashed 50 more times, each time over its first key
+                // length bytes.
                 for (j = 0; j < 50; j++)
                 {
                     Md5Ctx_Renamed = new MD5_CTX();
                     Md5Ctx_Renamed.MD5Init();
-                    Md5Ctx_Renamed.MD5Update(Digest, 16);
+                    Md5Ctx_Renamed.MD5Update(Digest, EncryptKeyBytes);
                     Md5Ctx_Renamed.MD5Final(Digest);
                 }
             }

@@ -43,8 +43,9 @@ namespace com.belmerix.findex.pdf
 		}
 
 		/// <summary>
-		/// Whether the password is the owner's: its MD5 (hashed 50 more times in revision 3) is the
-		/// key that decrypts the file's /O value to the padded user password, which must then pass.
+		/// Whether the password is the owner's: its MD5 (hashed whole 50 more times in revision 3)
+		/// gives the key that decrypts the file's /O value to the padded user password, which must
+		/// then pass.
 		/// </summary>
 		internal bool OwnerPasswordOK(string Password)
 		{
@@ -64,7 +65,7 @@ namespace com.belmerix.findex.pdf
 				{
 					md5 = new MD5_CTX();
 					md5.MD5Init();
-					md5.MD5Update(digest, EncryptKeyBytes);
+					md5.MD5Update(digest, 16);
 					md5.MD5Final(digest);
 				}
 			}

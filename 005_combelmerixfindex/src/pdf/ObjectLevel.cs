@@ -157,7 +157,7 @@ namespace com.belmerix.findex.pdf
 			{
 				// Throws if the text is empty or cannot be parsed. The catch turns that into the
 				// exception below, so any unrecognised token ends parsing.
-				if (!float.IsNaN(float.Parse(line)))
+				if (!float.IsNaN(float.Parse(line, System.Globalization.CultureInfo.InvariantCulture)))
 				{
 					return(PDFObject.PDFOBJ_NUMBER);
 				}
@@ -233,7 +233,7 @@ namespace com.belmerix.findex.pdf
 						
 				case PDFObject.PDFOBJ_ARRAY:	
 					ret = new PDFArrayObj();
-					ReadArray((PDFArrayObj) ret);
+					ReadArray((PDFArrayObj) ret, objref);
 					break;
 						
 					case PDFObject.PDFOBJ_DICTIONARY:						
@@ -289,7 +289,7 @@ namespace com.belmerix.findex.pdf
 		/// Read an Array in from file - PDF file spec 3.2.5. 
 		/// </summary>
 		/// <param name="pArray">where to put the stuff</param>
-		internal void ReadArray(PDFArrayObj pArray)
+		internal void ReadArray(PDFArrayObj pArray, PDFObjRefNos objref)
 		{
 			SkipWhiteSpace();
 			char c = PDFGetByte();
@@ -299,9 +299,8 @@ namespace com.belmerix.findex.pdf
 			// consume it.
 			while (IdentifyNextObject() != PDFObject.PDFOBJ_DELIMITER)
 			{
-				// Passes a null objref. Any string inside an array read this way carries no object
-				// numbers.
-				PDFObject obj = ReadObject(null);
+				// Strings inside the array carry the owning object's numbers, for decrypting.
+				PDFObject obj = ReadObject(objref);
 				pArray.AddObj(obj);
 			}
 
@@ -344,7 +343,7 @@ namespace com.belmerix.findex.pdf
 				}
 					
 				// Seven characters at most, so the parsed value always fits in an int.
-				if (ix >= 7)
+				if (ix > 7)
 					throw new Exception("ReadInt: integer value too long");
 			}
 
@@ -389,7 +388,7 @@ namespace com.belmerix.findex.pdf
 			
 			if (flt)
 			{
-				FloatVal =  (float) float.Parse(Val.ToString());
+				FloatVal =  (float) float.Parse(Val.ToString(), System.Globalization.CultureInfo.InvariantCulture);
 			}
 			else
 			{

@@ -373,6 +373,9 @@ namespace com.belmerix.findex.pdf
 			pCurrentPageFonts = null;
 		}
 		
+		// the page tree nodes that ReadPagesTree has gone into
+		private ArrayList PagesTreeNodesRead = new ArrayList();
+
 		internal void  ReadPagesTree(PDFDictObj pPageTree)
 		{
 			PDFObjRef pref;
@@ -403,6 +406,12 @@ namespace com.belmerix.findex.pdf
 				}
 				if (pObj.IsNameValue("/Type", "/Pages"))
 				{
+					// a node met before would make the walk endless
+					if (PagesTreeNodesRead.Contains(pno.objno))
+					{
+						throw new System.Exception("ReadPagesTree: page tree node listed twice");
+					}
+					PagesTreeNodesRead.Add(pno.objno);
 					// recursively call function to process page tree node
 					ReadPagesTree(pObj);
 				}
@@ -618,6 +627,9 @@ namespace com.belmerix.findex.pdf
 					this.DecryptNow = false;
 					this.DontDecryptStrings = false;
 					PDFSeek(tgtxrefstart);
+					// the offsets of the xref tables read, so that a damaged chain can't loop
+					ArrayList XrefTablesRead = new ArrayList();
+					XrefTablesRead.Add((long) tgtxrefstart);
 					while (true)
 					{
 						// read xref table
@@ -626,7 +638,8 @@ namespace com.belmerix.findex.pdf
 						// now process trailer
 						FilePos = ReadTrailer();
 						
-						if (FilePos <= 0) break;
+						if (FilePos <= 0 || XrefTablesRead.Contains(FilePos)) break;
+						XrefTablesRead.Add(FilePos);
 						
 						// another xref table to read - update
 						PDFSeek(FilePos);
@@ -681,6 +694,7 @@ namespace com.belmerix.findex.pdf
 					{
 						throw new System.Exception("Wrong pages object type");
 					}
+					PagesTreeNodesRead.Add(pageTreeRefNos.objno);
 					ReadPagesTree(pPageTree);
 					
 					GotText = true;
@@ -716,7 +730,8 @@ namespace com.belmerix.findex.pdf
 				xreftable.Clear();
 				objtable.Clear();
 			
-				return this.MainBufferSize;
+				// a scan that was not completed counts as no bytes read
+				return GotText ? this.MainBufferSize : 0;
 			}
 			catch(Exception e)
 			{
