@@ -71,8 +71,8 @@ namespace com.belmerix.SeeSearchWords
 		{
 			if (HighlightStart != null)
 				HilightPre = HighlightStart;
-			// The lengths are cached once here, so the markup must not change after construction
-			// without recomputing them.
+			// The lengths are cached here, and again by DoHighlight, as another instance may have
+			// changed the markup since.
 			HilightPreLen = HilightPre.Length;
 
 			if (HighlightStop != null)
@@ -103,6 +103,8 @@ namespace com.belmerix.SeeSearchWords
 		{
 			RememberedFirstAnchorName = "";
 			RememberedFirstFoundWord = null;
+			HilightPreLen = HilightPre.Length;
+			HilightPostLen = HilightPost.Length;
 			words = _words;
 			HTMLtoAddBASE = _HTMLtoAddBASE;
 			HTMLtoAddStart = _HTMLtoAddStart;
@@ -179,7 +181,11 @@ namespace com.belmerix.SeeSearchWords
 					htmlOut.Insert(0, HTMLtoAddStart);
 				if (HTMLtoAddEnd != null)
 					htmlOut.Append(HTMLtoAddEnd);
-			} catch (Exception) { }
+			} catch (Exception) {
+				// A failure leaves the page as it was.
+				htmlIn = null;
+				return "";
+			}
 			htmlIn = null;
 			return htmlOut.ToString();
 		}

@@ -20,6 +20,7 @@ namespace com.belmerix.SeeSearchWords {
 		/// stays null and is not read again.
 		/// </summary>
 		private static bool   TryGettingRuleset =  true;
+		private static object RulesetLock = new object();
 
 		public static bool OutputDebugInfoOnEndRequest = false;
 
@@ -47,21 +48,25 @@ namespace com.belmerix.SeeSearchWords {
 			HttpContext     context  =  app.Context;
 
 			// Get Ruleset - an alternative to the search term on the URL.
-			if (TryGettingRuleset && ruleset == null) {
-				TryGettingRuleset =  false;
-				try {
-					Assembly a  =  Assembly.GetExecutingAssembly();
-					System.IO.Stream m = a.GetManifestResourceStream("SeeSearchWords.rulesen.txt");
-					ruleset =  new RuleSet();
-					// Ruleset could be null at this point.
-					if (ruleset != null) {
-						// ReadRules returning false leaves no partly loaded rule set in use.
-						if (!ruleset.ReadRules(null, null, m)) {
-							ruleset =  null;
+			// One request reads the rules while the others wait; a rule set is put in use only
+			// once it is read whole.
+			lock (RulesetLock) {
+				if (TryGettingRuleset && ruleset == null) {
+					TryGettingRuleset =  false;
+					try {
+						Assembly a  =  Assembly.GetExecutingAssembly();
+						System.IO.Stream m = a.GetManifestResourceStream("SeeSearchWords.rulesen.txt");
+						RuleSet rules =  new RuleSet();
+						// Ruleset could be null at this point.
+						if (rules != null) {
+							// ReadRules returning false leaves no partly loaded rule set in use.
+							if (rules.ReadRules(null, null, m)) {
+								ruleset =  rules;
+							}
 						}
+					} catch(Exception) {
+						ruleset = null;
 					}
-				} catch(Exception) {
-					ruleset = null;
 				}
 			}
 
@@ -279,6 +284,9 @@ namespace com.belmerix.SeeSearchWords {
 					continue;
 				}
 				int end = braceAt+1;
+				// a lone "{" leaves nothing to look at
+				if (end > SearchString.Length)
+					break;
 				while(end < SearchString.Length) {
 					if (SearchString[end] == ' ') {
 						break;

@@ -10,9 +10,9 @@ namespace com.belmerix.SeeSearchWords {
 	public class sswDb : com.belmerix.find.Caller {
 		/// <summary>
 		/// The library hands the parsed words back through setSearchWords. BuildSearchWords then
-		/// returns them from this static field.
+		/// returns them from this field of its own caller, so requests don't share them.
 		/// </summary>
-		public static ArrayList SearchWords = null;
+		public ArrayList SearchWords = null;
 
 		public int getDbNo() {
 			return 0;
@@ -110,7 +110,7 @@ namespace com.belmerix.SeeSearchWords {
 				s.buildSearchWords(caller,input,SearchString.Length,
 				        new com.belmerix.lang.Language(null),null);
 				// See "SearchWords" above.
-				return SearchWords;
+				return caller.SearchWords;
 			} catch (System.Exception ex) {
 				string error = ex.Message;
 				return null;

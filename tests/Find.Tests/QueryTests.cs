@@ -49,4 +49,10 @@ public class QueryTests
 			SeeSearchWordsModule.ruleset = null;
 		}
 	}
+
+	[Fact]
+	public void AFailedHighlightLeavesThePageAsItWas()
+	{
+		Assert.Equal("", new Highlight(null, null, null, null, null).DoHighlight("<p>big dog</p>", null, null, null, null, true, true));
+	}
 }

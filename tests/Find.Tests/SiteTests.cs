@@ -44,6 +44,7 @@ public class SiteTests
 	{
 		Assert.DoesNotContain(Span, Get("otters.html?Search=otter&_nossw=true"));
 		Assert.DoesNotContain("SeeSearchWords", Get("otters.html?Search=zebra"));
+		Assert.DoesNotContain("SeeSearchWords", Get("otters.html?Search=%7B"));
 		Assert.Equal("Field log\nSaw two otters and a heron near the old mill.\nThe cat stayed at home.\n", Get("log.txt?Search=otters"));
 	}
 }
