@@ -761,8 +761,9 @@ namespace belmerix.Data.Form
             // A new challenge is made for each showing of the page and kept in the session, so that
             // the answer is checked against a number the browser did not send.
             Challenge = qc.Page.Session[jsCaptcha_ID] as string;
-            qc.Page.Session[jsCaptcha_ID] = new Random().Next(1000, 10000).ToString();
-            string JS = string.Format(CaptchaJSbase, jsCaptcha_ID, lblCaptcha.ClientID, qc.Page.Session[jsCaptcha_ID]);
+            string NewChallenge = new Random().Next(1000, 10000).ToString();
+            qc.Page.Session[jsCaptcha_ID] = NewChallenge;
+            string JS = string.Format(CaptchaJSbase, jsCaptcha_ID, lblCaptcha.ClientID, NewChallenge);
             qc.addQuestionControl(new LiteralControl(JS));
 
             /**/
