@@ -14,7 +14,6 @@ using belmerix.Data;
 namespace belmerix.Data.Form
 {
     /*----------------------------------------------------------------------------------------------------------*/
-    /**/
 
     public class Question_File : QuestionType
     {
@@ -22,8 +21,6 @@ namespace belmerix.Data.Form
         public const string OriginalPostfix = "_Original";
 
         static System.Text.Encoding UnicodeEncoding = new System.Text.UnicodeEncoding();
-
-        /**/
 
         private System.Drawing.Image imgPhoto = null;
         private bool CommentAdded;
@@ -38,13 +35,9 @@ namespace belmerix.Data.Form
         private System.Web.UI.WebControls.Image imgExisting = new System.Web.UI.WebControls.Image();
         private CheckBox chkRemoveFile = new CheckBox();
 
-        /**/
-
         public Question_File(QuestionControl _questionControl) : base(_questionControl)
         {
         }
-
-        /**/
 
         public override void Page_Load()
         {
@@ -60,8 +53,6 @@ namespace belmerix.Data.Form
                 lblExistingName.Text = s;
             }
 
-            /**/
-
             bool ShouldBeImage = false;
             if (lblExistingName.Text.Length > 0)
             {
@@ -74,8 +65,6 @@ namespace belmerix.Data.Form
                 string Extension = lblExistingName.Text.Substring(di + 1).ToLower().Trim();
                 ShouldBeImage = ExtensionMatches(Extension, "gif,png,jpg,jpeg,tif,tiff,bmp");
             }
-
-            /**/
 
             string qid = "form_" + qc.form.FormId + "_file_" + qc.question.QuestionId;
 
@@ -118,8 +107,6 @@ namespace belmerix.Data.Form
                 imgExisting.ID = qid + "_img";
             }
 
-            /**/
-
             if (!(qc.question.Required) 
             && (lblExistingName.Text.Length > 0))
             {
@@ -130,8 +117,6 @@ namespace belmerix.Data.Form
 
                 qc.addQuestionControl(chkRemoveFile);
             }
-
-            /**/
 
             if (qc.question.CssClass != null)
             {
@@ -149,8 +134,6 @@ namespace belmerix.Data.Form
                 imgExisting.CssClass = "belmerix_Form_Question_File_Image";
                 chkRemoveFile.CssClass = "belmerix_Form_Question_File_Remove";
             }
-
-            /**/
 
             string lastRawAnswer = qc.form.GetLastResultAuthorised(qc.question, null);
             if (lastRawAnswer != null)
@@ -174,10 +157,7 @@ namespace belmerix.Data.Form
                 lbl.Text = HttpUtility.HtmlEncode(lastRawAnswer);
                 qc.addQuestionControl(lbl);
             }
-            /**/
         }
-
-        /**/
 
         private string MakeThumbnailURL(string OriginalURL)
         {
@@ -186,16 +166,12 @@ namespace belmerix.Data.Form
             return OriginalURL.Substring(0, di) + ThumbnailPostfix + OriginalURL.Substring(di);
         }
 
-        /**/
-
         public override bool Enabled
         {
             set
             {
             }
         }
-
-        /**/
 
         public override void Crystalise()
         {
@@ -227,8 +203,6 @@ namespace belmerix.Data.Form
                 }
             }
         }
-
-        /**/
 
         private bool AddCommentToImage()
         {
@@ -271,8 +245,6 @@ namespace belmerix.Data.Form
             return false;
         }
 
-        /**/
-
         private string TidyImagePropertyString(string propString)
         {
             if (propString == null) return null;
@@ -285,8 +257,6 @@ namespace belmerix.Data.Form
             }
             return propString;
         }
-
-        /**/
 
         private bool ExtensionMatches(string TestExtension, string ExtensionList)
         {
@@ -304,8 +274,6 @@ namespace belmerix.Data.Form
             return false;
         }
 
-        /**/
-
         public override string GetAnswer()
         {
             if (chkRemoveFile.Checked) return null;
@@ -314,14 +282,10 @@ namespace belmerix.Data.Form
             return null;
         }
 
-        /**/
-
         public override void SetAnswer(string answer)
         {
             throw new Exception("Question_File.SetAnswer() not supported");
         }
-
-        /**/
 
         public override void Validate(bool DoingSubmitValidate, 
                                              ref bool Validates, 
@@ -355,8 +319,6 @@ namespace belmerix.Data.Form
                 ref Validates, ref CompleteErrorList, ref ControlToGetFocusId);
         }
 
-        /**/
-
         private void GetFilenames(int StoreUserId, 
                                  ref string qFile,
                                  ref string saveFilename,
@@ -377,7 +339,6 @@ namespace belmerix.Data.Form
                 {
                     Directory.CreateDirectory(saveFilename);
                 }
-                /**/
                 if (qc.form.FormTypeIsProfile())
                 {
                     saveFilename += StoreUserId.ToString() + "/";
@@ -387,14 +348,12 @@ namespace belmerix.Data.Form
                         Directory.CreateDirectory(saveFilename);
                     }
                 }
-                /**/
                 saveFilename += qc.form.FormIdName + "/";
                 qFile += qc.form.FormIdName + "/";
                 if (!Directory.Exists(saveFilename))
                 {
                     Directory.CreateDirectory(saveFilename);
                 }
-                /**/
                 if (qc.form.FormTypeIsProfile())
                 {
                     string fn = qc.question.QuestionIdName;
@@ -439,8 +398,6 @@ namespace belmerix.Data.Form
             }
         }
 
-        /**/
-
         public override void Store(QuestionControl.ReportValue reporter, int StoreUserId, string StoreUserName)
         {
             if (chkRemoveFile.Checked)
@@ -467,9 +424,7 @@ namespace belmerix.Data.Form
                     string saveThumbnailFilename = null;
                     string baseSaveFilename = null;
                     string Extension = null;
-                    /**/
                     GetFilenames(StoreUserId, ref qFile, ref saveFilename, ref saveThumbnailFilename, ref baseSaveFilename, ref Extension);
-                    /**/
                     if (imgPhoto != null)
                     {
                         bool WasJPEG = imgPhoto.RawFormat.Equals(ImageFormat.Jpeg);
@@ -558,7 +513,6 @@ namespace belmerix.Data.Form
                         }
                         if (tn != null) tn.Dispose();
                         if (imgPhoto != null) imgPhoto.Dispose();
-                        /**/
                         imgBr2.Visible = true;
                         aImgExisting.Visible = true;
                         imgExisting.Visible = true;
@@ -587,8 +541,6 @@ namespace belmerix.Data.Form
             if (qFile != null) reporter(qc.group, qc.question, "", qFile);
         }
 
-        /**/
-
         private string OriginalImageExtension(string Extension)
         {
             if (Extension != null && Extension.Length > 1
@@ -606,8 +558,6 @@ namespace belmerix.Data.Form
             return ".jpg";
         }
 
-        /**/
-
         private System.Drawing.Imaging.ImageCodecInfo GetEncoderInfo(string mimeType)
         {
             int j;
@@ -620,7 +570,6 @@ namespace belmerix.Data.Form
             return null;
         }
 
-        /**/
         // Given the dimensions of a bounding box, calcualte the
         // remaining dimension, maintaining the aspect ratio,
         // and with order of preference given to width
@@ -690,8 +639,6 @@ namespace belmerix.Data.Form
             return imgOut;
         }
 
-        /**/
-
         private int MaximumVersionNumber(string baseSaveFilename)
         {
             string dir = Path.GetDirectoryName(baseSaveFilename);
@@ -715,12 +662,10 @@ namespace belmerix.Data.Form
     }
 
     /*----------------------------------------------------------------------------------------------------------*/
-    /**/
 
     public class Question_Captcha : QuestionType
     {
         private const string CaptchaJSbase = "<script type='text/javascript'> var cfm = {2}; document.write(\"<INPUT NAME='{0}' value='\"+cfm+\"' TYPE='hidden'>\"); var lbl = document.getElementById('{1}'); if( lbl) lbl.innerHTML = '\\\"'+cfm+'\\\"'; </script>\r\n";
-        /**/
 
         string jsCaptcha_ID;
         // The challenge shown by the page before, kept in the session.
@@ -729,17 +674,12 @@ namespace belmerix.Data.Form
         TextBox txtCaptcha = new TextBox();
         Label lblCaptcha = new Label();
 
-        /**/
-
         public Question_Captcha(QuestionControl _questionControl) : base(_questionControl)
         {
         }
 
-        /**/
-
         public override void Page_Load()
         {
-            /**/
 
             string cid = "form_" + qc.form.FormId + "_captcha_" + qc.question.QuestionId;
             string lid = cid + "_lbl";
@@ -766,8 +706,6 @@ namespace belmerix.Data.Form
             string JS = string.Format(CaptchaJSbase, jsCaptcha_ID, lblCaptcha.ClientID, NewChallenge);
             qc.addQuestionControl(new LiteralControl(JS));
 
-            /**/
-
             txtCaptcha.ID = cid;
             txtCaptcha.EnableViewState = false;
             qc.FocusControl = txtCaptcha;
@@ -786,8 +724,6 @@ namespace belmerix.Data.Form
             if (qc.question.GotColumns) txtCaptcha.Columns = qc.question.Cols;
         }
 
-        /**/
-
         public override bool Enabled
         {
             set
@@ -805,26 +741,19 @@ namespace belmerix.Data.Form
             }
         }
 
-        /**/
-
         public override void Crystalise()
         {
         }
-
-        /**/
 
         public override string GetAnswer()
         {
             return null;
         }
 
-        /**/
-
         public override void SetAnswer(string answer)
         {
             throw new Exception("Question_Captcha.SetAnswer() not supported");
         }
-        /**/
 
         public override void Validate(bool DoingSubmitValidate, 
                                                 ref bool Validates, 
@@ -852,17 +781,13 @@ namespace belmerix.Data.Form
             this.qc.ValidateDependenciesAndReport(QuestionValid, ErrorMessage, ref Validates, ref CompleteErrorList, ref ControlToGetFocusId);
         }
 
-        /**/
-
         public override void Store(QuestionControl.ReportValue reporter, int StoreUserId, string StoreUserName)
         {
             // Answer is not stored in the DB
         }
     }
 
-    /**/
     /*----------------------------------------------------------------------------------------------------------*/
-    /**/
 
     public class Question_Button : QuestionType
     {
@@ -873,14 +798,9 @@ namespace belmerix.Data.Form
         CheckBox chkButton = new CheckBox();
         Label lblchkButton = new Label();
 
-
-        /**/
-
         public Question_Button(QuestionControl _questionControl) : base(_questionControl)
         {
         }
-
-        /**/
 
         public override void Page_Load()
         {
@@ -908,7 +828,6 @@ namespace belmerix.Data.Form
             btnButton.Click += new EventHandler(Button_Clicked);
 
             string id;
-            /**/
             id = "form_" + qc.form.FormId + "_button_" + qc.question.QuestionId;
             btnButton.ID = id;
             btnButton.EnableViewState = false;
@@ -927,7 +846,6 @@ namespace belmerix.Data.Form
                 chkButton.CssClass = "belmerix_Form_Question_Button";
                 lblchkButton.CssClass = "belmerix_Form_Question_Button";
             }
-            /**/
             chkButton.ID = "form_" + qc.form.FormId + "_chkButton_" + qc.question.QuestionId;
 
             string lastRawAnswer = qc.form.GetLastResultAuthorised(qc.question, null);
@@ -966,8 +884,6 @@ namespace belmerix.Data.Form
             }
         }
 
-        /**/
-
         public override bool Enabled
         {
             set
@@ -975,14 +891,10 @@ namespace belmerix.Data.Form
             }
         }
 
-        /**/
-
         public override void Crystalise()
         {
             lblLastButton.Text = (GetAnswer() != null) ? "YES" : "NO";
         }
-
-        /**/
 
         public override string GetAnswer()
         {
@@ -999,14 +911,10 @@ namespace belmerix.Data.Form
             return null;
         }
 
-        /**/
-
         public override void SetAnswer(string answer)
         {
             throw new Exception("Question_Button.SetAnswer() not supported");
         }
-
-        /**/
 
         public override void Validate(bool DoingSubmitValidate, 
                                      ref bool Validates, 
@@ -1027,15 +935,11 @@ namespace belmerix.Data.Form
                 ref Validates, ref CompleteErrorList, ref ControlToGetFocusId);
         }
 
-        /**/
-
         public override void Store(QuestionControl.ReportValue reporter, int StoreUserId, string StoreUserName)
         {
             string theAnswer = GetAnswer();
             reporter(qc.group, qc.question, "", theAnswer);
         }
-
-        /**/
 
         private void Button_Clicked(object sender, EventArgs e)
         {
@@ -1044,8 +948,6 @@ namespace belmerix.Data.Form
             Button btn = (Button)sender;
             btn.Enabled = false;
         }
-
-        /**/
 
         private void FindViewForm(ControlCollection Controls, object sender, EventArgs e)
         {
@@ -1062,19 +964,14 @@ namespace belmerix.Data.Form
     }
 
     /*----------------------------------------------------------------------------------------------------------*/
-    /**/
 
     public class Question_HiddenField : QuestionType
     {
         HiddenField fldHidden = new HiddenField();
 
-        /**/
-
         public Question_HiddenField(QuestionControl _questionControl) : base(_questionControl)
         {
         }
-
-        /**/
 
         public override void Page_Load()
         {
@@ -1091,7 +988,6 @@ namespace belmerix.Data.Form
             }
 
             string id;
-            /**/
             id = "form_" + qc.form.FormId + "_text_" + qc.question.QuestionId;
             fldHidden.ID = id;
             fldHidden.EnableViewState = false;
@@ -1121,8 +1017,6 @@ namespace belmerix.Data.Form
             }
         }
 
-        /**/
-
         public override bool Enabled
         {
             set
@@ -1131,13 +1025,9 @@ namespace belmerix.Data.Form
             }
         }
 
-        /**/
-
         public override void Crystalise()
         {
         }
-
-        /**/
 
         public override string GetAnswer()
         {
@@ -1145,14 +1035,10 @@ namespace belmerix.Data.Form
             return fldHidden.Value;
         }
 
-        /**/
-
         public override void SetAnswer(string answer)
         {
             fldHidden.Value = answer;
         }
-
-        /**/
 
         public override void Validate(bool DoingSubmitValidate, 
                                                 ref bool Validates, 
@@ -1181,15 +1067,11 @@ namespace belmerix.Data.Form
                 ref Validates, ref CompleteErrorList, ref ControlToGetFocusId);
         }
 
-        /**/
-
         public override void Store(QuestionControl.ReportValue reporter, int StoreUserId, string StoreUserName)
         {
             if (fldHidden == null) return;
             reporter(qc.group, qc.question, "", fldHidden.Value);
         }
-
-        /**/
 
         public static string HTML_Clean(string src)
         {
