@@ -129,10 +129,10 @@ namespace belmerix.Data.Form
             // In multiple mode index 0 may be a chosen country moved to the top, so what counts is
             // a chosen entry with a value: "Not specified" has none.
             bool hasItem = !string.IsNullOrEmpty(GetAnswer());
-            string errorMenu = null;
+            string errorMessage = null;
             if(qc.question.Required && !hasItem)
-                errorMenu = qc.form.siAnswerRequired.Text;
-            qc.ValidateDependenciesAndReport(hasItem, errorMenu, ref Validates, ref CompleteErrorList, ref ControlToGetFocusId);
+                errorMessage = qc.form.siAnswerRequired.Text;
+            qc.ValidateDependenciesAndReport(hasItem, errorMessage, ref Validates, ref CompleteErrorList, ref ControlToGetFocusId);
         }
 
         public override void Store(QuestionControl.ReportValue reporter, int StoreUserId, string StoreUserName) {

@@ -46,9 +46,9 @@ namespace belmerix.Data.Form
                 lblExistingName.Text = qc.GetDefaultValue();
             }
 
-            bool LempoError;
-            string s = qc.form.GetLastResult(qc.question, null, out LempoError);
-            if (LempoError)
+            bool AnyLastValues;
+            string s = qc.form.GetLastResult(qc.question, null, out AnyLastValues);
+            if (AnyLastValues)
             {
                 lblExistingName.Text = s;
             }
@@ -804,9 +804,9 @@ namespace belmerix.Data.Form
 
         public override void Page_Load()
         {
-            bool LempoError;
-            string s = qc.form.GetLastResult(qc.question, null, out LempoError);
-            if (LempoError)
+            bool AnyLastValues;
+            string s = qc.form.GetLastResult(qc.question, null, out AnyLastValues);
+            if (AnyLastValues)
             {
                 lblLastButton.Text = "NO";
                 if (s != null)
@@ -876,7 +876,7 @@ namespace belmerix.Data.Form
             }
             else
             {
-                if (LempoError)
+                if (AnyLastValues)
                 {
                     qc.addQuestionControl(lblLastButton);
                 }
@@ -980,9 +980,9 @@ namespace belmerix.Data.Form
                 fldHidden.Value = qc.GetDefaultValue();
             }
 
-            bool LempoError;
-            string s = qc.form.GetLastResult(qc.question, null, out LempoError);
-            if (LempoError)
+            bool AnyLastValues;
+            string s = qc.form.GetLastResult(qc.question, null, out AnyLastValues);
+            if (AnyLastValues)
             {
                 fldHidden.Value = s;
             }
@@ -1054,12 +1054,12 @@ namespace belmerix.Data.Form
 
             if (QuestionValid && !qc.question.HTML_OK)
             {
-                string NakedAnswser = HTML_Clean(TheAnswer);
-                if (NakedAnswser != null)
+                string NakedAnswer = HTML_Clean(TheAnswer);
+                if (NakedAnswer != null)
                 {
                     StringInfo si = qc.form.GetStringInfo("idAnswerHTMLFail", "Answer cannot contain any HTML or script code",null);
                     ErrorMessage = si.Text;
-                    fldHidden.Value = NakedAnswser;
+                    fldHidden.Value = NakedAnswer;
                 }
             }
 
@@ -1104,8 +1104,8 @@ namespace belmerix.Data.Form
 
         public static string HTML_Stripped(string src)
         {
-            string HI = Question_HiddenField.HTML_Clean(src);
-            if (HI != null) return HI;
+            string Cleaned = Question_HiddenField.HTML_Clean(src);
+            if (Cleaned != null) return Cleaned;
             return src;
         }
     }

@@ -37,17 +37,17 @@ namespace belmerix.Data.Form
                 txtInt.Text = qc.GetDefaultValue();
             }
             
-            bool GotAnswerForThisResults;
+            bool AnyLastValues;
 
             // A stored answer from an unfinished earlier submit takes priority over the profile
             // default.
-            string IAnswer = qc.form.GetLastResult(qc.question, null, out GotAnswerForThisResults);
+            string LastValue = qc.form.GetLastResult(qc.question, null, out AnyLastValues);
 
             // For resume uncompleted form:
 
-            if (GotAnswerForThisResults)
+            if (AnyLastValues)
             {
-                txtInt.Text = IAnswer;
+                txtInt.Text = LastValue;
             }
 
             // The ID is built from form and question ids so it stays the same across postbacks and
@@ -81,35 +81,35 @@ namespace belmerix.Data.Form
 
             // Following code is to show the corresponding result for comparison when only the most recent result is displayed
 
-            string UAnswer = qc.form.GetLastResultAuthorised(qc.question, null);
+            string LastAuthorisedValue = qc.form.GetLastResultAuthorised(qc.question, null);
 
-            if (UAnswer != null)
+            if (LastAuthorisedValue != null)
             {
                 qc.addQuestionControl(new LiteralControl("<br />Previously: "));
 
                 Label lbl = new Label();
 
-                bool UAnswerWasEmpty = UAnswer.Length == 0;
+                bool LastAuthorisedValueWasEmpty = LastAuthorisedValue.Length == 0;
 
                 lbl.ForeColor = Color.Maroon;
 
                 // Compared with the text as it is now, after the default or resumed answer has
                 // been applied.
-                if (UAnswer == txtInt.Text)
+                if (LastAuthorisedValue == txtInt.Text)
                 {
-                    UAnswer = QuestionControl.PreviousSame;
+                    LastAuthorisedValue = QuestionControl.PreviousSame;
                 }
                 else
                 {
                     lbl.ForeColor = Color.Red;
                 }
 
-                if (UAnswerWasEmpty)
+                if (LastAuthorisedValueWasEmpty)
                 {
-                    UAnswer += QuestionControl.PreviousEmpty;
+                    LastAuthorisedValue += QuestionControl.PreviousEmpty;
                 }
 
-                lbl.Text = HttpUtility.HtmlEncode(UAnswer);
+                lbl.Text = HttpUtility.HtmlEncode(LastAuthorisedValue);
 
                 qc.addQuestionControl(lbl);
             }
@@ -197,10 +197,10 @@ namespace belmerix.Data.Form
                 return;
             }
 
-            string oAnswer = txtInt.Text.Trim();
+            string answer = txtInt.Text.Trim();
 
             // The option name is empty because an int question records one value.
-            reporter(qc.group, qc.question, "", oAnswer);
+            reporter(qc.group, qc.question, "", answer);
         }
 
 #endregion Public Methods

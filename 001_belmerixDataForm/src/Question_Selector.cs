@@ -84,15 +84,15 @@ namespace belmerix.Data.Form
                 }
             } else  {
                 foreach (QuestionOptionInfo qo in qc.question.options) {
-                    System.Web.UI.WebControls.CheckBox rb = new System.Web.UI.WebControls.CheckBox();
-                    rb.ID = baseSel_ID + "_" + qo.QuestionOptionIdName;
-                    rb.EnableViewState = false;
-                    if (qc.FocusControl == null) { qc.FocusControl = rb; }
-                    if (!qc.Page.IsPostBack) { rb.Checked = qo.Checked; }
+                    System.Web.UI.WebControls.CheckBox cb = new System.Web.UI.WebControls.CheckBox();
+                    cb.ID = baseSel_ID + "_" + qo.QuestionOptionIdName;
+                    cb.EnableViewState = false;
+                    if (qc.FocusControl == null) { qc.FocusControl = cb; }
+                    if (!qc.Page.IsPostBack) { cb.Checked = qo.Checked; }
                     StringInfo si = qc.form.GetStringInfo(qo.QuestionOptionIdName);
-                    rb.Text = si.Text;
-                    if (qc.question.CssClass != null) { rb.CssClass = qc.question.CssClass; } else { rb.CssClass = "belmerix_Form_Question_Selector"; }
-                    qc.addQuestionControl(rb);
+                    cb.Text = si.Text;
+                    if (qc.question.CssClass != null) { cb.CssClass = qc.question.CssClass; } else { cb.CssClass = "belmerix_Form_Question_Selector"; }
+                    qc.addQuestionControl(cb);
                     string lastValue = qc.form.GetLastResult(qc.question, qo.QuestionOptionIdName, out bool gotIt);
                     // Has the question been answered before?
                     if (gotIt && lastValue != null) {
@@ -101,12 +101,12 @@ namespace belmerix.Data.Form
                         // never match. A specify option stored its typed text, so any value ticks it.
                         string[] vals = lastValue.Split(CommaSeparators);
                         foreach (string s in vals) {
-                            if (qo.Specify || s.Trim() == rb.Text) { rb.Checked = true; }
+                            if (qo.Specify || s.Trim() == cb.Text) { cb.Checked = true; }
                         }
                     }
-                    if (rb.Checked) {
+                    if (cb.Checked) {
                         if (checkedValues.Length > 0) { checkedValues += ", "; }
-                        checkedValues += rb.Text;
+                        checkedValues += cb.Text;
                         if (qo.Specify) { checkedValues += "-" + lastValue; }
                     }
                     string lastAuthorisedValue = qc.form.GetLastResultAuthorised(qc.question, qo.QuestionOptionIdName);
@@ -114,7 +114,7 @@ namespace belmerix.Data.Form
                         ValueEntered = true;
                         if (lastAuthorisedValue.Length > 0) {
                             if (whatWasThere.Length > 0) { whatWasThere += ", "; }
-                            whatWasThere += rb.Text;
+                            whatWasThere += cb.Text;
                             if (qo.Specify) { whatWasThere += "-" + lastAuthorisedValue; }
                         }
                     }
@@ -125,7 +125,7 @@ namespace belmerix.Data.Form
                         tb.ID = baseSel_ID + "_specify_" + qo.QuestionOptionIdName;
                         tb.EnableViewState = false;
                         tb.Columns = qc.form.DefaultBoxColumns;
-                        tb.Attributes["onchange"] = "CheckSelectorSpecify( this," + rb.ClientID + ");";
+                        tb.Attributes["onchange"] = "CheckSelectorSpecify( this," + cb.ClientID + ");";
                         if (qc.question.CssClass != null) { tb.CssClass = qc.question.CssClass; } else { tb.CssClass = "belmerix_Form_Question_Selector_Specify"; }
                         qc.addQuestionControl(tb);
                     }
@@ -176,8 +176,8 @@ namespace belmerix.Data.Form
                 string result = null;   /* this distinguish from no answer */
                 foreach (QuestionOptionInfo qo in qc.question.options) {
                     string ctlId = baseSel_ID + "_" + qo.QuestionOptionIdName;
-                    System.Web.UI.WebControls.CheckBox rb = qc.FindPartControl(ctlId) as System.Web.UI.WebControls.CheckBox;
-                    if (rb != null && rb.Checked) {
+                    System.Web.UI.WebControls.CheckBox cb = qc.FindPartControl(ctlId) as System.Web.UI.WebControls.CheckBox;
+                    if (cb != null && cb.Checked) {
                         if (result == null) { result = ""; }
                         if (qo.Specify) {
                             string specId = baseSel_ID + "_specify_" + qo.QuestionOptionIdName;
@@ -199,7 +199,7 @@ namespace belmerix.Data.Form
             ref string CompleteErrorList,
             ref string ControlToGetFocusId,
             ref bool DoNotStore) {
-            string errorMenu = null;
+            string errorMessage = null;
             bool hasItem = false;
             int maxLength = 0;
             if (IsRadioButtons) {
@@ -218,7 +218,7 @@ namespace belmerix.Data.Form
                                     string newSpecify = Question_Text.HTML_Clean(tb.Text);
                                     if (newSpecify != null) {
                                         StringInfo si = qc.form.GetStringInfo("idAnswerHTMLFail", "Answer cannot contain any HTML or script code");
-                                        errorMenu = si.Text;
+                                        errorMessage = si.Text;
                                         tb.Text = newSpecify;
                                     }
                                 }
@@ -236,8 +236,8 @@ namespace belmerix.Data.Form
             } else  {
                 foreach (QuestionOptionInfo opt in qc.question.options) {
                     string ctlId = baseSel_ID + "_" + opt.QuestionOptionIdName;
-                    System.Web.UI.WebControls.CheckBox rb = qc.FindPartControl(ctlId) as System.Web.UI.WebControls.CheckBox;
-                    if (rb != null && rb.Checked) {
+                    System.Web.UI.WebControls.CheckBox cb = qc.FindPartControl(ctlId) as System.Web.UI.WebControls.CheckBox;
+                    if (cb != null && cb.Checked) {
                         if (opt.Specify) {
                             string specId = baseSel_ID + "_specify_" + opt.QuestionOptionIdName;
                             System.Web.UI.WebControls.TextBox tb = qc.FindPartControl(specId) as System.Web.UI.WebControls.TextBox;
@@ -246,7 +246,7 @@ namespace belmerix.Data.Form
                                     string newSpecify = Question_Text.HTML_Clean(tb.Text);
                                     if (newSpecify != null) {
                                         StringInfo si = qc.form.GetStringInfo("idAnswerHTMLFail", "Answer cannot contain any HTML or script code");
-                                        errorMenu = si.Text;
+                                        errorMessage = si.Text;
                                         tb.Text = newSpecify;
                                     }
                                 }
@@ -254,7 +254,7 @@ namespace belmerix.Data.Form
                                 hasItem = hasItem || tb.Text.Length > 0;
                             }
                         } else {
-                            maxLength = Math.Max(maxLength, rb.Text.Length);
+                            maxLength = Math.Max(maxLength, cb.Text.Length);
                             hasItem = true;
                         }
                     }
@@ -262,8 +262,8 @@ namespace belmerix.Data.Form
             }
             // A required error replaces any markup error found above.
             if(qc.question.Required && !hasItem)
-                errorMenu = qc.form.siAnswerRequired.Text;
-            qc.ValidateDependenciesAndReport(hasItem, errorMenu, ref Validates, ref CompleteErrorList, ref ControlToGetFocusId);
+                errorMessage = qc.form.siAnswerRequired.Text;
+            qc.ValidateDependenciesAndReport(hasItem, errorMessage, ref Validates, ref CompleteErrorList, ref ControlToGetFocusId);
         }
 
         public override void Store(QuestionControl.ReportValue reporter, int StoreUserId, string StoreUserName) {
@@ -289,9 +289,9 @@ namespace belmerix.Data.Form
                 string allAnswers = null;   /* this distinguishes from no answer */
                 foreach (QuestionOptionInfo opt in qc.question.options) {
                     string ctlId = baseSel_ID + "_" + opt.QuestionOptionIdName;
-                    System.Web.UI.WebControls.CheckBox rb = qc.FindPartControl(ctlId) as System.Web.UI.WebControls.CheckBox;
-                    if (rb != null) {
-                        string answerToReport = rb.Text;
+                    System.Web.UI.WebControls.CheckBox cb = qc.FindPartControl(ctlId) as System.Web.UI.WebControls.CheckBox;
+                    if (cb != null) {
+                        string answerToReport = cb.Text;
                         // If this is a specify, report the specified text instead ...
                         if (opt.Specify) {
                             string specId = baseSel_ID + "_specify_" + opt.QuestionOptionIdName;
@@ -300,7 +300,7 @@ namespace belmerix.Data.Form
                                 answerToReport = tb.Text;
                             }
                         }
-                        if (rb.Checked) {
+                        if (cb.Checked) {
                             reporter(qc.group, qc.question, opt.QuestionOptionIdName, answerToReport);
                             // Joined with a bare comma, so the text round-trips through the comma
                             // split in Page_Load.

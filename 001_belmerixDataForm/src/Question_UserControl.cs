@@ -68,7 +68,7 @@ namespace belmerix.Data.Form
 
                     Label lbl = new Label();
 
-                    bool UAnswerWasEmpty = PreviousAnswer.Length == 0;
+                    bool PreviousAnswerWasEmpty = PreviousAnswer.Length == 0;
 
                     lbl.ForeColor = Color.Maroon;
 
@@ -83,7 +83,7 @@ namespace belmerix.Data.Form
                         lbl.ForeColor = Color.Red;
                     }
 
-                    if (UAnswerWasEmpty)
+                    if (PreviousAnswerWasEmpty)
                     {
                         // Appended after the [SAME] swap, so an empty earlier answer that matches
                         // shows "[SAME] [EMPTY]".
