@@ -113,14 +113,14 @@ namespace belmerix.Data.Form
 
             LoadStrings(DefaultLangCode, LangCode);
 
-            siRequired = GetStringInfo("idRequired", "*", "You must answer this question");
-            siSubmit = GetStringInfo("idSubmit", "Submit", null);
-            siAnswerRequired = GetStringInfo("idAnswerRequired", "required", null);
+            siRequired = GetStringInfo(StringInfo.idRequired, StringInfo.idRequiredText, StringInfo.idRequiredHelp);
+            siSubmit = GetStringInfo(StringInfo.idSubmit, StringInfo.idSubmitText, null);
+            siAnswerRequired = GetStringInfo(StringInfo.idAnswerRequired, StringInfo.idAnswerRequiredText, null);
 
-            StringInfo si = GetStringInfo("idDefaultBoxColumns", "35", null);
+            StringInfo si = GetStringInfo(StringInfo.idDefaultBoxColumns, StringInfo.idDefaultBoxColumnsText, null);
             int.TryParse(si.Text, out DefaultBoxColumns);
 
-            si = GetStringInfo("idDefaultBoxRows", "5", null);
+            si = GetStringInfo(StringInfo.idDefaultBoxRows, StringInfo.idDefaultBoxRowsText, null);
             int.TryParse(si.Text, out DefaultBoxRows);
 
             groups = objFormController.GetGroups(FormId);

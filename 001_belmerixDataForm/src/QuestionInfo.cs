@@ -62,8 +62,8 @@ namespace belmerix.Data.Form
 
         public bool ImageUseAspectRatio = true; // default to preserving aspect ratio when resizing images
         public bool ImageGenerateThumbnail = true; // default to resizing image
-        public int ImageThumbnailMaxWidth = 150;
-        public int ImageThumbnailMaxHeight = 150;
+        public int ImageThumbnailMaxWidth = DefaultImageThumbnailMaxWidth;
+        public int ImageThumbnailMaxHeight = DefaultImageThumbnailMaxHeight;
 
         public const int DefaultImageThumbnailMaxWidth = 150;
         public const int DefaultImageThumbnailMaxHeight = 150;

@@ -29,7 +29,7 @@ namespace belmerix.Data.Form
             if (entryCollection == null) {
                 entryCollection = new DotNetNuke.Common.Lists.ListController().GetListEntryInfoCollection("Country");
             }
-            StringInfo notSpecified = qc.form.GetStringInfo("idCountryNotSpecified", "Not specified");
+            StringInfo notSpecified = qc.form.GetStringInfo(StringInfo.idCountryNotSpecified, StringInfo.idCountryNotSpecifiedText);
             MultipleSelection = qc.question.SelectionModeMultiple;
             if(MultipleSelection || (qc.question.GotRows && qc.question.Rows > 1)) {
                 lbCountry = new System.Web.UI.WebControls.ListBox();
@@ -68,9 +68,9 @@ namespace belmerix.Data.Form
                 System.Web.UI.WebControls.Label lc = new System.Web.UI.WebControls.Label();
                 var MissingAnswer = lastAuthorisedValue.Length == 0;    // Originally, was this missing?
                 lc.ForeColor = System.Drawing.Color.Maroon;
-                if (lastAuthorisedValue == lastValue) { lastAuthorisedValue = "[SAME]"; }
+                if (lastAuthorisedValue == lastValue) { lastAuthorisedValue = QuestionControl.PreviousSame; }
                 else { lc.ForeColor = System.Drawing.Color.Red; }
-                if (MissingAnswer) { lastAuthorisedValue += " [EMPTY]"; }
+                if (MissingAnswer) { lastAuthorisedValue += QuestionControl.PreviousEmpty; }
                 lc.Text = System.Web.HttpUtility.HtmlEncode(lastAuthorisedValue);
                 qc.addQuestionControl(lc);
             }

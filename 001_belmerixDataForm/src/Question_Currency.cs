@@ -60,7 +60,7 @@ namespace belmerix.Data.Form
                 lblLastAuthorised.ForeColor = Color.Maroon;
                 if (LastAuthorisedValue == txtCurrency.Text)
                 {
-                    LastAuthorisedValue = "[SAME]";
+                    LastAuthorisedValue = QuestionControl.PreviousSame;
                 }
                 else
                 {
@@ -68,7 +68,7 @@ namespace belmerix.Data.Form
                 }
                 if (empty)
                 {
-                    LastAuthorisedValue += " [EMPTY]";
+                    LastAuthorisedValue += QuestionControl.PreviousEmpty;
                 }
                 lblLastAuthorised.Text = System.Web.HttpUtility.HtmlEncode(LastAuthorisedValue);
                 qc.addQuestionControl(lblLastAuthorised);
@@ -113,7 +113,7 @@ namespace belmerix.Data.Form
             }
             else if (IsAnswered)
             {
-                StringInfo siBadAnswer = qc.form.GetStringInfo("idAnswerCurrencyNotValid", "Answer not a valid currency value", null);
+                StringInfo siBadAnswer = qc.form.GetStringInfo(StringInfo.idAnswerCurrencyNotValid, StringInfo.idAnswerCurrencyNotValidText, null);
 
                 // blank out currency indicators
                 string[] Symbols = qc.question.CurrencySymbols.Split(new char[] { ' ', ',' });
@@ -197,8 +197,7 @@ namespace belmerix.Data.Form
                     // range checks
                     if ((qc.question.GotRangeMin && Answer < qc.question.RangeMin) || (qc.question.GotRangeMax && Answer > qc.question.RangeMax))
                     {
-                        StringInfo sioutofrange = qc.form.GetStringInfo("idAnswerOutOfRange",
-                            "Answer not in range {0:d} to {1:d}", null);
+                        StringInfo sioutofrange = qc.form.GetStringInfo(StringInfo.idAnswerOutOfRange, StringInfo.idAnswerOutOfRangeText, null);
                         QuestionErrors = String.Format(sioutofrange.Text,
                             qc.question.RangeMin, qc.question.RangeMax);
                     }

@@ -63,7 +63,7 @@ namespace belmerix.Data.Form
                 if (di == -1) return;
 
                 string Extension = lblExistingName.Text.Substring(di + 1).ToLower().Trim();
-                ShouldBeImage = ExtensionMatches(Extension, "gif,png,jpg,jpeg,tif,tiff,bmp");
+                ShouldBeImage = ExtensionMatches(Extension, QuestionInfo.ImageFileExtensions);
             }
 
             string qid = "form_" + qc.form.FormId + "_file_" + qc.question.QuestionId;
@@ -144,7 +144,7 @@ namespace belmerix.Data.Form
                 lbl.ForeColor = Color.Maroon;
                 if (lastRawAnswer == lblExistingName.Text)
                 {
-                    lastRawAnswer = "[SAME]";
+                    lastRawAnswer = QuestionControl.PreviousSame;
                 }
                 else
                 {
@@ -152,7 +152,7 @@ namespace belmerix.Data.Form
                 }
                 if (isEmpty)
                 {
-                    lastRawAnswer = lastRawAnswer + " [EMPTY]";
+                    lastRawAnswer = lastRawAnswer + QuestionControl.PreviousEmpty;
                 }
                 lbl.Text = HttpUtility.HtmlEncode(lastRawAnswer);
                 qc.addQuestionControl(lbl);
@@ -184,7 +184,7 @@ namespace belmerix.Data.Form
             {
                 string Extension = fileUp.FileName.Substring(di + 1).ToLower().Trim();
                 if (!ExtensionMatches(Extension, qc.question.FileExtensions)) FileExtensionDoesNotMatch = true;
-                ShouldBeImage = ExtensionMatches(Extension, "gif,png,jpg,jpeg,tif,tiff,bmp");
+                ShouldBeImage = ExtensionMatches(Extension, QuestionInfo.ImageFileExtensions);
             }
 
             // Catch imagery here - process them outside of the duff file name restriction
@@ -305,12 +305,12 @@ namespace belmerix.Data.Form
             {
                 if (FileIsBadImage)
                 {
-                   StringInfo si = qc.form.GetStringInfo("idAnswerBadImage", "Uploaded file is not recognised as an image", null);
+                   StringInfo si = qc.form.GetStringInfo(StringInfo.idAnswerBadImage, StringInfo.idAnswerBadImageText, null);
                     ErrorMessage = si.Text;
                 }
                 else if (FileExtensionDoesNotMatch)
                 {
-                    StringInfo si = qc.form.GetStringInfo("idAnswerBadFileExtension", "File type is not accepted: bad file extension", null);
+                    StringInfo si = qc.form.GetStringInfo(StringInfo.idAnswerBadFileExtension, StringInfo.idAnswerBadFileExtensionText, null);
                     ErrorMessage = si.Text;
                 }
             }
@@ -544,7 +544,7 @@ namespace belmerix.Data.Form
         private string OriginalImageExtension(string Extension)
         {
             if (Extension != null && Extension.Length > 1
-            && ExtensionMatches(Extension.Substring(1), "gif,png,jpg,jpeg,tif,tiff,bmp"))
+            && ExtensionMatches(Extension.Substring(1), QuestionInfo.ImageFileExtensions))
             {
                 return Extension;
             }
@@ -771,7 +771,7 @@ namespace belmerix.Data.Form
                 if (string.IsNullOrEmpty(fv) 
                 || (fv != this.txtCaptcha.Text))
                 {
-                    StringInfo si = this.qc.form.GetStringInfo("idAnswerCaptchaFail", "Answer did not match the challenge value", null);
+                    StringInfo si = this.qc.form.GetStringInfo(StringInfo.idAnswerCaptchaFail, StringInfo.idAnswerCaptchaFailText, null);
                     ErrorMessage = si.Text;
                     DoNotStore = true;
                 }
@@ -861,7 +861,7 @@ namespace belmerix.Data.Form
                 lbl.ForeColor = Color.Maroon;
                 if (lastRawAnswer == s)
                 {
-                    lastRawAnswer = "[SAME]";
+                    lastRawAnswer = QuestionControl.PreviousSame;
                 }
                 else
                 {
@@ -869,7 +869,7 @@ namespace belmerix.Data.Form
                 }
                 if (isEmpty)
                 {
-                    lastRawAnswer = lastRawAnswer + " [EMPTY]";
+                    lastRawAnswer = lastRawAnswer + QuestionControl.PreviousEmpty;
                 }
                 lbl.Text = HttpUtility.HtmlEncode(lastRawAnswer);
                 qc.addQuestionControl(lbl);
@@ -1002,7 +1002,7 @@ namespace belmerix.Data.Form
                 lbl.ForeColor = Color.Maroon;
                 if (lastRawAnswer == fldHidden.Value)
                 {
-                    lastRawAnswer = "[SAME]";
+                    lastRawAnswer = QuestionControl.PreviousSame;
                 }
                 else
                 {
@@ -1010,7 +1010,7 @@ namespace belmerix.Data.Form
                 }
                 if (isEmpty)
                 {
-                    lastRawAnswer = lastRawAnswer + " [EMPTY]";
+                    lastRawAnswer = lastRawAnswer + QuestionControl.PreviousEmpty;
                 }
                 lbl.Text = HttpUtility.HtmlEncode(lastRawAnswer);
                 qc.addQuestionControl(lbl);
@@ -1057,7 +1057,7 @@ namespace belmerix.Data.Form
                 string NakedAnswer = HTML_Clean(TheAnswer);
                 if (NakedAnswer != null)
                 {
-                    StringInfo si = qc.form.GetStringInfo("idAnswerHTMLFail", "Answer cannot contain any HTML or script code",null);
+                    StringInfo si = qc.form.GetStringInfo(StringInfo.idAnswerHTMLFail, StringInfo.idAnswerHTMLFailText,null);
                     ErrorMessage = si.Text;
                     fldHidden.Value = NakedAnswer;
                 }

@@ -170,13 +170,13 @@ namespace belmerix.Data.Form
                 {
                     // TryParse also fails on numbers outside the int range, e.g. 3000000000, which
                     // is why the text mentions "too big".
-                    StringInfo si = qc.form.GetStringInfo("idAnswerNotAnInteger", "Answer not a number or number too big");
+                    StringInfo si = qc.form.GetStringInfo(StringInfo.idAnswerNotAnInteger, StringInfo.idAnswerNotAnIntegerText);
                     ErrorMessage = si.Text;
                 }
                 else if ((qc.question.GotRangeMin && FormAnswerInt < qc.question.RangeMin) ||
                          (qc.question.GotRangeMax && FormAnswerInt > qc.question.RangeMax))
                 {
-                    StringInfo si = qc.form.GetStringInfo("idAnswerOutOfRange", "Answer not in range {0:d} to {1:d}");
+                    StringInfo si = qc.form.GetStringInfo(StringInfo.idAnswerOutOfRange, StringInfo.idAnswerOutOfRangeText);
                     // Both bounds are printed even when only one is set; the unset one shows as 0.
                     ErrorMessage = String.Format(si.Text, qc.question.RangeMin, qc.question.RangeMax);
                 }

@@ -139,9 +139,9 @@ namespace belmerix.Data.Form
                 System.Web.UI.WebControls.Label lc = new System.Web.UI.WebControls.Label();
                 var MissingAnswer = whatWasThere.Length == 0;    // Originally, was this missing?
                 lc.ForeColor = System.Drawing.Color.Maroon;
-                if (checkedValues == whatWasThere) { whatWasThere = "[SAME]"; }
+                if (checkedValues == whatWasThere) { whatWasThere = QuestionControl.PreviousSame; }
                 else { lc.ForeColor = System.Drawing.Color.Red; }
-                if (MissingAnswer) { whatWasThere += " [EMPTY]"; }
+                if (MissingAnswer) { whatWasThere += QuestionControl.PreviousEmpty; }
                 // Encoded because the stored text may hold user-typed markup.
                 lc.Text = System.Web.HttpUtility.HtmlEncode(whatWasThere);
                 qc.addQuestionControl(lc);
@@ -217,7 +217,7 @@ namespace belmerix.Data.Form
                                 if (!qc.question.HTML_OK) {
                                     string newSpecify = Question_Text.HTML_Clean(tb.Text);
                                     if (newSpecify != null) {
-                                        StringInfo si = qc.form.GetStringInfo("idAnswerHTMLFail", "Answer cannot contain any HTML or script code");
+                                        StringInfo si = qc.form.GetStringInfo(StringInfo.idAnswerHTMLFail, StringInfo.idAnswerHTMLFailText);
                                         errorMessage = si.Text;
                                         tb.Text = newSpecify;
                                     }
@@ -245,7 +245,7 @@ namespace belmerix.Data.Form
                                 if (!qc.question.HTML_OK) {
                                     string newSpecify = Question_Text.HTML_Clean(tb.Text);
                                     if (newSpecify != null) {
-                                        StringInfo si = qc.form.GetStringInfo("idAnswerHTMLFail", "Answer cannot contain any HTML or script code");
+                                        StringInfo si = qc.form.GetStringInfo(StringInfo.idAnswerHTMLFail, StringInfo.idAnswerHTMLFailText);
                                         errorMessage = si.Text;
                                         tb.Text = newSpecify;
                                     }

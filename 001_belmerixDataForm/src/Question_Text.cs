@@ -108,7 +108,7 @@ namespace belmerix.Data.Form
                 lblLastAuthorised.ForeColor = Color.Maroon;
                 if (LastAuthorisedValue == txtText.Text)
                 {
-                    LastAuthorisedValue = "[SAME]";
+                    LastAuthorisedValue = QuestionControl.PreviousSame;
                 }
                 else
                 {
@@ -116,7 +116,7 @@ namespace belmerix.Data.Form
                 }
                 if (empty)
                 {
-                    LastAuthorisedValue += " [EMPTY]";
+                    LastAuthorisedValue += QuestionControl.PreviousEmpty;
                 }
                 lblLastAuthorised.Text = System.Web.HttpUtility.HtmlEncode(LastAuthorisedValue);
                 qc.addQuestionControl(lblLastAuthorised);
@@ -171,7 +171,7 @@ namespace belmerix.Data.Form
                     string TestForHTML = HTML_Clean(answer);
                     if (TestForHTML != null)
                     {
-                        var SiHtmlFail = qc.form.GetStringInfo("idAnswerHTMLFail", "Answer cannot contain any HTML or script code", null);
+                        var SiHtmlFail = qc.form.GetStringInfo(StringInfo.idAnswerHTMLFail, StringInfo.idAnswerHTMLFailText, null);
                         QuestionErrors = SiHtmlFail.Text;
                         txtText.Text = TestForHTML.Trim();
                     }
@@ -179,7 +179,7 @@ namespace belmerix.Data.Form
                 // range checks
                 if ((qc.question.GotRangeMin && answer.Length < qc.question.RangeMin) || (qc.question.GotRangeMax && answer.Length > qc.question.RangeMax))
                 {
-                    StringInfo si = qc.form.GetStringInfo("idAnswerBadLength", "Answer should have length between {0:d} and {1:d}", null);
+                    StringInfo si = qc.form.GetStringInfo(StringInfo.idAnswerBadLength, StringInfo.idAnswerBadLengthText, null);
                     QuestionErrors = String.Format(si.Text,
                         qc.question.RangeMin, qc.question.RangeMax);
                     // no further checks
@@ -190,7 +190,7 @@ namespace belmerix.Data.Form
                     Regex r = new Regex(@"[^a-zA-Z0-9_-]");
                     if (r.IsMatch(answer))
                     {
-                        StringInfo si = qc.form.GetStringInfo("idAnswerBadUsername", "Answer is not a valid Username: use alphanumeric, underscore and hyphen characters.", null);
+                        StringInfo si = qc.form.GetStringInfo(StringInfo.idAnswerBadUsername, StringInfo.idAnswerBadUsernameText, null);
                         QuestionErrors = si.Text;
                     }
                 }
@@ -201,7 +201,7 @@ namespace belmerix.Data.Form
                     Regex r = new Regex(@"^[a-zA-Z0-9._%-+']+@[a-zA-Z0-9.-]+\.[a-zA-Z]{2,4}$");
                     if (!r.IsMatch(answer))
                     {
-                        StringInfo si = qc.form.GetStringInfo("idAnswerBadEmail", "Answer is not an email", null);
+                        StringInfo si = qc.form.GetStringInfo(StringInfo.idAnswerBadEmail, StringInfo.idAnswerBadEmailText, null);
                         QuestionErrors = si.Text;
                     }
                 }
