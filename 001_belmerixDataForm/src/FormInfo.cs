@@ -423,8 +423,7 @@ namespace belmerix.Data.Form
                 PropertyInfo pi = t.GetProperty("IsDeleted");
                 if (pi != null)
                 {
-                    bool rtn = (bool)pi.GetValue(ui, null);
-                    return rtn;
+                    return (bool)pi.GetValue(ui, null);
                 }
             }
             catch (Exception) { }

@@ -42,8 +42,7 @@ namespace belmerix.Data.Form
             }
             countryListControl.DataValueField = "Text";
             countryListControl.DataTextField = "Text";
-            string baseSelCountryId = "form_" + qc.form.FormId + "_country_" + qc.question.QuestionId;
-            countryListControl.ID = baseSelCountryId;
+            countryListControl.ID = "form_" + qc.form.FormId + "_country_" + qc.question.QuestionId;
             countryListControl.EnableViewState = false;
             qc.FocusControl = countryListControl;
             if (qc.question.CssClass != null) { countryListControl.CssClass = qc.question.CssClass; } else { countryListControl.CssClass = "belmerix_Form_Question_Country"; }

@@ -26,8 +26,7 @@ namespace belmerix.Data.Form
                 txtCurrency.Text = LastValue;
             }
 
-            string str = "form_" + qc.form.FormId + "_Currency_" + qc.question.QuestionId;
-            txtCurrency.ID = str;
+            txtCurrency.ID = "form_" + qc.form.FormId + "_Currency_" + qc.question.QuestionId;
             txtCurrency.EnableViewState = false;
 
             qc.FocusControl = txtCurrency;

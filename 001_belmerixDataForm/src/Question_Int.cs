@@ -52,9 +52,7 @@ namespace belmerix.Data.Form
 
             // The ID is built from form and question ids so it stays the same across postbacks and
             // the posted value comes back into the box.
-            string prefix = "form_" + qc.form.FormId + "_int_" + qc.question.QuestionId;
-
-            txtInt.ID = prefix;
+            txtInt.ID = "form_" + qc.form.FormId + "_int_" + qc.question.QuestionId;
             // View state is off, so the text is rebuilt each request from the posted data, the
             // default or the stored answer.
             txtInt.EnableViewState = false;

@@ -45,8 +45,7 @@ namespace belmerix.Data.Form
                 txtText.TextMode = TextBoxMode.Password;
             }
 
-            string str = "form_" + qc.form.FormId + "_text_" + qc.question.QuestionId;
-            txtText.ID = str;
+            txtText.ID = "form_" + qc.form.FormId + "_text_" + qc.question.QuestionId;
             txtText.EnableViewState = false;
 
             qc.FocusControl = txtText;

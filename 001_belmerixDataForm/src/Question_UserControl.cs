@@ -39,7 +39,7 @@ namespace belmerix.Data.Form
                 {
                     // LoadControl returns a Control; the cast throws if the file's class doesn't
                     // derive from QuestionUserControlBase, and that exception is caught below.
-                    UserControl = (QuestionUserControlBase)(object)qc.form.moduleControl.LoadControl(qc.question.ControlFilename);
+                    UserControl = (QuestionUserControlBase)qc.form.moduleControl.LoadControl(qc.question.ControlFilename);
                 }
 
                 if (UserControl == null)

@@ -126,37 +126,37 @@ namespace belmerix.Data.Form
 			// SqlHelper matches the values to the procedure's parameters by position, so argument
 			// order here must follow the procedure's parameter order. The caller must close the
 			// returned reader; closing it also closes the connection.
-			return (IDataReader)SqlHelper.ExecuteReader(ConnectionString, GetFullyQualifiedName("Data_Form_GetForm"), ModuleId);
+			return SqlHelper.ExecuteReader(ConnectionString, GetFullyQualifiedName("Data_Form_GetForm"), ModuleId);
 		}
 
 		public override IDataReader GetStrings(int FormId, string DefaultLangCode, string UserLangCode)
 		{
-			return (IDataReader)SqlHelper.ExecuteReader(ConnectionString, GetFullyQualifiedName("Data_Form_GetStrings"), 
+			return SqlHelper.ExecuteReader(ConnectionString, GetFullyQualifiedName("Data_Form_GetStrings"), 
 				FormId, DefaultLangCode, UserLangCode);
 		}
 
 		public override IDataReader GetGroups(int FormId)
 		{
-			return (IDataReader)SqlHelper.ExecuteReader(ConnectionString, GetFullyQualifiedName("Data_Form_GetGroups"), FormId);
+			return SqlHelper.ExecuteReader(ConnectionString, GetFullyQualifiedName("Data_Form_GetGroups"), FormId);
 		}
 
 		public override IDataReader GetQuestions(int GroupId)
 		{
-			return (IDataReader)SqlHelper.ExecuteReader(ConnectionString, GetFullyQualifiedName("Data_Form_GetQuestions"), GroupId);
+			return SqlHelper.ExecuteReader(ConnectionString, GetFullyQualifiedName("Data_Form_GetQuestions"), GroupId);
 		}
 
 		public override IDataReader GetQuestionOptions(int QuestionId)
 		{
-			return (IDataReader)SqlHelper.ExecuteReader(ConnectionString, GetFullyQualifiedName("Data_Form_GetQuestionOptions"), QuestionId);
+			return SqlHelper.ExecuteReader(ConnectionString, GetFullyQualifiedName("Data_Form_GetQuestionOptions"), QuestionId);
 		}
 		public override IDataReader GetQuestionDepends(int QuestionId)
 		{
-			return (IDataReader)SqlHelper.ExecuteReader(ConnectionString, GetFullyQualifiedName("Data_Form_GetQuestionDepends"), QuestionId);
+			return SqlHelper.ExecuteReader(ConnectionString, GetFullyQualifiedName("Data_Form_GetQuestionDepends"), QuestionId);
 		}
 
 		public override IDataReader GetAllStrings(int FormId)
 		{
-			return (IDataReader)SqlHelper.ExecuteReader(ConnectionString, GetFullyQualifiedName("Data_Form_GetAllStrings"), FormId);
+			return SqlHelper.ExecuteReader(ConnectionString, GetFullyQualifiedName("Data_Form_GetAllStrings"), FormId);
 		}
 
 		public override void DeleteForm(int ModuleId, int FormId)
@@ -239,22 +239,22 @@ namespace belmerix.Data.Form
         /// </summary>
         public override IDataReader GetLastResultSet(string FormIdName, int PortalId, int UserId, bool ShowDeleted)
 		{
-			return (IDataReader)SqlHelper.ExecuteReader(ConnectionString, GetFullyQualifiedName("Data_Form_GetLastResultSet"), FormIdName, PortalId, UserId, ShowDeleted);
+			return SqlHelper.ExecuteReader(ConnectionString, GetFullyQualifiedName("Data_Form_GetLastResultSet"), FormIdName, PortalId, UserId, ShowDeleted);
 		}
 		
 		public override IDataReader GetLastResults(int ResultSetId)
 		{
-			return (IDataReader)SqlHelper.ExecuteReader(ConnectionString, GetFullyQualifiedName("Data_Form_GetLastResults"), ResultSetId);
+			return SqlHelper.ExecuteReader(ConnectionString, GetFullyQualifiedName("Data_Form_GetLastResults"), ResultSetId);
 		}
 
 		public override IDataReader GetResultSets(string FormIdName, int PortalId, bool ShowDeleted, string UserSearch)
 		{
-			return (IDataReader)SqlHelper.ExecuteReader(ConnectionString, GetFullyQualifiedName("Data_Form_GetResultSets"), FormIdName, PortalId, ShowDeleted, UserSearch);
+			return SqlHelper.ExecuteReader(ConnectionString, GetFullyQualifiedName("Data_Form_GetResultSets"), FormIdName, PortalId, ShowDeleted, UserSearch);
 		}
 
 		public override IDataReader GetResultSetsToModerate(string FormIdName, int PortalId, string UserSearch)
 		{
-            return (IDataReader)SqlHelper.ExecuteReader(ConnectionString, GetFullyQualifiedName("Data_Form_GetResultSetsToModerate"), FormIdName, PortalId, UserSearch);
+            return SqlHelper.ExecuteReader(ConnectionString, GetFullyQualifiedName("Data_Form_GetResultSetsToModerate"), FormIdName, PortalId, UserSearch);
 		}
 
 		/// <summary>
