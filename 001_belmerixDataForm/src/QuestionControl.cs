@@ -125,10 +125,10 @@ namespace belmerix.Data.Form
             }
             else if (qtyp == "control")
             {
-                // An unknown type leaves QuestionTypeClass null; every method below then does
-                // nothing and GetAnswer returns null.
                 QuestionTypeClass = new Question_UserControl(this);
             }
+            // An unknown type leaves QuestionTypeClass null; every method below then does
+            // nothing and GetAnswer returns null.
         }
 
         public String GetDefaultValue()
