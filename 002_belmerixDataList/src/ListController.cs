@@ -395,9 +395,9 @@ namespace belmerix.Data.List
                 // here are ignored.
                 try
                 {
-                    foreach(XmlNode sibling in parent)
+                    foreach(XmlNode child in parent)
                     {
-                        message = message + " [" + sibling.Name + ":" + sibling.InnerText + "]";
+                        message = message + " [" + child.Name + ":" + child.InnerText + "]";
                     }
                 }
                 catch(Exception exc)
