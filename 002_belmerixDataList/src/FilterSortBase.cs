@@ -47,10 +47,9 @@ public class FilterSortBase : System.Web.UI.UserControl
         }
         // Stored names are lowercased on load, so the lookup name must be too.
         QuestionIdName = QuestionIdName.ToLower();
-        bool bFound = false;
         foreach (ResultInfo resultInfo in rsi.Results)
         {
-            if (resultInfo.QuestionIdName == QuestionIdName && !string.IsNullOrEmpty(resultInfo.ResultValue) && !bFound)
+            if (resultInfo.QuestionIdName == QuestionIdName && !string.IsNullOrEmpty(resultInfo.ResultValue))
             {
                 return Server.HtmlEncode(resultInfo.ResultValue);
             }

@@ -85,8 +85,7 @@ namespace belmerix.Data.List
                 Type ut = ui.GetType();
                 PropertyInfo pi = ut.GetProperty("IsDeleted");
                 if (pi != null) {
-                    bool IsDeleted = (bool)(pi.GetValue(ui, null));
-                    return IsDeleted;
+                    return (bool)pi.GetValue(ui, null);
                 }
             }
             catch (Exception) { }

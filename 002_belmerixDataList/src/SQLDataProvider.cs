@@ -93,27 +93,27 @@ namespace belmerix.Data.List
         {
             // SqlHelper fills parameters by position from the procedure's parameter list, so
             // argument order must match the procedure.
-            return (IDataReader)SqlHelper.ExecuteReader(ConnectionString, GetFullyQualifiedName("Data_List_GetForm"), FormIdName, PortalId);
+            return SqlHelper.ExecuteReader(ConnectionString, GetFullyQualifiedName("Data_List_GetForm"), FormIdName, PortalId);
         }
 
         public override IDataReader GetForms(int PortalId)
         {
-            return (IDataReader)SqlHelper.ExecuteReader(ConnectionString, GetFullyQualifiedName("Data_List_GetForms"), PortalId);
+            return SqlHelper.ExecuteReader(ConnectionString, GetFullyQualifiedName("Data_List_GetForms"), PortalId);
         }
 
         public override IDataReader GetFormDefinition(int FormId)
         {
-            return (IDataReader)SqlHelper.ExecuteReader(ConnectionString, GetFullyQualifiedName("Data_List_GetFormDefinition"), FormId);
+            return SqlHelper.ExecuteReader(ConnectionString, GetFullyQualifiedName("Data_List_GetFormDefinition"), FormId);
         }
 
         public override IDataReader GetLastAuthorisedProfileResultSet(int PortalId, string FormIdName, int UserId)
         {
-            return (IDataReader)SqlHelper.ExecuteReader(ConnectionString, GetFullyQualifiedName("Data_List_GetLastAuthorisedProfileResultSet"), PortalId, FormIdName, UserId);
+            return SqlHelper.ExecuteReader(ConnectionString, GetFullyQualifiedName("Data_List_GetLastAuthorisedProfileResultSet"), PortalId, FormIdName, UserId);
         }
 
         public override IDataReader GetStrings(int FormId, string DefaultLangCode)
         {
-            return (IDataReader)SqlHelper.ExecuteReader(ConnectionString, GetFullyQualifiedName("Data_List_GetStrings"), FormId, DefaultLangCode);
+            return SqlHelper.ExecuteReader(ConnectionString, GetFullyQualifiedName("Data_List_GetStrings"), FormId, DefaultLangCode);
         }
 
         #endregion
@@ -122,19 +122,19 @@ namespace belmerix.Data.List
 
         public override IDataReader GetResultsForResultSetId(int ResultSetId)
         {
-            return (IDataReader)SqlHelper.ExecuteReader(ConnectionString, GetFullyQualifiedName("Data_List_GetResultsForResultSetId"), ResultSetId);
+            return SqlHelper.ExecuteReader(ConnectionString, GetFullyQualifiedName("Data_List_GetResultsForResultSetId"), ResultSetId);
         }
 
         public override IDataReader GetResultSets(int PortalId, string FormIdName, string QuestionIdName, string SearchAnywhere)
         {
             // Null question name or search text reach the procedure as DB nulls, meaning no
             // filter.
-            return (IDataReader)SqlHelper.ExecuteReader(ConnectionString, GetFullyQualifiedName("Data_List_GetResultSets"), PortalId, FormIdName, QuestionIdName, SearchAnywhere);
+            return SqlHelper.ExecuteReader(ConnectionString, GetFullyQualifiedName("Data_List_GetResultSets"), PortalId, FormIdName, QuestionIdName, SearchAnywhere);
         }
 
         public override IDataReader GetResultSet(int ResultSetId, int PortalId)
         {
-            return (IDataReader)SqlHelper.ExecuteReader(ConnectionString, GetFullyQualifiedName("Data_List_GetResultSet"), ResultSetId, PortalId);
+            return SqlHelper.ExecuteReader(ConnectionString, GetFullyQualifiedName("Data_List_GetResultSet"), ResultSetId, PortalId);
         }
 
         #endregion
