@@ -63,7 +63,7 @@ namespace belmerix.Data.View
 
 			// Normalises the qualifier so names join cleanly, for example "dnn" becomes "dnn_"; an
 			// empty qualifier stays empty.
-			if (_objectQualifier != "" & _objectQualifier.EndsWith("_") == false) 
+			if (_objectQualifier != "" && _objectQualifier.EndsWith("_") == false) 
 			{
 				_objectQualifier += "_";
 			}
@@ -72,7 +72,7 @@ namespace belmerix.Data.View
 
 			// Same rule for the owner, for example "dbo" becomes "dbo." so it can prefix a
 			// procedure name.
-			if (_databaseOwner != "" & _databaseOwner.EndsWith(".") == false)
+			if (_databaseOwner != "" && _databaseOwner.EndsWith(".") == false)
 			{
 				_databaseOwner += ".";
 			}

@@ -31,7 +31,7 @@ namespace belmerix.Data.View
             {
 
                 System.Data.IDataReader dr = DataProvider.Instance().GetLastAuthorisedProfileResultSet(PortalId, FormIdName, UserId);
-                rsi = (ResultSetInfo)CBO.FillObject<ResultSetInfo>(dr);
+                rsi = CBO.FillObject<ResultSetInfo>(dr);
 
                 // Answers are loaded only when a header row was found; otherwise Results stays
                 // null.
@@ -123,9 +123,7 @@ namespace belmerix.Data.View
 
         public string ExportModule(int ModuleID)
         {
-            string xml = "";
-
-            return xml;
+            return "";
         }
 
         public void ImportModule(int ModuleID, string Content, string Version, int UserId)

@@ -249,8 +249,7 @@ namespace belmerix.Data.View
 
                     if (prop != null)
                     {
-                        bool isDeleted = (bool)prop.GetValue(ui, null);
-                        return isDeleted;
+                        return (bool)prop.GetValue(ui, null);
                     }
 
                 }
