@@ -1,6 +1,7 @@
 using System;
 using System.IO;	/* for EndOfStreamException etc */
 using System.Collections;
+using com.belmerix.lang;
 using System.Text;	/* For StringBuilder */
 
 namespace com.belmerix.find
@@ -38,15 +39,15 @@ namespace com.belmerix.find
 		private void StoreOperatorNames(com.belmerix.lang.Language language)
 		{
 			String s;
-			s = language.Lang(57);
+			s = language.Lang(Language.L_AND);
 			if(s == null) s = "AND";
 			ANDupper=s;
 			ANDlower=CharSet.ToUnicodeLowerCase(s);
-			s = language.Lang(58);
+			s = language.Lang(Language.L_OR);
 			if(s == null) s = "OR";
 			ORupper=s;
 			ORlower=CharSet.ToUnicodeLowerCase(s);
-			s = language.Lang(59);
+			s = language.Lang(Language.L_NOT);
 			if(s == null) s = "NOT";
 			NOTupper=s;
 			NOTlower=CharSet.ToUnicodeLowerCase(s);
@@ -87,17 +88,17 @@ namespace com.belmerix.find
 				}
 			}
 			if(((dquotes % 2)) == 1) {
-				caller.ReportError((sbyte)32);	/* Odd number of double quotes */
+				caller.ReportError(Language.L_2DQ_NEEDED);	/* Odd number of double quotes */
 				return false;
 			}
 			if(brackets != 0) {
-				caller.ReportError((sbyte)48);	/* Brackets do not match */
+				caller.ReportError(Language.L_MISMATCHED_PARENTHESES);	/* Brackets do not match */
 				return false;
 			}
 			// Phrase searches need word positions, so any double quote is refused when the
 			// database has none.
 			if(db != null && dquotes>0 && !db.databaseHasPositions) {
-				caller.ReportError((sbyte)31);	/* No word positions in database */
+				caller.ReportError(Language.L_NO_CONTIG);	/* No word positions in database */
 				return false;
 			}
 			return(true);
@@ -244,7 +245,7 @@ namespace com.belmerix.find
 					// A bracket cannot nest inside a phrase, because the phrase's StopExpression
 					// would then close the bracket's list.
 					if(inDquotes) {
-						caller.ReportError((sbyte)54);	/* Bracket inside quotes */
+						caller.ReportError(Language.L_BAD_BRACKETS);	/* Bracket inside quotes */
 						return;
 					}
 					StoreSearchWord();
@@ -288,7 +289,7 @@ namespace com.belmerix.find
 			StoreSearchWord();
 			/* Check that the string does not end with NOT */
 			if(nextIsNOT) {
-				caller.ReportError(NOTupper+caller.Lang(55));
+				caller.ReportError(NOTupper+caller.Lang(Language.L_INCORRECT_PLACE));
 				return;
 			}
 			// A soft phrase still open at the end of the text is closed here; a real phrase cannot
@@ -303,8 +304,8 @@ namespace com.belmerix.find
 		private void StartExpression()
 		{
 			SearchItem si;
-			// A null word marks the item as an expression; operation 64 flags it, and 128 carries
-			// a pending NOT onto the whole group.
+			// A null word marks the item as an expression; OPERATION_EXPRESSION flags it, and
+			// OPERATION_NOT carries a pending NOT onto the whole group.
 			si = new SearchItem(null, currentDbFieldNo);
 			/* NULL means Search item is an expression */
 			if(si == null) {
@@ -316,9 +317,9 @@ namespace com.belmerix.find
 				caller.ReportError(Caller_Fields.NO_MEMORY);
 				return;
 			}
-			si.operation = 64;
+			si.operation = SearchItem.OPERATION_EXPRESSION;
 			if(nextIsNOT) {
-				si.operation |= 128;
+				si.operation |= SearchItem.OPERATION_NOT;
 			}
 			currentExpression.Add(si);
 			// The parent list is pushed before descending; StopExpression pops it.
@@ -331,16 +332,16 @@ namespace com.belmerix.find
 		private void StopExpression()
 		{
 			if(nextIsNOT) {
-				caller.ReportError(NOTupper+caller.Lang(55));
+				caller.ReportError(NOTupper+caller.Lang(Language.L_INCORRECT_PLACE));
 				return;
 			}
 			ArrayList childExpression = currentExpression;
 			currentExpression = (ArrayList)parents[parents.Count-1];
 			bool allowRemoval = false;
-			// A group holding only one stop word passes bit 32 up to its own item in the parent
-			// list.
+			// A group holding only one stop word passes OPERATION_STOP_WORD up to its own item in
+			// the parent list.
 			if(childExpression.Count == 1 &&
-				(lastSearchItem.operation & 32) != 0) {
+				(lastSearchItem.operation & SearchItem.OPERATION_STOP_WORD) != 0) {
 				allowRemoval = true;
 			}
 			parents.Remove(currentExpression);
@@ -354,7 +355,7 @@ namespace com.belmerix.find
 			if(numItems > 0) {
 				lastSearchItem = (SearchItem)currentExpression[currentExpression.Count-1];
 				if(allowRemoval)
-					lastSearchItem.operation |= 32;
+					lastSearchItem.operation |= SearchItem.OPERATION_STOP_WORD;
 			}
 		}
 
@@ -381,38 +382,38 @@ namespace com.belmerix.find
 			}
 			if(inDquotes == false) {
 				if(currentWordLC.Equals(ANDlower)) {
-					// AND and OR need a preceding item that has no connector yet; bits 1 and 2
-					// hold the connector, and 3 marks a phrase link.
+					// AND and OR need a preceding item that has no connector yet; the type bits
+					// hold the connector, and OPERATION_ADJACENT marks a phrase link.
 					if(lastSearchItem == null ||
-						(lastSearchItem.operation & 3) != 0) {
-						caller.ReportError(ANDupper+caller.Lang(55));
+						(lastSearchItem.operation & SearchItem.OPERATION_TYPE_MASK) != 0) {
+						caller.ReportError(ANDupper+caller.Lang(Language.L_INCORRECT_PLACE));
 						currentWord.Length = 0;
 						return;
 					}
 					if(nextIsNOT) {
-						caller.ReportError(NOTupper+caller.Lang(55));
+						caller.ReportError(NOTupper+caller.Lang(Language.L_INCORRECT_PLACE));
 						currentWord.Length = 0;
 						return;
 					}
-					// Masking with 224 keeps bits 32, 64 and 128 and replaces only the connector.
-					lastSearchItem.operation = (lastSearchItem.operation & 224)
-							+ 1;
+					// The mask keeps the modifier bits and replaces only the connector.
+					lastSearchItem.operation = (lastSearchItem.operation & SearchItem.OPERATION_MODIFIER_MASK)
+							+ SearchItem.OPERATION_AND;
 					currentWord.Length = 0;
 					return;
 				} else if(currentWordLC.Equals(ORlower)) {
 					if(lastSearchItem == null ||
-						(lastSearchItem.operation & 3) != 0) {
-						caller.ReportError(ORupper+caller.Lang(55));
+						(lastSearchItem.operation & SearchItem.OPERATION_TYPE_MASK) != 0) {
+						caller.ReportError(ORupper+caller.Lang(Language.L_INCORRECT_PLACE));
 						currentWord.Length = 0;
 						return;
 					}
 					if(nextIsNOT) {
-						caller.ReportError(NOTupper+caller.Lang(55));
+						caller.ReportError(NOTupper+caller.Lang(Language.L_INCORRECT_PLACE));
 						currentWord.Length = 0;
 						return;
 					}
-					lastSearchItem.operation = (lastSearchItem.operation & 224)
-							+ 2;
+					lastSearchItem.operation = (lastSearchItem.operation & SearchItem.OPERATION_MODIFIER_MASK)
+							+ SearchItem.OPERATION_OR;
 					currentWord.Length = 0;
 					return;
 				} else if(currentWordLC.Equals(NOTlower)) {
@@ -422,7 +423,8 @@ namespace com.belmerix.find
 					return;
 				}
 			}
-			// Stop words are still stored as items, with bit 32 set, but are never looked up.
+			// Stop words are still stored as items, with OPERATION_STOP_WORD set, but are never
+			// looked up.
 			bool inStopWordList = false;
 			if(db != null && db.StopWords != null && db.StopWords.ContainsKey(currentWordLC)) {
 				inStopWordList = true;
@@ -432,7 +434,7 @@ namespace com.belmerix.find
 			if(inSquotes) {
 				if(currentWordString.IndexOf('*') != -1 ||
 					currentWordString.IndexOf('?') != -1) {
-					caller.ReportError((sbyte)56);	/* Wildcard inside quotes */
+					caller.ReportError(Language.L_BAD_WILD);	/* Wildcard inside quotes */
 					return;
 				}
 			}
@@ -440,14 +442,14 @@ namespace com.belmerix.find
 			// had set.
 			if(inDquotes && currentWordString.Equals("*")) {
 				if(!inSoftDquotes) {
-					caller.ReportError((sbyte)61);	/* Wildcard on its own */
+					caller.ReportError(Language.L_BAD_ASTERISK_DQ);	/* Wildcard on its own */
 					return;
 				}
 				inSoftDquotes = false;
 				inDquotes = false;
 				for(int i = 0, max = currentExpression.Count; i < max; i++)
 				{
-					((SearchItem)currentExpression[i]).operation &= 224;	/* Delete any leading AND etc */
+					((SearchItem)currentExpression[i]).operation &= SearchItem.OPERATION_MODIFIER_MASK;	/* Delete any leading AND etc */
 				}
 				StopExpression();
 			}
@@ -468,10 +470,10 @@ namespace com.belmerix.find
 			newSi.lastword = false;
 			newSi.parentexpr = currentExpression;
 			newSi.ListMatchCaseFirst = false;
-			newSi.operation = inStopWordList ? 32 : 0;
-			// Bits 1 and 2 together mark a word inside a phrase.
-			if(inDquotes) newSi.operation |= 3;
-			if(nextIsNOT) newSi.operation |= 128;
+			newSi.operation = inStopWordList ? SearchItem.OPERATION_STOP_WORD : SearchItem.OPERATION_NONE;
+			// Both type bits together mark a word inside a phrase.
+			if(inDquotes) newSi.operation |= SearchItem.OPERATION_ADJACENT;
+			if(nextIsNOT) newSi.operation |= SearchItem.OPERATION_NOT;
 			SearchWord sw = new SearchWord(currentWordString);
 			if(sw == null) {
 				caller.ReportError(Caller_Fields.NO_MEMORY);
@@ -484,7 +486,7 @@ namespace com.belmerix.find
 					newSi.words.Clear();
 					// A bare "*" matches all words: the word list is emptied and the NOT bit is
 					// flipped.
-					newSi.operation ^= 128;	/* Change to positive: all words */
+					newSi.operation ^= SearchItem.OPERATION_NOT;	/* Change to positive: all words */
 					wordFound = true;
 				} else {
 					wordFound = AddWildCardsStemsAndSynonyms(newSi, currentWordString);

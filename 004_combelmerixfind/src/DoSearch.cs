@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Collections;
+using com.belmerix.lang;
 
 namespace com.belmerix.find {
 
@@ -70,9 +71,9 @@ namespace com.belmerix.find {
 		}
 		SearchItem si = (SearchItem)expr[0];
 		bool lrv = EvaluateItemPossibility(si);
-		// Bits 0-1 of operation are the operator joining an item to the next; 2 is OR, anything
-		// else is treated as AND here.
-		bool dolastsi = (si.operation & 3) == 2;
+		// The type bits of operation are the operator joining an item to the next; only OR is OR,
+		// anything else is treated as AND here.
+		bool dolastsi = (si.operation & SearchItem.OPERATION_TYPE_MASK) == SearchItem.OPERATION_OR;
 		for(int i = 1; i < numitems; ++i) {
 			si = (SearchItem)expr[i];
 			bool rv = EvaluateItemPossibility(si);
@@ -84,16 +85,16 @@ namespace com.belmerix.find {
 			else {
 				lrv = lrv && rv;
 			}
-			dolastsi = (si.operation & 3) == 2;
+			dolastsi = (si.operation & SearchItem.OPERATION_TYPE_MASK) == SearchItem.OPERATION_OR;
 		}
 		return lrv;
 	}
 
 	private bool EvaluateItemPossibility(SearchItem si)
 	{
-		bool should_not = (si.operation & 128) != 0;
+		bool should_not = (si.operation & SearchItem.OPERATION_NOT) != 0;
 		bool lrv;
-		if((si.operation & 64) != 0) {
+		if((si.operation & SearchItem.OPERATION_EXPRESSION) != 0) {
 			lrv = EvaluateExpressionPossibility(si.expression);
 			// A negated expression can always be satisfied, so only its not-found words are
 			// collected and the result is ignored.
@@ -103,7 +104,7 @@ namespace com.belmerix.find {
 		if(should_not) {
 			return true;
 		}
-		if((si.operation & 32) != 0) {
+		if((si.operation & SearchItem.OPERATION_STOP_WORD) != 0) {
 			return true;
 		}
 		int nw = si.words.Count;
@@ -174,16 +175,16 @@ namespace com.belmerix.find {
 			return rv;
 		}
 		SearchItem si = (SearchItem)expr[0];
-		int lastop = si.operation & 3;
+		int lastop = si.operation & SearchItem.OPERATION_TYPE_MASK;
 		// An ADJACENT operator on the first item makes the whole expression a phrase, handled
 		// separately.
-		if(lastop == 3 && numitems > 1) {
+		if(lastop == SearchItem.OPERATION_ADJACENT && numitems > 1) {
 			return EvaluateAdjacentExpression(expr);
 		}
-		// Bit 5 marks a stopword item: it adds no pages, and AND or OR with it leave the other
-		// side unchanged.
-		bool lasttosee = (si.operation & 32) != 0;
-		bool lastdoit = (si.operation & 128) != 0;
+		// OPERATION_STOP_WORD marks a stopword item: it adds no pages, and AND or OR with it leave
+		// the other side unchanged.
+		bool lasttosee = (si.operation & SearchItem.OPERATION_STOP_WORD) != 0;
+		bool lastdoit = (si.operation & SearchItem.OPERATION_NOT) != 0;
 		if(lasttosee) {
 			rv = new ArrayList(10);
 		}
@@ -201,8 +202,8 @@ namespace com.belmerix.find {
 		for(int i = 1; i < numitems; ++i) {
 			si = (SearchItem)expr[i];
 			ArrayList rv2;
-			bool thistosee = (si.operation & 32) != 0;
-			bool thisdoit = (si.operation & 128) != 0;
+			bool thistosee = (si.operation & SearchItem.OPERATION_STOP_WORD) != 0;
+			bool thisdoit = (si.operation & SearchItem.OPERATION_NOT) != 0;
 			if(thistosee) {
 				rv2 = new ArrayList(10);
 			}
@@ -221,22 +222,22 @@ namespace com.belmerix.find {
 			}
 			switch(lastop)
 			{
-				case 0:
-				case 1:
-					// Operators 0 and 1 both mean AND.
+				case SearchItem.OPERATION_NONE:
+				case SearchItem.OPERATION_AND:
+					// No operator means AND too.
 					OperationAND(rv, pagePosInPpl, lasttosee, rv2, pagePosInPpl2, thistosee);
 					break;
-				case 2:
+				case SearchItem.OPERATION_OR:
 					OperationOR(rv, pagePosInPpl, lasttosee, rv2, pagePosInPpl2, thistosee);
 					break;
-				case 3:
+				case SearchItem.OPERATION_ADJACENT:
 					caller.ReportError("Bad SearchItem.OPERATION_ADJACENT");
 					return null;
 				default:
 					caller.ReportError("Unrecognised operation " + lastop);
 					return null;
 			}
-			lastop = si.operation & 3;
+			lastop = si.operation & SearchItem.OPERATION_TYPE_MASK;
 			// The combined result stays a stopword only while every item so far has been one.
 			lasttosee = lasttosee&&thistosee;
 		}
@@ -259,7 +260,7 @@ namespace com.belmerix.find {
 		if(rv == null) {
 			return null;
 		}
-		if((si.operation & 64) != 0) {
+		if((si.operation & SearchItem.OPERATION_EXPRESSION) != 0) {
 			rv = EvaluateExpression(si.expression);
 		}
 		else {
@@ -612,7 +613,7 @@ namespace com.belmerix.find {
 		// in the phrase.
 		for(; firstitem < numitems; ++firstitem) {
 			SearchItem item = (SearchItem)expr[firstitem];
-			if((item.operation & 32) == 0) {
+			if((item.operation & SearchItem.OPERATION_STOP_WORD) == 0) {
 				si = item;
 				break;
 			}
@@ -642,12 +643,12 @@ namespace com.belmerix.find {
 			si = (SearchItem)expr[i];
 			// Every item after the first must itself be joined by ADJACENT; a mixed operator fails
 			// the whole phrase.
-			if((si.operation & 3) != 3) {
+			if((si.operation & SearchItem.OPERATION_TYPE_MASK) != SearchItem.OPERATION_ADJACENT) {
 				return null;
 			}
 			else {
 				ArrayList rv2 = null;
-				if((si.operation & 32) == 0) {
+				if((si.operation & SearchItem.OPERATION_STOP_WORD) == 0) {
 					rv2 = EvaluateItem(si, true);
 					if(rv2 == null) {
 						return null;
@@ -670,7 +671,7 @@ namespace com.belmerix.find {
 		}
 		ArrayList arv = FindContiguousWords(itemRvs);
 		if(arv != null && arv.Count == 0) {
-			caller.ReportNotFound(caller.Lang(37) + " <B>" + LastWord + "</B>");
+			caller.ReportNotFound(caller.Lang(Language.L_FOUND_UNORDERED) + " <B>" + LastWord + "</B>");
 		}
 		return arv;
 	}

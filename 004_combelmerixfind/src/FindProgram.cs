@@ -66,7 +66,7 @@ namespace com.belmerix.find {
 				}
 			}
 			if (!db.DoReadIndexDb(this)) {
-				output.WriteLine(Lang(23));
+				output.WriteLine(Lang(Language.L_HELP_UNREADABLE));
 				return false;
 			}
 			return true;
@@ -81,7 +81,7 @@ namespace com.belmerix.find {
 			char[] text = query.ToCharArray();
 			BuildSearchWords build = new BuildSearchWords();
 			if (query.Trim().Length == 0) {
-				output.WriteLine(Lang(27));
+				output.WriteLine(Lang(Language.L_NO_SEARCH));
 				return 2;
 			}
 			if (!build.BasicCheck(this, text, text.Length))
@@ -91,13 +91,13 @@ namespace com.belmerix.find {
 				return 1;
 			ArrayList notFound = new DoSearch().SearchResultsPossible(this);
 			if (notFound != null) {
-				output.WriteLine(Lang(53) + " " + string.Join(" ", (string[])notFound.ToArray(typeof(string))));
+				output.WriteLine(Lang(Language.L_WORDS_NOT_FOUND) + " " + string.Join(" ", (string[])notFound.ToArray(typeof(string))));
 				return 2;
 			}
 			ArrayList results = new DoSearch().Search(this);
 			if (results == null || errorReported)
 				return 1;
-			output.WriteLine(results.Count + (results.Count == 1 ? Lang(29) : Lang(38)) + Lang(30));
+			output.WriteLine(results.Count + (results.Count == 1 ? Lang(Language.L_PAGE) : Lang(Language.L_PAGES)) + Lang(Language.L_FOUND));
 			foreach (PrioritisedPageList ppl in results) {
 				Page page = db.pages[ppl.pageno];
 				string url = (page.BaseUrlNo > 0 ? db.BaseUrls[page.BaseUrlNo - 1] : "") + page.Name;
@@ -189,7 +189,7 @@ namespace com.belmerix.find {
 		}
 
 		public void ReportStopWord(string word) {
-			output.WriteLine(Lang(86) + word);
+			output.WriteLine(Lang(Language.L_STOP_WORDS) + word);
 		}
 	}
 }
