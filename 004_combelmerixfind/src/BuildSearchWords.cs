@@ -602,7 +602,7 @@ namespace com.belmerix.find
 				/* Found an index record - check it out */
 				db.WordList.moveTo(testptr);
 				SignedInt szc = new SignedInt(db.prionosize, db.WordList);
-				int priorityno = (int)szc.value_Renamed;
+				int priorityno = szc.value;
 				bool atend = szc.atend;
 				string testword = db.WordList.ReadString();
 				if(CharSet.ToUnicodeLowerCase(testword).Equals(lcword)) {
@@ -615,7 +615,7 @@ namespace com.belmerix.find
 					/* Otherwise look at the following words with different capitalisation */
 					while(!atend) {
 						szc = new SignedInt(db.prionosize, db.WordList);
-						priorityno = (int)szc.value_Renamed;
+						priorityno = szc.value;
 						atend = szc.atend;
 						testword = db.WordList.ReadString();
 						if(matchCase && testword.Equals(word)) foundmatch = true;
@@ -672,7 +672,7 @@ namespace com.belmerix.find
 					if(caller.isAborting())
 						break;
 					SignedInt szc = new SignedInt(db.prionosize, db.WordList);
-					int priorityno = (int)szc.value_Renamed;
+					int priorityno = szc.value;
 					string testword = db.WordList.ReadString();
 					if(WildCardMatch(CharSet.ToUnicodeLowerCase(testword), SearchItems, First, Last)) {
 						SearchWord _new = new SearchWord(testword, priorityno);
@@ -792,7 +792,7 @@ namespace com.belmerix.find
 					WildSearchItem wsi2 = new WildSearchItem(false, true, null);
 					SearchItems.Add(wsi2);
 				} else {
-					if(word == null) word = new StringBuilder().ToString();
+					if(word == null) word = "";
 					word = word + c;
 				}
 			}

@@ -311,7 +311,7 @@ namespace com.belmerix.find {
 						}
 						db.PriorityList.moveTo(inpos);
 						SignedInt sint = new SignedInt(db.plpsize, db.PriorityList);
-						sw.priorityEntries[ip++] = sint.value_Renamed;
+						sw.priorityEntries[ip++] = sint.value;
 						terminate = sint.atend;
 						inpos += db.plpsize;
 					}
@@ -991,7 +991,7 @@ namespace com.belmerix.find {
 				nrpos = nnrpos;
 				rvpos = nrvpos;
 			}
-			rvpos[nrv++] = si.value_Renamed;
+			rvpos[nrv++] = si.value;
 		}
 		//
 		// Save this count so we don't have to keep recomputing it

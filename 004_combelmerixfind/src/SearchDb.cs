@@ -90,7 +90,7 @@ public class SearchDb
     internal VirtualDbFile WordList = null;
     internal VirtualDbFile PriorityList = null;
     internal VirtualDbFile PageList = null;
-    internal VirtualDbFile AnchorName_Renamed_Field = null;
+    internal VirtualDbFile AnchorNameFile = null;
     internal VirtualDbFile Posn1 = null;
     internal VirtualDbFile Posn2 = null;
     internal VirtualDbFile Posn4 = null;
@@ -255,7 +255,7 @@ public class SearchDb
 
             caller.SetFactorForDbFileLoad(anchorNamesFactor,AnchorNamesFileSize);
 
-AnchorName_Renamed_Field	    = new VirtualDbFile(caller.MakeDbFile(),AnchorNameURL);
+            AnchorNameFile	    = new VirtualDbFile(caller.MakeDbFile(),AnchorNameURL);
             caller.AddFactor(anchorNamesFactor);
 
             caller.SetFactorForDbFileLoad(posn1Factor,Posn1FileSize);
@@ -279,7 +279,7 @@ AnchorName_Renamed_Field	    = new VirtualDbFile(caller.MakeDbFile(),AnchorNameU
         	return false;
         }
 
-        if( WordList==null || PriorityList==null || PageList==null || AnchorName_Renamed_Field==null
+        if( WordList==null || PriorityList==null || PageList==null || AnchorNameFile==null
             || Posn1==null || Posn2==null || Posn4==null)
         {
             String err = URLNoExt + ": could not open the search database";
@@ -788,15 +788,15 @@ AnchorName_Renamed_Field	    = new VirtualDbFile(caller.MakeDbFile(),AnchorNameU
 
             }
 
-            AnchorName_Renamed_Field.startUsing();
-            AnchorName_Renamed_Field.moveTo(off);
-            String AnchorName = AnchorName_Renamed_Field.ReadString();
-            AnchorName_Renamed_Field.stopUsing();
+            AnchorNameFile.startUsing();
+            AnchorNameFile.moveTo(off);
+            String AnchorName = AnchorNameFile.ReadString();
+            AnchorNameFile.stopUsing();
             return AnchorName;
         }
         catch (Exception)
         {
-            AnchorName_Renamed_Field.stopUsing();
+            AnchorNameFile.stopUsing();
             return null;
         }
     }

@@ -2,11 +2,11 @@ namespace com.belmerix.find
 {
 	/// <summary>
 	/// Reads a signed value whose top bit marks the last entry of a list. The flag is stripped, so
-	/// value_Renamed is never negative.
+	/// value is never negative.
 	/// </summary>
 	sealed internal class SignedInt
 	{
-		public int value_Renamed;
+		public int value;
 		public bool atend;
 		
 		// signed int
@@ -16,8 +16,7 @@ namespace com.belmerix.find
 			short shortval;
             // Size 2 with bytes 0x05 0x80 reads as word 0x8005: atend becomes true and the value
             // is 5. Any size other than 1, 2 or 4 throws.
-            short a1 = size;
-            switch (a1)
+            switch (size)
             {
 			
                 case 1: 
@@ -27,7 +26,7 @@ namespace com.belmerix.find
                         atend = true; // validly occurs at end only
                         byteval = (sbyte) (byteval & (sbyte) (0x7F));
                     }
-                    value_Renamed = byteval;
+                    value = byteval;
                     return ;
 			
                 case 2: 
@@ -37,15 +36,15 @@ namespace com.belmerix.find
                         atend = true; // validly occurs at end only
                         shortval = (short) (shortval & (short) (0x7FFF));
                     }
-                    value_Renamed = shortval;
+                    value = shortval;
                     return ;
 			
                 case 4: 
-                    value_Renamed = dbfile.ReadDword();
-                    if (value_Renamed < 0)
+                    value = dbfile.ReadDword();
+                    if (value < 0)
                     {
                         atend = true; // validly occurs at end only
-                        value_Renamed = value_Renamed & (int) (0x7FFFFFFF);
+                        value = value & 0x7FFFFFFF;
                         return ;
                     }
                     break;

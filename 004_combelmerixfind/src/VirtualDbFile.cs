@@ -112,8 +112,7 @@ namespace com.belmerix.find
 		{
 			sbyte first;
 			int firstI;
-            int a1 = size;
-            switch (a1)
+            switch (size)
             {
 			
                 case 1: 
@@ -220,9 +219,9 @@ namespace com.belmerix.find
 			return sb.ToString();
 		}
 		
-		private static int ReadByteSafely(System.IO.Stream in_Renamed)
+		private static int ReadByteSafely(System.IO.Stream stream)
 		{
-			int c = (int) in_Renamed.ReadByte();
+			int c = stream.ReadByte();
 			if (c < 0)
 			{
 				throw new System.IO.EndOfStreamException();

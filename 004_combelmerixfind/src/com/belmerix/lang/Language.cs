@@ -324,9 +324,9 @@ namespace com.belmerix.lang
 		public void  LoadLanguage(System.IO.TextReader tr)
 		{
 			// Note 73 etc not in English
-			LanguageStrings[(int) L_FOUND_PLURAL] = ""; // will set dependent on L_FOUND
-			LanguageStrings[(int) L_FOUND_ZERO] = "";
-			LanguageStrings[(int) L_PAGES_ZERO] = "";
+			LanguageStrings[L_FOUND_PLURAL] = ""; // will set dependent on L_FOUND
+			LanguageStrings[L_FOUND_ZERO] = "";
+			LanguageStrings[L_PAGES_ZERO] = "";
 			// Any load error is ignored, leaving whatever was read so far. The fallbacks below
 			// still run.
 			try
@@ -338,17 +338,17 @@ namespace com.belmerix.lang
 			}
 			// Fallback chain: plural from L_FOUND, zero-found from plural, zero pages from
 			// L_PAGES.
-			if (String.IsNullOrEmpty(LanguageStrings[(int) L_FOUND_PLURAL]))
+			if (String.IsNullOrEmpty(LanguageStrings[L_FOUND_PLURAL]))
 			{
-				LanguageStrings[(int) L_FOUND_PLURAL] = LanguageStrings[(int) L_FOUND];
+				LanguageStrings[L_FOUND_PLURAL] = LanguageStrings[L_FOUND];
 			}
-			if (String.IsNullOrEmpty(LanguageStrings[(int) L_FOUND_ZERO]))
+			if (String.IsNullOrEmpty(LanguageStrings[L_FOUND_ZERO]))
 			{
-				LanguageStrings[(int) L_FOUND_ZERO] = LanguageStrings[(int) L_FOUND_PLURAL];
+				LanguageStrings[L_FOUND_ZERO] = LanguageStrings[L_FOUND_PLURAL];
 			}
-			if (String.IsNullOrEmpty(LanguageStrings[(int) L_PAGES_ZERO]))
+			if (String.IsNullOrEmpty(LanguageStrings[L_PAGES_ZERO]))
 			{
-				LanguageStrings[(int) L_PAGES_ZERO] = LanguageStrings[(int) L_PAGES];
+				LanguageStrings[L_PAGES_ZERO] = LanguageStrings[L_PAGES];
 			}
 		}
 		
@@ -374,10 +374,10 @@ namespace com.belmerix.lang
 			        return ;
 			    }
 			    languageNameInEnglish = s;
-			    short a1 = 0;
+			    short index = 0;
 			    // Fills indexes 0..99 in order, skipping empty lines. Running out of lines simply
 			    // stops early.
-			    while (a1 <= 99)
+			    while (index <= L_MAX)
 			    {
 			        if ((s = tr.ReadLine()) == null)
 			        {
@@ -385,7 +385,7 @@ namespace com.belmerix.lang
 			        }
 			        if (s.Length != 0)
 			        {
-			            LanguageStrings[a1++] = s.Equals(".") ? "" : s;
+			            LanguageStrings[index++] = s.Equals(".") ? "" : s;
 			        }
 			    }
 			    return ;
@@ -395,13 +395,13 @@ namespace com.belmerix.lang
             {
 			    languageName = VirtualDbFile.ReadString(tr, true);
 			    languageNameInEnglish = VirtualDbFile.ReadString(tr, true);
-			    short a1 = 0;
-			    while (a1 <= 99)
+			    short index = 0;
+			    while (index <= L_MAX)
 			    {
 			        s = VirtualDbFile.ReadString(tr,true);
 			        if (s.Length != 0)
 			        {
-			            LanguageStrings[a1++] = s.Equals(".") ? "" : s;
+			            LanguageStrings[index++] = s.Equals(".") ? "" : s;
 			        }
 			    }
 			    return ;
@@ -424,7 +424,7 @@ namespace com.belmerix.lang
 			            System.String n = s, vs = null;
 			            if (i != - 1)
 			            {
-			                n = s.Substring(0, (i) - (0));
+			                n = s.Substring(0, i);
 			                vs = DecodeLangLine(s.Substring(i + 1));
 			            }
 			            n = n.ToLower();
@@ -500,7 +500,7 @@ namespace com.belmerix.lang
 						// just drops the 'u'.
 						if (iit + 4 < le)
 						{
-							int v = System.Int32.Parse(line.Substring(++iit, (iit + 4) - (iit)), System.Globalization.NumberStyles.AllowHexSpecifier);
+							int v = System.Int32.Parse(line.Substring(++iit, 4), System.Globalization.NumberStyles.AllowHexSpecifier);
 							c = (char) v;
 							iit += 3;
 						}
@@ -520,11 +520,11 @@ namespace com.belmerix.lang
 		{
 			// An index outside 0..99 returns this text instead of throwing. An index inside the
 			// range can still return null if a file set it so.
-			if (StringIndex < 0 || StringIndex > 99)
+			if (StringIndex < 0 || StringIndex > L_MAX)
 			{
 				return "Bad language call";
 			}
-			return LanguageStrings[(int) StringIndex];
+			return LanguageStrings[StringIndex];
 		}
 		
 		private static void  LoadAllLanguageStringNames()
@@ -537,7 +537,7 @@ namespace com.belmerix.lang
 			try
 			{
 				System.IO.TextReader st = new System.IO.StringReader(AllLanguageStringNames);
-				for (int i = 0; i <= 99; i++)
+				for (int i = 0; i <= L_MAX; i++)
 				{
 					System.String s;
 					if ((s = st.ReadLine()) == null)
@@ -565,7 +565,7 @@ namespace com.belmerix.lang
 		/// </summary>
 		public bool ChangeString(System.String StringName, System.String NewString)
 		{
-			for (int i = 0; i <= 99; i++)
+			for (int i = 0; i <= L_MAX; i++)
 			{
 				if (LanguageStringNames[i].Equals(StringName))
 				{
