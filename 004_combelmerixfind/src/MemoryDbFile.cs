@@ -89,7 +89,7 @@ namespace com.belmerix.find {
 				size = (int)newsize;
 			}
 			buffersize = total;
-			bufferptr = (int)0;
+			bufferptr = 0;
 			strm.Close();
 			//
 			// Realloc the buffer to the correct size
@@ -132,7 +132,7 @@ namespace com.belmerix.find {
 			return - 1;
 		}
 		// Bytes come back as 0-255, so -1 always means out of range.
-		return (int)(buffer[bufferptr++]);
+		return buffer[bufferptr++];
 	}
 
 	/// <summary>

@@ -59,7 +59,7 @@ namespace com.belmerix.find {
 			if(matchConsonant != 0 || matchVowel != 0) {
 				StringBuilder sb = new StringBuilder(rem);
 				for(int j = 0; j < rlen; ++j) {
-					char c = (char)sb[j];
+					char c = sb[j];
 					if(c == '#') {
 						sb[j] = matchConsonant;
 					}
