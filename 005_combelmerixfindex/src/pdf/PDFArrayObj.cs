@@ -8,7 +8,7 @@ namespace com.belmerix.findex.pdf
 		public PDFArrayObj()
 		{
 			array = new PDFObjectTable();
-			type = 7;
+			type = PDFOBJ_ARRAY;
 		}
 		
 		public void  AddObj(PDFObject e)

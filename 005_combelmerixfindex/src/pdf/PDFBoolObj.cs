@@ -7,7 +7,7 @@ namespace com.belmerix.findex.pdf
 	{
 		public PDFBoolObj(bool b)
 		{
-			type = 2;
+			type = PDFOBJ_BOOL;
 			val = b;
 		}
 		

@@ -94,7 +94,7 @@ namespace com.belmerix.findex.pdf
 		internal PDFArrayObj GetArrayValue(string key)
 		{
 			PDFObject pobj = FindValue(key);
-			if (pobj != null && pobj.GetType() != 7)
+			if (pobj != null && pobj.GetType() != PDFObject.PDFOBJ_ARRAY)
 				pobj = null;
 			return (PDFArrayObj) pobj;
 		}
@@ -116,11 +116,11 @@ namespace com.belmerix.findex.pdf
 			switch (type)
 			{
 				
-				case 3: 
+				case PDFObject.PDFOBJ_NUMBER: 
 					pi.value_Renamed = ((PDFNumberObj) pobj).GetIntVal();
 					return true;
 				
-				case 10: 
+				case PDFObject.PDFOBJ_REFERENCE: 
 					return ((PDFObjRef) pobj).GetIntValue(pi, m_PDFFile);
 				
 				default: 
@@ -143,7 +143,7 @@ namespace com.belmerix.findex.pdf
 			if (pobj == null)
 				return false;
 			int type = pobj.GetType();
-			if (type == 10)
+			if (type == PDFObject.PDFOBJ_REFERENCE)
 			{
 				((PDFObjRef) pobj).GetObjRef(pr);
 				return true;
@@ -160,7 +160,7 @@ namespace com.belmerix.findex.pdf
 			if (pobj != null)
 			{
 				type = pobj.GetType();
-				if (type == 6)
+				if (type == PDFObject.PDFOBJ_NAME)
 				{
 					if (val.Equals(((PDFNameObj) pobj).GetName()))
 						retval = true;
@@ -248,7 +248,7 @@ namespace com.belmerix.findex.pdf
 		public PDFDictObj()
 		{
 			dict = new PDFDictionary();
-			type = 8;
+			type = PDFOBJ_DICTIONARY;
 		}
 		
 		public PDFObject GetTypedValue(string key, int ReqdType, PDFFile m_PDFFile)
@@ -260,7 +260,7 @@ namespace com.belmerix.findex.pdf
 			int type = obj.GetType();
 			if (type == ReqdType)
 				return obj;
-			if (type == 10)
+			if (type == PDFObject.PDFOBJ_REFERENCE)
 			{
 				ret = m_PDFFile.DerefTypedObj(obj, ReqdType);
 				if (ret != null)

@@ -227,17 +227,17 @@ namespace com.belmerix.findex.pdf
 				output.ConcatenateStreams = false;
 				output.ConcatenatedStreamBuffer = null;
 				output.ConcatenatedStreamBufferSize = 0;
-				if (pobj.GetType() == 10)
+				if (pobj.GetType() == PDFObject.PDFOBJ_REFERENCE)
 				{
 					oref = ((PDFObjRef) pobj).GetObjRef();
 					val = GetIndObject(oref, true);
-					if (val.GetType() == 7)
+					if (val.GetType() == PDFObject.PDFOBJ_ARRAY)
 						pobj = val;
 				}
 				type = pobj.GetType();
-				if (type != 10)
+				if (type != PDFObject.PDFOBJ_REFERENCE)
 				{
-					if (type != 7)
+					if (type != PDFObject.PDFOBJ_ARRAY)
 					{
 						throw new System.Exception("ReadPage: Bad object type found in contents");
 					}
@@ -248,7 +248,7 @@ namespace com.belmerix.findex.pdf
 						for (i = 0; i < count; i++)
 						{
 							val = ((PDFArrayObj) pobj).GetAt(i);
-							if (val.GetType() == 10)
+							if (val.GetType() == PDFObject.PDFOBJ_REFERENCE)
 							{
 								oref = ((PDFObjRef) val).GetObjRef();
 								GetIndObject(oref, true);
@@ -269,43 +269,43 @@ namespace com.belmerix.findex.pdf
 			}
 
 			PDFFontOnPage tempAuto = new PDFFontOnPage();
-			tempAuto.Encoding = 0;
+			tempAuto.Encoding = PDFObject.PDFDocEncoding;
 			CurrentFont = tempAuto;
 			PDFObject aannot = pPage.GetValue("/Annots");
 			if (aannot != null)
 			{
-				PDFArrayObj annots = (PDFArrayObj) DerefTypedObj(aannot, 7);
+				PDFArrayObj annots = (PDFArrayObj) DerefTypedObj(aannot, PDFObject.PDFOBJ_ARRAY);
 				if (annots != null)
 				{
 					int nannots = annots.GetSize();
 					for (int iannot = 0; iannot < nannots; iannot++)
 					{
-						PDFDictObj annot = (PDFDictObj) DerefTypedObj(annots.GetAt(iannot), 8);
+						PDFDictObj annot = (PDFDictObj) DerefTypedObj(annots.GetAt(iannot), PDFObject.PDFOBJ_DICTIONARY);
 						if (annot != null)
 						{
-							PDFNameObj Subtype = (PDFNameObj) annot.GetTypedValue("/Subtype", 6, this);
+							PDFNameObj Subtype = (PDFNameObj) annot.GetTypedValue("/Subtype", PDFObject.PDFOBJ_NAME, this);
 							if (Subtype != null)
 							{
 								string SubtypeName = Subtype.GetName();
 								if (SubtypeName.Equals("/Link"))
 								{
-									PDFDictObj A = (PDFDictObj) annot.GetTypedValue("/A", 8, this);
+									PDFDictObj A = (PDFDictObj) annot.GetTypedValue("/A", PDFObject.PDFOBJ_DICTIONARY, this);
 									if (A != null)
 									{
-										PDFNameObj S = (PDFNameObj) A.GetTypedValue("/S", 6, this);
+										PDFNameObj S = (PDFNameObj) A.GetTypedValue("/S", PDFObject.PDFOBJ_NAME, this);
 										if (S != null)
 										{
 											PDFStringObj F = null;
 											string SName = S.GetName();
 											if (SName.Equals("/Launch"))
 											{
-												F = (PDFStringObj) A.GetTypedValue("/F", 5, this);
+												F = (PDFStringObj) A.GetTypedValue("/F", PDFObject.PDFOBJ_STRING, this);
 												if (F == null)
 													continue;
 											}
 											else if (SName.Equals("/URI"))
 											{
-												F = (PDFStringObj) A.GetTypedValue("/URI", 5, this);
+												F = (PDFStringObj) A.GetTypedValue("/URI", PDFObject.PDFOBJ_STRING, this);
 												if (F == null)
 													continue;
 											}
@@ -342,7 +342,7 @@ namespace com.belmerix.findex.pdf
 								}
 								else if (SubtypeName.Equals("/Text"))
 								{
-									PDFStringObj Contents = (PDFStringObj) annot.GetTypedValue("/Contents", 5, this);
+									PDFStringObj Contents = (PDFStringObj) annot.GetTypedValue("/Contents", PDFObject.PDFOBJ_STRING, this);
 									if (Contents != null)
 									{
 										output.OutputText(Contents);
@@ -351,10 +351,10 @@ namespace com.belmerix.findex.pdf
 								}
 								else if (SubtypeName.Equals("/Widget"))
 								{
-									PDFDictObj AP = (PDFDictObj) annot.GetTypedValue("/AP", 8, this);
+									PDFDictObj AP = (PDFDictObj) annot.GetTypedValue("/AP", PDFObject.PDFOBJ_DICTIONARY, this);
 									if (AP != null)
 									{
-										PDFStreamObj stream = (PDFStreamObj) AP.GetTypedValue("/N", 9, this);
+										PDFStreamObj stream = (PDFStreamObj) AP.GetTypedValue("/N", PDFObject.PDFOBJ_STREAM, this);
 									}
 								}
 							}
@@ -394,13 +394,13 @@ namespace com.belmerix.findex.pdf
 					return;
 
 				pref = (PDFObjRef) pKids.GetAt(i);
-				if (pref.GetType() != 10)
+				if (pref.GetType() != PDFObject.PDFOBJ_REFERENCE)
 				{
 					throw new System.Exception("ReadPagesTree: Kids - indirect object expected");
 				}
 				pno = pref.GetObjRef();
 				pObj = (PDFDictObj) GetIndObject(pno, false);
-				if (pObj.GetType() != 8)
+				if (pObj.GetType() != PDFObject.PDFOBJ_DICTIONARY)
 				{
 					throw new System.Exception("ReadPagesTree: Kids - expected dictionary object");
 				}
@@ -507,7 +507,7 @@ namespace com.belmerix.findex.pdf
 		{
 			int n;
 			n = pobj.GetType();
-			if (n == 10)
+			if (n == PDFObject.PDFOBJ_REFERENCE)
 			{
 				PDFObjRefNos objref = ((PDFObjRef) pobj).GetObjRef();
 				pobj = GetIndObject(objref, false);
@@ -676,10 +676,10 @@ namespace com.belmerix.findex.pdf
 					
 					// now see if Catalog /MarkInfo dictionary has /Marked true
 					// signifying a tagged PDF document
-					PDFDictObj MarkInfo = (PDFDictObj) pCatalog.GetTypedValue("/MarkInfo", 8, this);
+					PDFDictObj MarkInfo = (PDFDictObj) pCatalog.GetTypedValue("/MarkInfo", PDFObject.PDFOBJ_DICTIONARY, this);
 					if (MarkInfo != null)
 					{
-						PDFBoolObj Marked = (PDFBoolObj) MarkInfo.GetTypedValue("/Marked", 2, this);
+						PDFBoolObj Marked = (PDFBoolObj) MarkInfo.GetTypedValue("/Marked", PDFObject.PDFOBJ_BOOL, this);
 						if (Marked != null)
 							isTaggedPDF = Marked.GetValue();
 					}
@@ -745,10 +745,10 @@ namespace com.belmerix.findex.pdf
 			if (InfoID.objno == 0 || InfoID.objno == - 1)
 				return ;
 			PDFObject tempAuto = GetIndObject(InfoID, false);
-			if (tempAuto.GetType() != 8)
+			if (tempAuto.GetType() != PDFObject.PDFOBJ_DICTIONARY)
 				return ;
 			PDFDictObj Info = (PDFDictObj) tempAuto;
-			PDFStringObj Title = (PDFStringObj) Info.GetTypedValue("/Title", 5, this);
+			PDFStringObj Title = (PDFStringObj) Info.GetTypedValue("/Title", PDFObject.PDFOBJ_STRING, this);
 			if (Title != null)
 			{
 				StringBuilder Title_sb = Title.GetString();
@@ -764,7 +764,7 @@ namespace com.belmerix.findex.pdf
 				}
 			}
 			
-			PDFStringObj pStrSubject = (PDFStringObj) Info.GetTypedValue("/Subject", 5, this);
+			PDFStringObj pStrSubject = (PDFStringObj) Info.GetTypedValue("/Subject", PDFObject.PDFOBJ_STRING, this);
 			if (pStrSubject != null)
 			{
 				StringBuilder Subject = pStrSubject.GetString();
@@ -779,7 +779,7 @@ namespace com.belmerix.findex.pdf
 				}
 			}
 			
-			PDFStringObj pStrKeywords = (PDFStringObj) Info.GetTypedValue("/Keywords", 5, this);
+			PDFStringObj pStrKeywords = (PDFStringObj) Info.GetTypedValue("/Keywords", PDFObject.PDFOBJ_STRING, this);
 			if (pStrKeywords != null)
 			{
 				StringBuilder Keywords = pStrKeywords.GetString();
@@ -794,7 +794,7 @@ namespace com.belmerix.findex.pdf
 				}
 			}
 
-			PDFStringObj pStrAuthor = (PDFStringObj) Info.GetTypedValue("/Author", 5, this);
+			PDFStringObj pStrAuthor = (PDFStringObj) Info.GetTypedValue("/Author", PDFObject.PDFOBJ_STRING, this);
 			if (pStrAuthor != null)
 			{
 				StringBuilder Author = pStrAuthor.GetString();
@@ -817,7 +817,7 @@ namespace com.belmerix.findex.pdf
 			PDFDictObj pDict;
 			
 			pDict = (PDFDictObj) GetIndObject(EncryptID, false);
-			PDFNameObj pFilter = (PDFNameObj) pDict.GetTypedValue("/Filter", 6, this);
+			PDFNameObj pFilter = (PDFNameObj) pDict.GetTypedValue("/Filter", PDFObject.PDFOBJ_NAME, this);
 			if (pFilter == null)
 				return false;
 			string filter = pFilter.GetName();
@@ -848,8 +848,8 @@ namespace com.belmerix.findex.pdf
 				return false;
 			
 			
-			PDFStringObj pOwner = (PDFStringObj) pDict.GetTypedValue("/O", 5, this);
-			PDFStringObj pUser = (PDFStringObj) pDict.GetTypedValue("/U", 5, this);
+			PDFStringObj pOwner = (PDFStringObj) pDict.GetTypedValue("/O", PDFObject.PDFOBJ_STRING, this);
+			PDFStringObj pUser = (PDFStringObj) pDict.GetTypedValue("/U", PDFObject.PDFOBJ_STRING, this);
 			if (pOwner == null)
 				return false;
 			if (pUser == null)
@@ -993,7 +993,7 @@ namespace com.belmerix.findex.pdf
 					{
 						UserCallback.ReportError("ReadStream: endstream not found");
 						normalEols = false;
-						pStream.SetType(1);
+						pStream.SetType(PDFObject.PDFOBJ_NULL);
 					}
 				}
 			}

@@ -13,7 +13,7 @@ namespace com.belmerix.findex.pdf
 		
 		public PDFNameObj()
 		{
-			type = 6;
+			type = PDFOBJ_NAME;
 			this.val = new StringBuilder();
 		}
 		
