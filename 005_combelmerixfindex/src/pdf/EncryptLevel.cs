@@ -116,7 +116,7 @@ namespace com.belmerix.findex.pdf
             byte[] UserPasswordByteBuffer = toByteArray(Password);
             // Passes Password.Length, which matches the byte count because toByteArray maps one
             // character to one byte.
-            byte[] h = GenerateEncryptionKey(UserPasswordByteBuffer, Password.Length, EncryptPvalue.value_Renamed);
+            byte[] h = GenerateEncryptionKey(UserPasswordByteBuffer, Password.Length, EncryptPvalue.value);
             return UokFromEncryptionKey(h);
         }
 
@@ -167,41 +167,40 @@ namespace com.belmerix.findex.pdf
             }
 
             // initialise md5 
-            MD5_CTX Md5Ctx_Renamed = new MD5_CTX();
-            Md5Ctx_Renamed.MD5Init();
-            Md5Ctx_Renamed.MD5Update(UserPass, 32);
+            MD5_CTX md5 = new MD5_CTX();
+            md5.MD5Init();
+            md5.MD5Update(UserPass, 32);
             // The hash input is always the padded password, the owner value, P as 4 little-endian
             // bytes, and then the file ID if there is one.
-            Md5Ctx_Renamed.MD5Update(this.OwnerPassword, 32);
+            md5.MD5Update(this.OwnerPassword, 32);
 
             byte[] p4 = new byte[4];
-            int Pt = P;
             // P is written low byte first. For example, P = -4 gives FC FF FF FF.
-            p4[0] = (byte)(Pt & 0xff);
-            p4[1] = (byte)((Pt >> 8) & 0xff);
-            p4[2] = (byte)((Pt >> 16) & 0xff);
-            p4[3] = (byte)((Pt >> 24) & 0xff);
+            p4[0] = (byte)(P & 0xff);
+            p4[1] = (byte)((P >> 8) & 0xff);
+            p4[2] = (byte)((P >> 16) & 0xff);
+            p4[3] = (byte)((P >> 24) & 0xff);
 
-            Md5Ctx_Renamed.MD5Update(p4, 4);
+            md5.MD5Update(p4, 4);
 
             if (this.FileIdBuffer != null)
-                Md5Ctx_Renamed.MD5Update(FileIdBuffer, FileIdBufferLen);
+                md5.MD5Update(FileIdBuffer, FileIdBufferLen);
 
             // finish the hashing..
             byte[] Digest = new byte[16];
-            Md5Ctx_Renamed.MD5Final(Digest);
+            md5.MD5Final(Digest);
 
             // do 50 times for 128 bit encryption
-            if (EncryptRvalue.value_Renamed == 3)
+            if (EncryptRvalue.value == 3)
             {
                 // For revision 3 the digest is hashed 50 more times, each time over its first key
                 // length bytes.
                 for (j = 0; j < 50; j++)
                 {
-                    Md5Ctx_Renamed = new MD5_CTX();
-                    Md5Ctx_Renamed.MD5Init();
-                    Md5Ctx_Renamed.MD5Update(Digest, EncryptKeyBytes);
-                    Md5Ctx_Renamed.MD5Final(Digest);
+                    md5 = new MD5_CTX();
+                    md5.MD5Init();
+                    md5.MD5Update(Digest, EncryptKeyBytes);
+                    md5.MD5Final(Digest);
                 }
             }
 
@@ -228,9 +227,9 @@ namespace com.belmerix.findex.pdf
             if (ObjNum == 0 && GenNum == 0)
                 throw new Exception("DecryptBuffer: no objref");
 
-            MD5_CTX Md5Ctx_Renamed = new MD5_CTX();
-            Md5Ctx_Renamed.MD5Init();
-            Md5Ctx_Renamed.MD5Update(EncryptionKey, EncryptKeyBytes);
+            MD5_CTX md5 = new MD5_CTX();
+            md5.MD5Init();
+            md5.MD5Update(EncryptionKey, EncryptKeyBytes);
 
             byte[] ObjectKey = new byte[5];
             // The object number contributes 3 bytes and the generation 2, both low byte first. For
@@ -240,7 +239,7 @@ namespace com.belmerix.findex.pdf
             ObjectKey[2] = (byte)((ObjNum >> 16) & 0xff);
             ObjectKey[3] = (byte)(GenNum & 0xff);
             ObjectKey[4] = (byte)((GenNum >> 8) & 0xff);
-            Md5Ctx_Renamed.MD5Update(ObjectKey, 5);
+            md5.MD5Update(ObjectKey, 5);
 
             int Key_len_buffer = EncryptKeyBytes + 5;
             // The RC4 key length is the key bytes plus 5, capped at 16. For example, a 5-byte key
@@ -248,12 +247,12 @@ namespace com.belmerix.findex.pdf
             if (Key_len_buffer > 16) Key_len_buffer = 16;
 
             byte[] h = new byte[16];
-            Md5Ctx_Renamed.MD5Final(h);
+            md5.MD5Final(h);
 
-            rc4 key_c_Renamed = new rc4();
-            key_c_Renamed.prepare_key(h, Key_len_buffer);
+            rc4 cipher = new rc4();
+            cipher.prepare_key(h, Key_len_buffer);
             // RC4 is symmetric, so the buffer is decrypted in place and keeps its length.
-            key_c_Renamed.rc4_Renamed_Method(Buffer, BufferLen);
+            cipher.crypt(Buffer, BufferLen);
 
             return true;
         }

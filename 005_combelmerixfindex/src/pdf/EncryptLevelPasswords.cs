@@ -16,12 +16,12 @@ namespace com.belmerix.findex.pdf
 		{
 			byte[] u;
 			int compare;
-			if (EncryptRvalue.value_Renamed == 2)
+			if (EncryptRvalue.value == 2)
 			{
 				u = (byte[])pads.Clone();
 				rc4 r = new rc4();
 				r.prepare_key(key, EncryptKeyBytes);
-				r.rc4_Renamed_Method(u, 32);
+				r.crypt(u, 32);
 				compare = 32;
 			}
 			else
@@ -59,7 +59,7 @@ namespace com.belmerix.findex.pdf
 			md5.MD5Init();
 			md5.MD5Update(padded, 32);
 			md5.MD5Final(digest);
-			if (EncryptRvalue.value_Renamed == 3)
+			if (EncryptRvalue.value == 3)
 			{
 				for (int i = 0; i < 50; i++)
 				{
@@ -83,7 +83,7 @@ namespace com.belmerix.findex.pdf
 		/// </summary>
 		private void RC4Rounds(byte[] key, byte[] data, int length, bool decrypt)
 		{
-			int rounds = EncryptRvalue.value_Renamed == 3 ? 20 : 1;
+			int rounds = EncryptRvalue.value == 3 ? 20 : 1;
 			byte[] roundKey = new byte[EncryptKeyBytes];
 			for (int n = 0; n < rounds; n++)
 			{
@@ -92,7 +92,7 @@ namespace com.belmerix.findex.pdf
 					roundKey[i] = (byte)(key[i] ^ round);
 				rc4 r = new rc4();
 				r.prepare_key(roundKey, EncryptKeyBytes);
-				r.rc4_Renamed_Method(data, length);
+				r.crypt(data, length);
 			}
 		}
 	}

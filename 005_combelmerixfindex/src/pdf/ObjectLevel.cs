@@ -347,8 +347,7 @@ namespace com.belmerix.findex.pdf
 					throw new Exception("ReadInt: integer value too long");
 			}
 
-			int ret = (int) int.Parse(Val.ToString());
-			return ret;			
+			return int.Parse(Val.ToString());
 		}
 
 		/// <summary>
@@ -388,7 +387,7 @@ namespace com.belmerix.findex.pdf
 			
 			if (flt)
 			{
-				FloatVal =  (float) float.Parse(Val.ToString(), System.Globalization.CultureInfo.InvariantCulture);
+				FloatVal = float.Parse(Val.ToString(), System.Globalization.CultureInfo.InvariantCulture);
 			}
 			else
 			{

@@ -4,7 +4,7 @@ namespace com.belmerix.findex.pdf
 
 	public class cInt
 	{
-		public int value_Renamed = 0;
+		public int value = 0;
 
 	}
 

@@ -117,7 +117,7 @@ namespace com.belmerix.findex.pdf
 			{
 				
 				case PDFObject.PDFOBJ_NUMBER: 
-					pi.value_Renamed = ((PDFNumberObj) pobj).GetIntVal();
+					pi.value = ((PDFNumberObj) pobj).GetIntVal();
 					return true;
 				
 				case PDFObject.PDFOBJ_REFERENCE: 

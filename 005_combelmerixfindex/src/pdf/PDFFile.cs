@@ -173,7 +173,7 @@ namespace com.belmerix.findex.pdf
 			ReadDictionary(trailer, new PDFObjRefNos());
 			if (trailer.GetIntValue("/Size", pint, this))
 			{
-				int tableSize = Math.Min(pint.value_Renamed, MainBufferSize);
+				int tableSize = Math.Min(pint.value, MainBufferSize);
 				if (tableSize > xreftable.Count)
 				{
 					SupportClass.SetSize(xreftable, tableSize);
@@ -186,7 +186,7 @@ namespace com.belmerix.findex.pdf
 			
 			if (!trailer.GetIntValue("/Prev", pint2, this))
 			{
-				pint2.value_Renamed = 0;
+				pint2.value = 0;
 			}
 			
 			PDFObjRefNos Info = new PDFObjRefNos();
@@ -207,7 +207,7 @@ namespace com.belmerix.findex.pdf
 				if (CatalogID.isDuff())
 					CatalogID = pref;
 			
-			return pint2.value_Renamed;
+			return pint2.value;
 		}
 		
 		internal void  ReadPage(PDFDictObj pPage)
@@ -268,9 +268,9 @@ namespace com.belmerix.findex.pdf
 				}
 			}
 
-			PDFFontOnPage tempAuto = new PDFFontOnPage();
-			tempAuto.Encoding = PDFObject.PDFDocEncoding;
-			CurrentFont = tempAuto;
+			PDFFontOnPage defaultFont = new PDFFontOnPage();
+			defaultFont.Encoding = PDFObject.PDFDocEncoding;
+			CurrentFont = defaultFont;
 			PDFObject aannot = pPage.GetValue("/Annots");
 			if (aannot != null)
 			{
@@ -311,7 +311,7 @@ namespace com.belmerix.findex.pdf
 											}
 											if (F != null)
 											{
-												string href = new String(F.GetString().ToString().ToCharArray());
+												string href = F.GetString().ToString();
 												int hreflen = F.GetStringLen();
 
 												// undo escaping http:\//www.foobar -> http://www.foobar
@@ -324,7 +324,7 @@ namespace com.belmerix.findex.pdf
 															char ch = href[i2];
 															if (ch == '\\' && i2 < hreflen - 1 && href[i2 + 1] == '/')
 															{
-																href =  new StringBuilder(href.Substring(0, (i2) - (0)) + href.Substring(i2 + 1)).ToString();
+																href = href.Substring(0, i2) + href.Substring(i2 + 1);
 																hreflen--;
 															}
 														}
@@ -480,7 +480,7 @@ namespace com.belmerix.findex.pdf
 				pos = PDFGetPosition();
 				retObj = ReadIndirectObject(objref);
 				objtable.SetAt(objno, retObj);
-				PDFSeek((long) pos);
+				PDFSeek(pos);
 			}
 			
 			if (retObj == null)
@@ -744,10 +744,10 @@ namespace com.belmerix.findex.pdf
 		{
 			if (InfoID.objno == 0 || InfoID.objno == - 1)
 				return ;
-			PDFObject tempAuto = GetIndObject(InfoID, false);
-			if (tempAuto.GetType() != PDFObject.PDFOBJ_DICTIONARY)
+			PDFObject infoObj = GetIndObject(InfoID, false);
+			if (infoObj.GetType() != PDFObject.PDFOBJ_DICTIONARY)
 				return ;
-			PDFDictObj Info = (PDFDictObj) tempAuto;
+			PDFDictObj Info = (PDFDictObj) infoObj;
 			PDFStringObj Title = (PDFStringObj) Info.GetTypedValue("/Title", PDFObject.PDFOBJ_STRING, this);
 			if (Title != null)
 			{
@@ -831,18 +831,18 @@ namespace com.belmerix.findex.pdf
 			{
 				return false;
 			}
-			if (this.EncryptVvalue.value_Renamed < 1 || this.EncryptVvalue.value_Renamed > 2)
+			if (this.EncryptVvalue.value < 1 || this.EncryptVvalue.value > 2)
 				return false;
 			if (!pDict.GetIntValue("/Length", EncryptKeyLength, this))
-				EncryptKeyLength.value_Renamed = 40;
-			if (EncryptKeyLength.value_Renamed % 8 != 0)
+				EncryptKeyLength.value = 40;
+			if (EncryptKeyLength.value % 8 != 0)
 				return false;
-			EncryptKeyBytes = EncryptKeyLength.value_Renamed / 8;
+			EncryptKeyBytes = EncryptKeyLength.value / 8;
 			if (EncryptKeyBytes > 16)
 				return false;
 			if (!pDict.GetIntValue("/R", EncryptRvalue, this))
 				return false;
-			if (EncryptRvalue.value_Renamed < 2 || EncryptRvalue.value_Renamed > 3)
+			if (EncryptRvalue.value < 2 || EncryptRvalue.value > 3)
 				return false;
 			if (!pDict.GetIntValue("/P", EncryptPvalue, this))
 				return false;
@@ -928,12 +928,12 @@ namespace com.belmerix.findex.pdf
 				throw new System.Exception("ReadStream: stream keyword not found");
 			}
 			
-			cInt tempCInt = new cInt();
-			if (!pStream.GetDictIntValue("/Length", tempCInt, this))
+			cInt streamLength = new cInt();
+			if (!pStream.GetDictIntValue("/Length", streamLength, this))
 			{
 				throw new System.Exception("ReadStream: Stream length not found");
 			}
-			c = tempCInt.value_Renamed;
+			c = streamLength.value;
 			if (c < 0 || c > MainBufferSize)
 			{
 				throw new System.Exception("ReadStream: Stream length out of range");

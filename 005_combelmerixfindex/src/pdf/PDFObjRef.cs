@@ -35,7 +35,7 @@ namespace com.belmerix.findex.pdf
 			PDFNumberObj num = (PDFNumberObj)m_PDFFile.DerefTypedObj(this, PDFOBJ_NUMBER);
 			if (num == null)
 				return false;
-			pi.value_Renamed = num.GetIntVal();
+			pi.value = num.GetIntVal();
 			return true;
 		}
 	}

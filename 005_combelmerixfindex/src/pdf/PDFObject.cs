@@ -211,8 +211,7 @@ namespace com.belmerix.findex.pdf
 		// sets the buffer pointer to the offset (absolute or relative)
 		internal long PDFSeek(long lOff, int nFrom)
 		{
-			int val4 = nFrom;
-			switch (val4) 
+			switch (nFrom) 
 			{
 				case begin: 
 					BufferPtr = (int) lOff;

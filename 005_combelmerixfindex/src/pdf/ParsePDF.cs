@@ -17,7 +17,7 @@ namespace com.belmerix.findex.pdf
 		{
 		}
 
-		public int parse(System.IO.Stream is_Renamed, ParseHandler UserCallback, fisParserInformation info)
+		public int parse(System.IO.Stream stream, ParseHandler UserCallback, fisParserInformation info)
 		{
 			if (!(UserCallback is FullTextScanner) && !(UserCallback is TextExtractor))
 			{
@@ -37,7 +37,7 @@ namespace com.belmerix.findex.pdf
 			int GotSize = 0;
 			try
 			{
-				PDFFile f = new PDFFile(is_Renamed, UserCallback, PDF_Passwords, PDF_ReportCharacterDecodeProblems);
+				PDFFile f = new PDFFile(stream, UserCallback, PDF_Passwords, PDF_ReportCharacterDecodeProblems);
 				GotSize = f.ReadAndProcess();
 			}
 			catch (Exception x)

@@ -19,7 +19,7 @@ namespace com.belmerix.findex.pdf
 		}
 
 		/// <summary>Encrypts or decrypts the first length bytes of buffer in place.</summary>
-		public void rc4_Renamed_Method(byte[] buffer, int length)
+		public void crypt(byte[] buffer, int length)
 		{
 			for (int n = 0; n < length; n++)
 			{
