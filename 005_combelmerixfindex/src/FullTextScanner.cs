@@ -348,7 +348,7 @@ namespace com.belmerix.findex {
 					// Only the directory part of the relative path is kept as the file base URL.
 					LastSlashPosn = RelFilename.LastIndexOf('/');
 					if (LastSlashPosn != -1) {
-						RelFilename = RelFilename.Substring(0, (LastSlashPosn + 1) - (0));
+						RelFilename = RelFilename.Substring(0, LastSlashPosn + 1);
 						m_FileBaseURL = RelFilename;
 					}
 				}
@@ -386,7 +386,7 @@ namespace com.belmerix.findex {
 				}
 				// The .his extension is removed here because every output file name is built as
 				// base + its own extension, .his included.
-				ii.SaveAsPath = ii.SaveAsPath.Substring(0, (lastdot) - (0));
+				ii.SaveAsPath = ii.SaveAsPath.Substring(0, lastdot);
 			}
 			
 			try {
@@ -860,7 +860,7 @@ namespace com.belmerix.findex {
 			if (SlashPosn != -1) {
 				// The base URL keeps its final '/'. m_InitialSource is left as just the start page
 				// name.
-				m_BaseURL = m_InitialSource.Substring(0, (SlashPosn + 1) - (0));
+				m_BaseURL = m_InitialSource.Substring(0, SlashPosn + 1);
 				m_BaseURLlen = m_BaseURL.Length;
 				m_InitialSource = m_InitialSource.Substring(SlashPosn + 1);
 			}
@@ -879,15 +879,15 @@ namespace com.belmerix.findex {
 				
 				System.String lcisURL = m_BaseURL.ToLower();
 				if (lcisURL.StartsWith("http://")) {
-					lcisURL = lcisURL.Substring(7, ((m_BaseURLlen - 1) - (0)) - (7));
+					lcisURL = lcisURL.Substring(7, m_BaseURLlen - 1 - 7);
 					int sposn = lcisURL.IndexOf('/');
 					if (sposn != -1) {
-						m_BaseURLhost = "http://" + lcisURL.Substring(0, (sposn + 1) - (0));
+						m_BaseURLhost = "http://" + lcisURL.Substring(0, sposn + 1);
 						m_BaseURLhasSubDir = true;
 						m_BaseURLsubdir = m_BaseURL.Substring(sposn + 8);
 						SlashPosn = m_BaseURLsubdir.LastIndexOf('/');
 						if (SlashPosn != -1) {
-							m_BaseURLsubdir = m_BaseURLsubdir.Substring(0, (SlashPosn + 1) - (0));
+							m_BaseURLsubdir = m_BaseURLsubdir.Substring(0, SlashPosn + 1);
 						}
 					}
 					else {
@@ -1691,7 +1691,7 @@ namespace com.belmerix.findex {
 				if (sposn == -1)
 					fullname = fullname + '/';
 				else
-					fullname = fullname.Substring(0, (sposn + 1) - (0));
+					fullname = fullname.Substring(0, sposn + 1);
 				fullname = fullname + "robots.txt";
 				
 				WebRequest req = HttpWebRequest.Create(fullname);
@@ -1755,7 +1755,7 @@ namespace com.belmerix.findex {
 						nextone = robotstxt.Substring(off);
 					}
 					else {
-						nextone = robotstxt.Substring(off, ((nlpos) - (0)) - (off));
+						nextone = robotstxt.Substring(off, nlpos - off);
 					}
 					
 					// trim leading and trailing whitespaces, and remove comments
@@ -1873,32 +1873,32 @@ namespace com.belmerix.findex {
 		
 		internal void  NormaliseURL() {
 			
-			System.String base_Renamed = m_BaseURL;
+			System.String baseURL = m_BaseURL;
 			System.String url = m_ParseURL.Source;
 			
 			// Fragments are dropped, so page#a and page#b become one page.
 			int ipos = url.IndexOf('#');
 			if (ipos != - 1)
-				url = url.Substring(0, (ipos) - (0));
+				url = url.Substring(0, ipos);
 			
 			System.String relurl = url;
 			
 			if (Fts.IsAbsoluteURL(url) == 0)
-				url = base_Renamed + url;
+				url = baseURL + url;
 			
 			url = Fts.Normalise(url);
 			
 			System.String baseCmp1 = url;
 			if (baseCmp1.Length > m_BaseURLlen)
-				baseCmp1 = baseCmp1.Substring(0, (m_BaseURLlen) - (0));
+				baseCmp1 = baseCmp1.Substring(0, m_BaseURLlen);
 			
-			System.String baseCmp2 = base_Renamed;
+			System.String baseCmp2 = baseURL;
 			
 			bool baseCmp1OK = false;
 			bool baseCmp2OK = false;
 			
 			if (m_BaseURLlen > 0) {
-				baseCmp1OK = baseCmp1.Equals(base_Renamed);
+				baseCmp1OK = baseCmp1.Equals(baseURL);
 				
 				baseCmp1 = baseCmp1.ToLower();
 				baseCmp2 = baseCmp2.ToLower();
@@ -2107,7 +2107,7 @@ namespace com.belmerix.findex {
 											// maybe it's a relative URL within this site?
 											int lastslash = m_ParseURL.URL.LastIndexOf('/');
 											if (lastslash != -1) {
-												m_ParseURL.URL = m_ParseURL.URL.Substring(0, (lastslash + 1) - (0));
+												m_ParseURL.URL = m_ParseURL.URL.Substring(0, lastslash + 1);
 											}
 											else {
 												m_ParseURL.URL = "";
@@ -2116,7 +2116,7 @@ namespace com.belmerix.findex {
 											
 											lastslash = uInput.LastIndexOf('/');
 											if (lastslash != -1) {
-												uInput = uInput.Substring(0, (lastslash + 1) - (0));
+												uInput = uInput.Substring(0, lastslash + 1);
 											}
 											uInput += location;
 											
@@ -2344,7 +2344,7 @@ namespace com.belmerix.findex {
 			// trimmed, so the stored abstract starts with a word.
 			for (i = 0; i < ilen - 1; i++) {
 				if (m_CurrentAbstract[i] == '\n' && m_CurrentAbstract[i + 1] == ' ') {
-					m_CurrentAbstract = m_CurrentAbstract.Substring(0, (i + 1) - (0)) + m_CurrentAbstract.Substring(i + 2);
+					m_CurrentAbstract = m_CurrentAbstract.Substring(0, i + 1) + m_CurrentAbstract.Substring(i + 2);
 					ilen--;
 					i--;
 				}
@@ -2396,11 +2396,11 @@ namespace com.belmerix.findex {
 				if (nPercent == - 1) {
 					break;
 				}
-				System.String hexcode = URL.Substring(nPercent + 1, (nPercent + 3) - (nPercent + 1));
+				System.String hexcode = URL.Substring(nPercent + 1, 2);
 				try {
 					int charcode = Convert.ToInt32(hexcode, 16);
 					char ch = (char)charcode;
-					URL = URL.Substring(0, (nPercent) - (0)) + ch + URL.Substring(nPercent + 3);
+					URL = URL.Substring(0, nPercent) + ch + URL.Substring(nPercent + 3);
 				}
 				catch (System.FormatException exc) {
 					break;
@@ -2648,7 +2648,7 @@ namespace com.belmerix.findex {
 					int n = 20;
 					if (URL.Length < n)
 						n = URL.Length;
-					ReportError("URL length (" + URL.Length + ") exceeds MaxURLLength: " + URL.Substring(0, (n) - (0)) + "...");
+					ReportError("URL length (" + URL.Length + ") exceeds MaxURLLength: " + URL.Substring(0, n) + "...");
 					return ;
 				}
 			}
@@ -2661,7 +2661,7 @@ namespace com.belmerix.findex {
 			System.String scheme = "";
 			if (pos != 0) {
 				scheme = isType;
-				scheme = scheme.Substring(0, (pos + 1) - (0));
+				scheme = scheme.Substring(0, pos + 1);
 				isType = isType.Substring(pos + 1);
 				if (isType.StartsWith("//")) {
 					isType = isType.Substring(2);
@@ -2687,7 +2687,7 @@ namespace com.belmerix.findex {
 				}
 				parameters = isType;
 				parameters = parameters.Substring(pos);
-				isType = isType.Substring(0, (pos) - (0));
+				isType = isType.Substring(0, pos);
 			}
 
 			isType = isType.Replace('\\', '/');
@@ -2696,7 +2696,7 @@ namespace com.belmerix.findex {
 				if (nDoubleSlash == - 1) {
 					break;
 				}
-				isType = isType.Substring(0, (nDoubleSlash) - (0)) + isType.Substring(nDoubleSlash + 1);
+				isType = isType.Substring(0, nDoubleSlash) + isType.Substring(nDoubleSlash + 1);
 			}
 			URL = scheme;
 			URL += isType;
@@ -2705,7 +2705,7 @@ namespace com.belmerix.findex {
 			System.String lcURL = URL.ToLower();
 			hposn = lcURL.IndexOf('#');
 			if (hposn != - 1) {
-				lcURL = lcURL.Substring(0, (hposn) - (0));
+				lcURL = lcURL.Substring(0, hposn);
 			}
 			
 			int URLlen = lcURL.Length;
@@ -2723,7 +2723,7 @@ namespace com.belmerix.findex {
 			sposn = m_ParseURL.URL.LastIndexOf('/');
 			if (sposn != - 1) {
 				dir = m_ParseURL.URL;
-				dir = dir.Substring(0, (sposn + 1) - (0));
+				dir = dir.Substring(0, sposn + 1);
 			}
 			bool absURL = false;
 			// A root-relative link drops the current directory. With a subdirectory base it
@@ -2759,7 +2759,7 @@ namespace com.belmerix.findex {
 				// The trailing slash is removed so the base itself, without a slash, also counts
 				// as internal.
 				if (lcbase[lcbaselen - 1] == '/') {
-					lcbase = lcbase.Substring(0, (lcbaselen - 1) - (0));
+					lcbase = lcbase.Substring(0, lcbaselen - 1);
 				}
 				if (lcURL.StartsWith(lcbase)) {
 					absURL = false;
@@ -3013,7 +3013,7 @@ namespace com.belmerix.findex {
                 int nbr;
 				// Only the exact upper-case "<BR>" becomes a line break in a meta abstract.
 				while ((nbr = m_AttMetaContents.IndexOf("<BR>")) != - 1) {
-					m_AttMetaContents = m_AttMetaContents.Substring(0, (nbr) - (0))
+					m_AttMetaContents = m_AttMetaContents.Substring(0, nbr)
                         + '\n' + m_AttMetaContents.Substring(nbr + 4);
 				}
                 m_CurrentAbstract = m_AttMetaContents;
@@ -3030,7 +3030,7 @@ namespace com.belmerix.findex {
 				int commaposn = m_AttMetaContents.IndexOf(',');
 				if (commaposn != - 1) {
 					doWith = true;
-					useURL = m_AttMetaContents.Substring(0, (commaposn) - (0));
+					useURL = m_AttMetaContents.Substring(0, commaposn);
 					System.String next = m_AttMetaContents.Substring(commaposn+1);
 					commaposn = next.IndexOf(',');
 					if (commaposn == - 1) {
@@ -3038,7 +3038,7 @@ namespace com.belmerix.findex {
 					}
 					else {
 						doAnd = true;
-						withURL = next.Substring(0, (commaposn) - (0));
+						withURL = next.Substring(0, commaposn);
 						andURL = next.Substring(commaposn+1);
 					}
 				}
@@ -3902,10 +3902,10 @@ namespace com.belmerix.findex {
 				if (ToPathname[1] == ':' || FromPathname[1] == ':') {
 					bool cmpResult;
 					if (CaseSignificant) {
-						cmpResult = !ToPathname.Substring(0, (2) - (0)).Equals(FromPathname.Substring(0, (2) - (0)));
+						cmpResult = !ToPathname.Substring(0, 2).Equals(FromPathname.Substring(0, 2));
 					}
 					else {
-						cmpResult = !ToPathname.Substring(0, (2) - (0)).ToUpper().Equals(FromPathname.Substring(0, (2) - (0)).ToUpper());
+						cmpResult = !ToPathname.Substring(0, 2).ToUpper().Equals(FromPathname.Substring(0, 2).ToUpper());
 					}
 					if (cmpResult) {
 						return null;
@@ -3922,8 +3922,8 @@ namespace com.belmerix.findex {
 					break;
 				}
 				
-				System.String ToComponent = ToPathname.Substring(0, (ToSlashPosn) - (0));
-				System.String FromComponent = FromPathname.Substring(0, (ToSlashPosn) - (0));
+				System.String ToComponent = ToPathname.Substring(0, ToSlashPosn);
+				System.String FromComponent = FromPathname.Substring(0, ToSlashPosn);
 				
 				bool cmpResult;
 				if (CaseSignificant) {
@@ -3959,7 +3959,7 @@ namespace com.belmerix.findex {
 			int i = Pathname.LastIndexOf('/');
 			if (i == -1)
 				return "";
-			return Pathname.Substring(0, (i + 1) - (0));
+			return Pathname.Substring(0, i + 1);
 		}
 	}
 }

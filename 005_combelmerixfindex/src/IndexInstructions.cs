@@ -195,21 +195,21 @@ namespace com.belmerix.findex
 		public virtual int ReadIndexingInstructionsFromExistingDb(System.String Pathname, int QuietMode, System.IO.TextWriter ErrStream)
 		{
 			SaveAsPath = Pathname;
-			FileStream is_Renamed = null;
+			FileStream stream = null;
 			try
 			{
-				is_Renamed = new FileStream(Pathname, FileMode.Open, FileAccess.Read);
+				stream = new FileStream(Pathname, FileMode.Open, FileAccess.Read);
 				
 				// The first byte is the format: 0 means two-byte counters, 1 means four-byte
 				// counters, and anything above 1 is rejected.
-				int tsize = (int) Fts.Read12or4(is_Renamed, 1);
+				int tsize = (int) Fts.Read12or4(stream, 1);
 				bool TwoByteFiles = (tsize == 0);
 				if (tsize > 1)
 				{
 					return FileNamesAndData.FNDStrings.INSTR_FILE_TOO_NEW;
 				}
 				
-				sbyte DbProps = (sbyte) Fts.Read12or4(is_Renamed, 1);
+				sbyte DbProps = (sbyte) Fts.Read12or4(stream, 1);
 				
 				// Each flag is reset to false before its bit is tested, so a clear bit always
 				// yields false whatever value was held before.
@@ -238,53 +238,53 @@ namespace com.belmerix.findex
 				if (TwoByteFiles)
 				{
 					// These counters are only skipped. Their width depends on the format byte.
-					Fts.Read12or4(is_Renamed, (int) readtype.twoshort); //lvn_total
+					Fts.Read12or4(stream, (int) readtype.twoshort); //lvn_total
 					
 				}
 				else
 				{
-					Fts.Read12or4(is_Renamed, (int) readtype.fourlong); //lvn_total
+					Fts.Read12or4(stream, (int) readtype.fourlong); //lvn_total
 					
 				}
-				Fts.Read12or4(is_Renamed, (int) readtype.onebyte); //nodes_per_lvn
+				Fts.Read12or4(stream, (int) readtype.onebyte); //nodes_per_lvn
 				
 				if (TwoByteFiles)
 				{
-					Fts.Read12or4(is_Renamed, (int) readtype.twoshort); //lvw_total
+					Fts.Read12or4(stream, (int) readtype.twoshort); //lvw_total
 					
 				}
 				else
 				{
-					Fts.Read12or4(is_Renamed, (int) readtype.fourlong); //lvw_total
+					Fts.Read12or4(stream, (int) readtype.fourlong); //lvw_total
 					
 				}
-				Fts.Read12or4(is_Renamed, (int) readtype.onebyte); //words_per_lvw
-				Fts.Read12or4(is_Renamed, (int) readtype.fourlong); //ntotal_pages
-				Fts.Read12or4(is_Renamed, (int) readtype.fourlong); //ntotal_words
-				Fts.Read12or4(is_Renamed, (int) readtype.onebyte); //masterindexattributes
-				Fts.Read12or4(is_Renamed, (int) readtype.onebyte); //masterpageattributes
-				Fts.Read12or4(is_Renamed, (int) readtype.onebyte); //lw_wordlen
-				Fts.Read12or4(is_Renamed, (int) readtype.onebyte); //lw_filenolen
-				Fts.Read12or4(is_Renamed, (int) readtype.onebyte); //pp_posnolen
-				Fts.Read12or4(is_Renamed, (int) readtype.onebyte); //pp_totalpositionslen
+				Fts.Read12or4(stream, (int) readtype.onebyte); //words_per_lvw
+				Fts.Read12or4(stream, (int) readtype.fourlong); //ntotal_pages
+				Fts.Read12or4(stream, (int) readtype.fourlong); //ntotal_words
+				Fts.Read12or4(stream, (int) readtype.onebyte); //masterindexattributes
+				Fts.Read12or4(stream, (int) readtype.onebyte); //masterpageattributes
+				Fts.Read12or4(stream, (int) readtype.onebyte); //lw_wordlen
+				Fts.Read12or4(stream, (int) readtype.onebyte); //lw_filenolen
+				Fts.Read12or4(stream, (int) readtype.onebyte); //pp_posnolen
+				Fts.Read12or4(stream, (int) readtype.onebyte); //pp_totalpositionslen
 				// Only the four-byte format stores these three extra history fields.
 				if (!TwoByteFiles)
 				{
 					// ParseDocument RE-READ File History INFO
-					Fts.Read12or4(is_Renamed, (int) readtype.onebyte); //pp_lastposnolen
-					Fts.Read12or4(is_Renamed, (int) readtype.fourlong); //pp_lastpositionamount                  
-					Fts.Read12or4(is_Renamed, (int) readtype.fourlong); //pp_lasttotalpositionslen
+					Fts.Read12or4(stream, (int) readtype.onebyte); //pp_lastposnolen
+					Fts.Read12or4(stream, (int) readtype.fourlong); //pp_lastpositionamount                  
+					Fts.Read12or4(stream, (int) readtype.fourlong); //pp_lasttotalpositionslen
 				}
-				Fts.ReadString(is_Renamed); // stored index name  dbCurrentIndexname
+				Fts.ReadString(stream); // stored index name  dbCurrentIndexname
 				// The stored name and description are read only to move past them. Description
 				// stays null.
 				Description = null;
-				Fts.ReadString(is_Renamed); // stored index description dbCurrentDescription
+				Fts.ReadString(stream); // stored index description dbCurrentDescription
 				
-				Fts.ReadString(is_Renamed); // entry paths
+				Fts.ReadString(stream); // entry paths
 				
-				ScanType = (sbyte) Fts.Read12or4(is_Renamed, (int) readtype.onebyte); // scantype
-				System.String s = Fts.ReadString(is_Renamed);
+				ScanType = (sbyte) Fts.Read12or4(stream, (int) readtype.onebyte); // scantype
+				System.String s = Fts.ReadString(stream);
 				ScanFilename = s;
 				ScanURL = s;
 				
@@ -299,69 +299,69 @@ namespace com.belmerix.findex
 						return FileNamesAndData.FNDStrings.INSTR_FILE_TOO_NEW;
 					}
 					
-					ScanDirectory = s.Substring(0, (fnameindex) - (0));
+					ScanDirectory = s.Substring(0, fnameindex);
 					fnameindex++;
 					int levelindex = s.IndexOf((System.Char) ';', fnameindex);
-					s = s.Substring(fnameindex, (levelindex) - (fnameindex));
+					s = s.Substring(fnameindex, levelindex - fnameindex);
 					// fileDirParseLevels
 					ScanDirLevels = (System.Int16) System.Int32.Parse(s);
 				}
 				
 				// This byte is inverted: 0 means stop words are stored. This value replaces the
 				// one set from the DATABASE_STOP_WORDS bit above.
-				StoreStopWords = Fts.Read12or4(is_Renamed, (int) readtype.onebyte) == 0?true:false;  // default true
-				StopWordFile = Fts.ReadString(is_Renamed); // stopWordFile
+				StoreStopWords = Fts.Read12or4(stream, (int) readtype.onebyte) == 0?true:false;  // default true
+				StopWordFile = Fts.ReadString(stream); // stopWordFile
 				// This value replaces the one set from the DATABASE_POSITIONS bit.
-				StorePositions = Fts.Read12or4(is_Renamed, (int) readtype.onebyte) == 0?false:true;  // default true
-				UseMetaDescriptionAsAbstract = Fts.Read12or4(is_Renamed, (int) readtype.onebyte) == 0?false:true;  // default true
-				UseMetaAbstractAsAbstract = Fts.Read12or4(is_Renamed, (int) readtype.onebyte) == 0?false:true;  // default true
-				AbstractWords = (int) Fts.Read12or4(is_Renamed, (int) readtype.fourlong); // AbstractWords
-				CaseSignificant = Fts.Read12or4(is_Renamed, (int) readtype.onebyte) == 0?false:true;
-				IgnorePage = Fts.Read12or4(is_Renamed, (int) readtype.onebyte) == 0?false:true;  // default false
+				StorePositions = Fts.Read12or4(stream, (int) readtype.onebyte) == 0?false:true;  // default true
+				UseMetaDescriptionAsAbstract = Fts.Read12or4(stream, (int) readtype.onebyte) == 0?false:true;  // default true
+				UseMetaAbstractAsAbstract = Fts.Read12or4(stream, (int) readtype.onebyte) == 0?false:true;  // default true
+				AbstractWords = (int) Fts.Read12or4(stream, (int) readtype.fourlong); // AbstractWords
+				CaseSignificant = Fts.Read12or4(stream, (int) readtype.onebyte) == 0?false:true;
+				IgnorePage = Fts.Read12or4(stream, (int) readtype.onebyte) == 0?false:true;  // default false
 				// Skipped because StoreLoneWords has already been set from the properties byte.
-				Fts.Read12or4(is_Renamed, (int) readtype.onebyte); // (int)(iwd.wi.storeLoneWords?1:0)
-				ParseUpHierarchy = Fts.Read12or4(is_Renamed, (int) readtype.onebyte) == 0?false:true;  // default false
-				ParseHTML = Fts.Read12or4(is_Renamed, (int) readtype.onebyte) == 0?false:true;  // default true
-				ParseTXT = Fts.Read12or4(is_Renamed, (int) readtype.onebyte) == 0?false:true;  // default false
-				ParsePDF = Fts.Read12or4(is_Renamed, (int) readtype.onebyte) == 0?false:true;  // default false
-				HTML_Files = Fts.ReadString(is_Renamed); // PatternHTML
-				TXT_Files = Fts.ReadString(is_Renamed); // PatternTXT
-				PDF_Files = Fts.ReadString(is_Renamed); // PatternPDF
-				ParseDOC = Fts.Read12or4(is_Renamed, (int) readtype.onebyte) == 0?false:true;  // default false
-				DOC_Files = Fts.ReadString(is_Renamed); // PatternDOC
+				Fts.Read12or4(stream, (int) readtype.onebyte); // (int)(iwd.wi.storeLoneWords?1:0)
+				ParseUpHierarchy = Fts.Read12or4(stream, (int) readtype.onebyte) == 0?false:true;  // default false
+				ParseHTML = Fts.Read12or4(stream, (int) readtype.onebyte) == 0?false:true;  // default true
+				ParseTXT = Fts.Read12or4(stream, (int) readtype.onebyte) == 0?false:true;  // default false
+				ParsePDF = Fts.Read12or4(stream, (int) readtype.onebyte) == 0?false:true;  // default false
+				HTML_Files = Fts.ReadString(stream); // PatternHTML
+				TXT_Files = Fts.ReadString(stream); // PatternTXT
+				PDF_Files = Fts.ReadString(stream); // PatternPDF
+				ParseDOC = Fts.Read12or4(stream, (int) readtype.onebyte) == 0?false:true;  // default false
+				DOC_Files = Fts.ReadString(stream); // PatternDOC
 				// Twenty-seven four-byte values sit here and are skipped. The count must stay
 				// exact for the XLS and PPT fields that follow.
-				Fts.Read12or4(is_Renamed, (int) readtype.fourlong);
-				Fts.Read12or4(is_Renamed, (int) readtype.fourlong);
-				Fts.Read12or4(is_Renamed, (int) readtype.fourlong);
-				Fts.Read12or4(is_Renamed, (int) readtype.fourlong);
-				Fts.Read12or4(is_Renamed, (int) readtype.fourlong);
-				Fts.Read12or4(is_Renamed, (int) readtype.fourlong);
-				Fts.Read12or4(is_Renamed, (int) readtype.fourlong);
-				Fts.Read12or4(is_Renamed, (int) readtype.fourlong);
-				Fts.Read12or4(is_Renamed, (int) readtype.fourlong);
-				Fts.Read12or4(is_Renamed, (int) readtype.fourlong);
-				Fts.Read12or4(is_Renamed, (int) readtype.fourlong);
-				Fts.Read12or4(is_Renamed, (int) readtype.fourlong);
-				Fts.Read12or4(is_Renamed, (int) readtype.fourlong);
-				Fts.Read12or4(is_Renamed, (int) readtype.fourlong);
-				Fts.Read12or4(is_Renamed, (int) readtype.fourlong);
-				Fts.Read12or4(is_Renamed, (int) readtype.fourlong);
-				Fts.Read12or4(is_Renamed, (int) readtype.fourlong);
-				Fts.Read12or4(is_Renamed, (int) readtype.fourlong);
-				Fts.Read12or4(is_Renamed, (int) readtype.fourlong);
-				Fts.Read12or4(is_Renamed, (int) readtype.fourlong);
-				Fts.Read12or4(is_Renamed, (int) readtype.fourlong);
-				Fts.Read12or4(is_Renamed, (int) readtype.fourlong);
-				Fts.Read12or4(is_Renamed, (int) readtype.fourlong);
-				Fts.Read12or4(is_Renamed, (int) readtype.fourlong);
-				Fts.Read12or4(is_Renamed, (int) readtype.fourlong);
-				Fts.Read12or4(is_Renamed, (int) readtype.fourlong);
-				Fts.Read12or4(is_Renamed, (int) readtype.fourlong);
-				ParseXLS = Fts.Read12or4(is_Renamed, (int) readtype.onebyte) == 0?false:true;  // default false
-				XLS_Files = Fts.ReadString(is_Renamed); // PatternXLS
-				ParsePPT = Fts.Read12or4(is_Renamed, (int) readtype.onebyte) == 0?false:true;  // default false
-				PPT_Files = Fts.ReadString(is_Renamed); // PatternPPT
+				Fts.Read12or4(stream, (int) readtype.fourlong);
+				Fts.Read12or4(stream, (int) readtype.fourlong);
+				Fts.Read12or4(stream, (int) readtype.fourlong);
+				Fts.Read12or4(stream, (int) readtype.fourlong);
+				Fts.Read12or4(stream, (int) readtype.fourlong);
+				Fts.Read12or4(stream, (int) readtype.fourlong);
+				Fts.Read12or4(stream, (int) readtype.fourlong);
+				Fts.Read12or4(stream, (int) readtype.fourlong);
+				Fts.Read12or4(stream, (int) readtype.fourlong);
+				Fts.Read12or4(stream, (int) readtype.fourlong);
+				Fts.Read12or4(stream, (int) readtype.fourlong);
+				Fts.Read12or4(stream, (int) readtype.fourlong);
+				Fts.Read12or4(stream, (int) readtype.fourlong);
+				Fts.Read12or4(stream, (int) readtype.fourlong);
+				Fts.Read12or4(stream, (int) readtype.fourlong);
+				Fts.Read12or4(stream, (int) readtype.fourlong);
+				Fts.Read12or4(stream, (int) readtype.fourlong);
+				Fts.Read12or4(stream, (int) readtype.fourlong);
+				Fts.Read12or4(stream, (int) readtype.fourlong);
+				Fts.Read12or4(stream, (int) readtype.fourlong);
+				Fts.Read12or4(stream, (int) readtype.fourlong);
+				Fts.Read12or4(stream, (int) readtype.fourlong);
+				Fts.Read12or4(stream, (int) readtype.fourlong);
+				Fts.Read12or4(stream, (int) readtype.fourlong);
+				Fts.Read12or4(stream, (int) readtype.fourlong);
+				Fts.Read12or4(stream, (int) readtype.fourlong);
+				Fts.Read12or4(stream, (int) readtype.fourlong);
+				ParseXLS = Fts.Read12or4(stream, (int) readtype.onebyte) == 0?false:true;  // default false
+				XLS_Files = Fts.ReadString(stream); // PatternXLS
+				ParsePPT = Fts.Read12or4(stream, (int) readtype.onebyte) == 0?false:true;  // default false
+				PPT_Files = Fts.ReadString(stream); // PatternPPT
 				
 				// Put this in a separate try/catch block since it was added at a different time without
 				// incrementing the version number
@@ -370,31 +370,31 @@ namespace com.belmerix.findex
 					// Older files end before these fields. The inner catch keeps the values read
 					// so far and the current defaults for the rest, and still returns OK. An empty
 					// include or exclude string is stored as null, meaning no filter.
-					sInclude = Fts.ReadString(is_Renamed);
+					sInclude = Fts.ReadString(stream);
 					if (sInclude != null && sInclude.Length == 0)
 					{
 						sInclude = null;
 					}
 					
-					sExclude = Fts.ReadString(is_Renamed);
+					sExclude = Fts.ReadString(stream);
 					if (sExclude != null && sExclude.Length == 0)
 					{
 						sExclude = null;
 					}
 					
-					ParseImage = Fts.Read12or4(is_Renamed, (int) readtype.onebyte) == 0?false:true; // default false
-					Image_Files = Fts.ReadString(is_Renamed); // Image File Pattern
+					ParseImage = Fts.Read12or4(stream, (int) readtype.onebyte) == 0?false:true; // default false
+					Image_Files = Fts.ReadString(stream); // Image File Pattern
 					
-					IndexDepth = (int) Fts.Read12or4(is_Renamed, (int) readtype.fourlong); // Indexing Depth
+					IndexDepth = (int) Fts.Read12or4(stream, (int) readtype.fourlong); // Indexing Depth
 					
-					MaxURLLength = (int) Fts.Read12or4(is_Renamed, (int) readtype.fourlong);
+					MaxURLLength = (int) Fts.Read12or4(stream, (int) readtype.fourlong);
 				}
 				catch (System.Exception)
 				{
 				}
 				
 				// Close File
-				is_Renamed.Close();
+				stream.Close();
 			}
 			catch (System.Exception e)
 			{
@@ -404,8 +404,8 @@ namespace com.belmerix.findex
 			}
 			finally
 			{
-				if (is_Renamed != null)
-					is_Renamed.Close();
+				if (stream != null)
+					stream.Close();
 			}
 			
 			return FileNamesAndData.FNDStrings.OK;

@@ -23,7 +23,7 @@ namespace com.belmerix.findex
 		/// is emitted before parsing. An exception is reported through the callback and the method
 		/// returns 0.
 		/// </summary>
-		public int parse(System.IO.Stream is_Renamed, ParseHandler UserCallback, fisParserInformation info)
+		public int parse(System.IO.Stream stream, ParseHandler UserCallback, fisParserInformation info)
 		{
 			if (!(UserCallback is FullTextScanner) && !(UserCallback is TextExtractor))
 			{
@@ -38,14 +38,14 @@ namespace com.belmerix.findex
 			int error = 0;
 			try
 			{
-				WordDocParser wdp = new WordDocParser(is_Renamed, UserCallback, info.GetParam("Filename"));
+				WordDocParser wdp = new WordDocParser(stream, UserCallback, info.GetParam("Filename"));
 				error = wdp.Parse();
 			}
 			catch (System.Exception e)
 			{
 				UserCallback.ReportError("ParseDOC.parse Exception " + e);
 			}
-			is_Renamed = null;
+			stream = null;
 			UserCallback = null;
 			return error;
 		}

@@ -26,9 +26,9 @@ namespace com.belmerix.findex
 		/// Convenience overload with no alternative title, so only the empty title tag and the
 		/// image metadata are reported.
 		/// </summary>
-		public int parse(System.IO.Stream is_Renamed, ParseHandler callback, fisParserInformation info)
+		public int parse(System.IO.Stream stream, ParseHandler callback, fisParserInformation info)
 		{
-			return parse(is_Renamed, callback, info, null);
+			return parse(stream, callback, info, null);
 		}
 
 		/// <summary>
@@ -36,7 +36,7 @@ namespace com.belmerix.findex
 		/// nothing is reported. The return value is the number of bytes read from the stream, or 0
 		/// for an empty stream.
 		/// </summary>
-		public int parse(System.IO.Stream is_Renamed, ParseHandler callback, fisParserInformation info, String AltTitle)
+		public int parse(System.IO.Stream stream, ParseHandler callback, fisParserInformation info, String AltTitle)
 		{
 			UserCallback = callback;
 			if (!(UserCallback is FullTextScanner) && !(UserCallback is TextExtractor))
@@ -61,9 +61,9 @@ namespace com.belmerix.findex
 				MemoryInputStream mis2 = new MemoryInputStream();
 				// The whole stream is buffered because the JPEG XMP search below needs random
 				// access to the raw bytes after the image has been decoded.
-				Size  = mis2.ReadStreamIntoMemory(is_Renamed);
-				is_Renamed.Close();
-				is_Renamed = null;
+				Size  = mis2.ReadStreamIntoMemory(stream);
+				stream.Close();
+				stream = null;
 			
 				// An empty stream is reported as an error and returns before Image.FromStream,
 				// which would throw on it.

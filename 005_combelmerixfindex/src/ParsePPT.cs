@@ -20,7 +20,7 @@ namespace com.belmerix.findex
 		{
 		}
 
-		public int parse(System.IO.Stream is_Renamed, ParseHandler UserCallback, fisParserInformation info)
+		public int parse(System.IO.Stream stream, ParseHandler UserCallback, fisParserInformation info)
 		{
 			// Only full-text scanners and text extractors are served; any other handler gets -1.
 			if (!(UserCallback is FullTextScanner) && !(UserCallback is TextExtractor))
@@ -38,14 +38,14 @@ namespace com.belmerix.findex
 			{
 				// The parser may throw partway through the file. The error is then reported and 0
 				// is returned, even if some text was already sent.
-				PowerPointParser pp = new PowerPointParser(is_Renamed, UserCallback, info.GetParam("Filename"));
+				PowerPointParser pp = new PowerPointParser(stream, UserCallback, info.GetParam("Filename"));
 				Size = pp.Parse();
 			}
 			catch(Exception e)
 			{
 				UserCallback.ReportError("ParsePPT.parse Exception " + e);
 			}
-			is_Renamed = null;
+			stream = null;
 			UserCallback = null;
 			return Size;
 		}

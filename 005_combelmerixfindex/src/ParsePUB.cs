@@ -19,7 +19,7 @@ namespace com.belmerix.findex
 		{
 		}
 
-		public int parse(System.IO.Stream is_Renamed, ParseHandler UserCallback, fisParserInformation info)
+		public int parse(System.IO.Stream stream, ParseHandler UserCallback, fisParserInformation info)
 		{
 			// Only full-text scanners and text extractors are served; any other handler gets -1.
 			if (!(UserCallback is FullTextScanner) && !(UserCallback is TextExtractor))
@@ -38,14 +38,14 @@ namespace com.belmerix.findex
 			{
 				// A failure inside the publisher parser is reported to the handler, and Size stays
 				// 0.
-				PublisherParser pp = new PublisherParser(is_Renamed, UserCallback);
+				PublisherParser pp = new PublisherParser(stream, UserCallback);
 				Size = pp.Parse();
 			}
 			catch(Exception e)
 			{
 				UserCallback.ReportError("ParsePUB.parse Exception " + e);
 			}
-			is_Renamed = null;
+			stream = null;
 			UserCallback = null;
 			return Size;
 		}

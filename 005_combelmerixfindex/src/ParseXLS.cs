@@ -20,7 +20,7 @@ namespace com.belmerix.findex
 		{
 		}
 
-		public int parse(System.IO.Stream is_Renamed, ParseHandler UserCallback, fisParserInformation info)
+		public int parse(System.IO.Stream stream, ParseHandler UserCallback, fisParserInformation info)
 		{
 			// Only full-text scanners and text extractors are served; any other handler gets -1.
 			if (!(UserCallback is FullTextScanner) && !(UserCallback is TextExtractor))
@@ -36,7 +36,7 @@ namespace com.belmerix.findex
 
 			try
 			{
-				ExcelDocParser ep = new ExcelDocParser(is_Renamed, UserCallback, info.GetParam("Filename"));
+				ExcelDocParser ep = new ExcelDocParser(stream, UserCallback, info.GetParam("Filename"));
 				Size = ep.Parse();
 			}
 			catch(Exception e)
@@ -46,7 +46,7 @@ namespace com.belmerix.findex
 				UserCallback.ReportError("ParseXLS.parse Exception " + e);
 				SupportClass.WriteStackTrace(e, Console.Error);
 			}
-			is_Renamed = null;
+			stream = null;
 			UserCallback = null;
 			return Size;
 		}

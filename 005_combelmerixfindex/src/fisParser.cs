@@ -11,7 +11,7 @@ namespace com.belmerix.findex {
 
 		void SetCharset(int charset);
 
-		int parse(Stream is_Renamed, ParseHandler callback, fisParserInformation info);
+		int parse(Stream stream, ParseHandler callback, fisParserInformation info);
 	}
 
 	/// <summary>

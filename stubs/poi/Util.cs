@@ -18,7 +18,7 @@ namespace org.apache.poi.util {
 		public IntegerField(int offset, byte[] data) : base(offset, data) {
 		}
 
-		public int get_Renamed() {
+		public int get() {
 			return Value;
 		}
 	}

@@ -25,7 +25,7 @@ namespace com.belmerix.findex.office
 			byte[] fkp = new byte[512];
 			for (int i = 0; i < bte.GetStructCount(); i++)
 			{
-				int pn = new IntegerField(0, bte.GetStructBytes(i)).get_Renamed() & 0x3FFFFF;
+				int pn = new IntegerField(0, bte.GetStructBytes(i)).get() & 0x3FFFFF;
 				main.Seek((long)pn * 512, System.IO.SeekOrigin.Begin);
 				if (main.Read(fkp, 0, 512) != 512)
 					break;
@@ -35,7 +35,7 @@ namespace com.belmerix.findex.office
 				{
 					int chpx = fkp[4 * (crun + 1) + run] * 2;
 					if (chpx != 0 && IsSpecial(fkp, chpx + 1, fkp[chpx]))
-						specFCs.Add(new IntegerField(4 * run, fkp).get_Renamed());
+						specFCs.Add(new IntegerField(4 * run, fkp).get());
 				}
 			}
 			specFCs.Sort();

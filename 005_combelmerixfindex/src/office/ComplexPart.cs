@@ -30,7 +30,7 @@ namespace com.belmerix.findex.office
 				{
 					byte[] lcb = new byte[4];
 					table.Read(lcb, 0, 4);
-					pieces = new PieceTable(new IntegerField(0, lcb).get_Renamed());
+					pieces = new PieceTable(new IntegerField(0, lcb).get());
 					pieces.Read(table);
 					return;
 				}

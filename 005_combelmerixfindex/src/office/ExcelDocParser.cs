@@ -395,11 +395,11 @@ namespace com.belmerix.findex.office {
 					int extb = unilenflag.Value;
 					if (Version == 8) extb *= 4; else extb *= 2;
 					IntegerField intf = new IntegerField(offset + 5, rec);
-					nextoffset += (6 + intf.get_Renamed() + extb);
+					nextoffset += (6 + intf.get() + extb);
 					tcp += 6;
 				} else {
 					IntegerField intf = new IntegerField(offset + 3, rec);
-					nextoffset += (4 + intf.get_Renamed());
+					nextoffset += (4 + intf.get());
 					tcp += 4;
 				}
 			} else if ((flag & 0x8) == 0x8) {

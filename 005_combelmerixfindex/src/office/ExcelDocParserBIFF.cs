@@ -204,7 +204,7 @@ namespace com.belmerix.findex.office
 		}
 
 		static int IntAt(byte[] rec, int offset) {
-			return offset + 4 <= rec.Length ? new IntegerField(offset, rec).get_Renamed() : 0;
+			return offset + 4 <= rec.Length ? new IntegerField(offset, rec).get() : 0;
 		}
 	}
 }

@@ -65,7 +65,7 @@ namespace com.belmerix.findex.office
 		public virtual int GetLongAt(int index)
 		{
 			IntegerField field = new IntegerField(index * 4, longarray);
-			return field.get_Renamed();
+			return field.get();
 		}
 
 		public virtual fclcb GetFCLCBAt(int index)
@@ -73,7 +73,7 @@ namespace com.belmerix.findex.office
 			IntegerField field1 = new IntegerField(index * 8, fclcbarray);
 			IntegerField field2 = new IntegerField(index * 8 + 4, fclcbarray);
 
-			return new fclcb(field1.get_Renamed(), field2.get_Renamed());
+			return new fclcb(field1.get(), field2.get());
 		}
 	}
 }

@@ -45,7 +45,7 @@ namespace com.belmerix.findex.office
 		public virtual int GetFC(int index)
 		{
 			IntegerField temp = new IntegerField(index * 4, rgfc);
-			return temp.get_Renamed();
+			return temp.get();
 		}
 	}
 }

@@ -18,7 +18,7 @@ namespace com.belmerix.findex.office
 			ShortField temp = new ShortField(0, buf);
 			flags = temp.Value;
 			IntegerField fcfield = new IntegerField(2, buf);
-			fc = fcfield.get_Renamed();
+			fc = fcfield.get();
 			if ((fc & 0x40000000) == 0x40000000)
 			{
 				fc = (fc & unchecked((int)0xBFFFFFFF)) / 2;

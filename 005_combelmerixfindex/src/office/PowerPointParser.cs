@@ -29,7 +29,7 @@ namespace com.belmerix.findex.office
 		internal const int PSFLAG_CONTAINER = (0xFF);
 
 
-		private System.IO.Stream is_Renamed = null;
+		private System.IO.Stream inputStream = null;
 		private string Filename = null;
 		private DocumentInputStream mainstream = null;
 		private int offsetToCurrentEdit = -1;
@@ -38,7 +38,7 @@ namespace com.belmerix.findex.office
 
 		public PowerPointParser(System.IO.Stream _is, ParseHandler callback, string _Filename)
 		{
-			is_Renamed = _is;
+			inputStream = _is;
 			UserCallback = callback;
 			Filename = _Filename;
 		}
@@ -50,10 +50,10 @@ namespace com.belmerix.findex.office
 			{
 				MemoryInputStream mis = new MemoryInputStream();
 
-				ret = mis.ReadStreamIntoMemory(is_Renamed);
+				ret = mis.ReadStreamIntoMemory(inputStream);
 
-				is_Renamed.Close();
-				is_Renamed = null;
+				inputStream.Close();
+				inputStream = null;
 
 				int ch0, ch1;
 
@@ -151,7 +151,7 @@ namespace com.belmerix.findex.office
 					{
 						break;
 					}
-					s = s.Substring(0, (len - 1) - (0));
+					s = s.Substring(0, len - 1);
 					len--;
 				}
 				return s;

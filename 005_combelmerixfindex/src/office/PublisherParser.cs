@@ -149,7 +149,7 @@ namespace com.belmerix.findex.office
 					{
 						break;
 					}
-					s = s.Substring(0, (len - 1) - (0));
+					s = s.Substring(0, len - 1);
 					len--;
 				}
 				if (s.IndexOf('\0') != -1)
