@@ -325,7 +325,7 @@ namespace com.belmerix.findex {
 					ii.ScanDirectory = ii.ScanDirectory + "/";
 				}
 				System.IO.FileInfo f2 = new System.IO.FileInfo(ii.ScanDirectory);
-				if ((System.Object) f2 == null || !System.IO.Directory.Exists(f2.FullName)) {
+				if (f2 == null || !System.IO.Directory.Exists(f2.FullName)) {
 					if (findex.QuietMode < 2) {
 						findex.ErrStream.WriteLine("Scan directory invalid: " + ii.ScanDirectory);
 					}
@@ -363,12 +363,12 @@ namespace com.belmerix.findex {
 			
 			m_Include_WildItems = ParseIncludeExclude(ii.sInclude);
 			m_NumIncludes = 0;
-			if ((System.Object) m_Include_WildItems != null) {
+			if (m_Include_WildItems != null) {
 				m_NumIncludes = m_Include_WildItems.Count;
 			}
 			m_Exclude_WildItems = ParseIncludeExclude(ii.sExclude);
 			m_NumExcludes = 0;
-			if ((System.Object) m_Exclude_WildItems != null) {
+			if (m_Exclude_WildItems != null) {
 				m_NumExcludes = m_Exclude_WildItems.Count;
 			}
 			
@@ -436,8 +436,8 @@ namespace com.belmerix.findex {
 				m_CurrentPosn1Offset = 0; m_CurrentPosn2Offset = 0; m_CurrentPosn4Offset = 0;
 				// Both files start with a zero byte, so offset 0 never points at a real base URL
 				// or page text.
-				m_BaseURLNamesFile.WriteByte(((System.Byte) 0));
-				m_PageTextFile.WriteByte(((System.Byte) 0));
+				m_BaseURLNamesFile.WriteByte(0);
+				m_PageTextFile.WriteByte(0);
 				
 				m_HTML_ExtensionsArray = new System.Collections.ArrayList(4);
 				m_TXT_ExtensionsArray = new System.Collections.ArrayList(4);
@@ -489,7 +489,7 @@ namespace com.belmerix.findex {
 					ReportError("unexpectedly found no PUB files specified");
 					return 100;
 				}
-				if ((System.Object) ii.parsers != null) {
+				if (ii.parsers != null) {
 					int n = ii.parsers.Count;
 					for (int pno = 0; pno < n; pno++) {
 						fisParserInfo pi = (fisParserInfo) ii.parsers[pno];
@@ -549,7 +549,7 @@ namespace com.belmerix.findex {
                 findex.ErrStream.Write(e.StackTrace);
                 findex.ErrStream.Flush();
                 findex.ErrStream.WriteLine("");
-				if ((System.Object) e.InnerException != null) {
+				if (e.InnerException != null) {
 					findex.ErrStream.WriteLine(".. inner exception: " + e.InnerException.Message);
 					findex.ErrStream.Write(e.InnerException.StackTrace);
 					findex.ErrStream.WriteLine("");
@@ -673,7 +673,7 @@ namespace com.belmerix.findex {
 				try {
 					System.IO.TextReader inputFile = new System.IO.StreamReader(spec);
 					
-					if ((System.Object) inputFile == null) {
+					if (inputFile == null) {
 						if (findex.QuietMode == 0) {
 							findex.OutStream.WriteLine("Could not open file: " + spec);
 						}
@@ -799,7 +799,7 @@ namespace com.belmerix.findex {
 				// Read as Latin-1, so each char is one byte of the file: the bytes go to .hio as they are
 				// and FromUTF8 decodes them.
 				System.IO.TextReader swf = new System.IO.StreamReader(ii.StopWordFile, System.Text.Encoding.GetEncoding(28591));
-				if ((System.Object) swf == null) {
+				if (swf == null) {
 					m_ErrorReport = "Could not open stop words file: " + ii.StopWordFile;
 					return 100;
 				}
@@ -940,7 +940,7 @@ namespace com.belmerix.findex {
 				if (ii.ParsePUB) {
 					m_TotalFileCount = m_TotalFileCount + WildFileSpec.FindAllDirScanFiles(FilenameBase, "", 0, m_PUB_ExtensionsArray, URLtoParse.Type.PUB);
 				}
-				if ((System.Object) ii.parsers != null) {
+				if (ii.parsers != null) {
 					int n = ii.parsers.Count;
 					for (int parserno = 0; parserno < n; parserno++) {
 						fisParserInfo pi = (fisParserInfo) ii.parsers[parserno];
@@ -1039,15 +1039,14 @@ namespace com.belmerix.findex {
 			for (pno = 0; pno < npages; pno++) {
 				ScanPage page = (ScanPage) pages[pno];
 				int anchorPlistOffs = anchorptr;
-				int npgages = page.AnchorPtrs.Count;
-				if (npgages == 0) {
+				int nanchors = page.AnchorPtrs.Count;
+				if (nanchors == 0) {
 					anchorPlistOffs = 0;
 				}
 				else {
-					for (int ano = 0; ano < npgages; ano++) {
+					for (int ano = 0; ano < nanchors; ano++) {
 						int anphead = (int) page.AnchorPtrs[ano];
-						int anpval = anphead;
-						Fts.Write12or4(m_AnchorsFile, anchornosize, anpval);
+						Fts.Write12or4(m_AnchorsFile, anchornosize, anphead);
 						anchorptr++;
 					}
 					System.Collections.ArrayList anxs = page.AnchorPtrs;
@@ -1129,11 +1128,10 @@ namespace com.belmerix.findex {
 							continue;
 						
 						int m_PageListPointerDone = m_pagelistptr;
-						// The start offset of the temp chain is read here. After the loop, line
-						// 1110 reuses this same field to hold the offset in the final .him page
-						// list. The field therefore means two different things before and after
-						// this pass.
-						int plehead = (int) plist.pleOffset_tempPLEstartOffset;  // the tempfile pleOffset_tempPLEstartOffset
+						// The start offset of the temp chain is read here. After the loop, this
+						// same field is set to the offset in the final .him page list. The field
+						// therefore means two different things before and after this pass.
+						int plehead = plist.pleOffset_tempPLEstartOffset;  // the tempfile pleOffset_tempPLEstartOffset
 						while (plehead != -1) {
 							m_TempPageListFile.Seek(plehead, System.IO.SeekOrigin.Begin);
 							int page_number = Fts.Read12or4(m_TempPageListFile, 4);
@@ -1218,7 +1216,8 @@ namespace com.belmerix.findex {
 			
 			m_prionosize = 4;
 			// 2-byte priority numbers leave the top bit free for the last-in-list flag that
-			// Write12or4 takes at line 1210, so the limit is 32768 and not 65536.
+			// Write12or4 takes in the priority-list pass above, so the limit is 32768 and not
+			// 65536.
 			if (m_PriorityNo < 32768) {
 				m_prionosize = 2;
 			}
@@ -1270,7 +1269,7 @@ namespace com.belmerix.findex {
 			ShowProgress();
 			
 			// Writing starts at offset 1 after a lead byte, so offset 0 in the hash file can mean
-			// "empty slot" (line 1194).
+			// "empty slot".
 			int ptr = 1;
 			m_WordListFile.WriteByte(((byte) ptr));
 			
@@ -1449,35 +1448,32 @@ namespace com.belmerix.findex {
                 f_FieldsWordListFile == null)
 				throw new System.IO.IOException("Unable to reopen as File at end of build");
             
-			// The .his name is shared with the temporary page-list file. That file was closed at
-			// line 1310 after the last read, and this Create truncates it and reuses the name for
-			// the system header.
+			// The .his name is shared with the temporary page-list file. That file was closed
+			// above after the last read, and this Create truncates it and reuses the name for the
+			// system header.
 			m_SystemFile = new System.IO.FileStream(ii.SaveAsPath + ".his", System.IO.FileMode.Create);
 			
 			// The compact layout needs every count that the system file writes in 2 bytes to fit.
-			// Any overflow switches the whole header to 4-byte fields and to the extra fields at
-			// line 1399.
+			// Any overflow switches the whole header to 4-byte fields and to the extra fields
+			// written for that layout.
 			bool Is_2_byte_file = anchornosize == 2 && (anchorptr <= 65535) && !(m_PageCount > 65535);
 			
-			{
-				int tmpTwoCp = Is_2_byte_file?0:1;
-				Fts.Write12or4(m_SystemFile, 1, tmpTwoCp); // 2 or 4 byte file
-			}
+			Fts.Write12or4(m_SystemFile, 1, Is_2_byte_file ? 0 : 1); // 2 or 4 byte file
 			
 			int filebits = 0;
 			
 			if (ii.StorePositions)
-				filebits = (int) (filebits | (int) SystemFileBits.isFile_StorePositions);
+				filebits = filebits | (int) SystemFileBits.isFile_StorePositions;
 			if (ii.StoreStopWords)
-				filebits = (int) (filebits | (int) SystemFileBits.isFile_StoreStopWords);
+				filebits = filebits | (int) SystemFileBits.isFile_StoreStopWords;
 			if (ii.StoreLoneWords)
-				filebits = (int) (filebits | (int) SystemFileBits.isFile_StoreLoneWords);
-			filebits = (int) (filebits | (int) SystemFileBits.isFile_WordListFileMarkCompacted);
-			filebits = (int) (filebits | (int) SystemFileBits.isFile_CompressedPages);
+				filebits = filebits | (int) SystemFileBits.isFile_StoreLoneWords;
+			filebits = filebits | (int) SystemFileBits.isFile_WordListFileMarkCompacted;
+			filebits = filebits | (int) SystemFileBits.isFile_CompressedPages;
 			// Every page record in .hip carries the extra page information.
-			filebits = (int) (filebits | (int) SystemFileBits.isFile_PageInfo1);
+			filebits = filebits | (int) SystemFileBits.isFile_PageInfo1;
 			if (ii.UseNoBaseURLs)
-				filebits = (int) (filebits | (int) SystemFileBits.isFile_UseNoBaseURLs);
+				filebits = filebits | (int) SystemFileBits.isFile_UseNoBaseURLs;
 			
 			Fts.Write12or4(m_SystemFile, 1, filebits);
 			
@@ -1588,30 +1584,30 @@ namespace com.belmerix.findex {
 			Fts.Write12or4(m_SystemFile, 4, ii.IndexDepth);
 			// end extended data
 			
-			long allfilessize = (long) SupportClass.FileLength(f_Posn1File) +
-				(long) SupportClass.FileLength(f_Posn2File) +
-				(long) SupportClass.FileLength(f_Posn4File) +
-				(long) SupportClass.FileLength(f_PagesFile) +
-				(long) SupportClass.FileLength(f_AnchorsFile) +
-				(long) SupportClass.FileLength(f_PageNamesFile) +
-				(long) SupportClass.FileLength(f_AnchorNamesFile) +
-				(long) SupportClass.FileLength(f_BaseURLsFile) +
-				(long) SupportClass.FileLength(f_AbstractsFile) +
-				(long) SupportClass.FileLength(f_PageListFile) +
-				(long) SupportClass.FileLength(f_PriorityListFile) +
-				(long) SupportClass.FileLength(f_WordListFile) +
-				(long) SupportClass.FileLength(f_WordHashFile) +
-				(long) SupportClass.FileLength(f_TempPageListFile) +
-				(long) SupportClass.FileLength(f_FieldsFile) +
-				(long) SupportClass.FileLength(f_FieldsWordListFile) +
-				(long) SupportClass.FileLength(f_PageTextFile);
+			long allfilessize = SupportClass.FileLength(f_Posn1File) +
+				SupportClass.FileLength(f_Posn2File) +
+				SupportClass.FileLength(f_Posn4File) +
+				SupportClass.FileLength(f_PagesFile) +
+				SupportClass.FileLength(f_AnchorsFile) +
+				SupportClass.FileLength(f_PageNamesFile) +
+				SupportClass.FileLength(f_AnchorNamesFile) +
+				SupportClass.FileLength(f_BaseURLsFile) +
+				SupportClass.FileLength(f_AbstractsFile) +
+				SupportClass.FileLength(f_PageListFile) +
+				SupportClass.FileLength(f_PriorityListFile) +
+				SupportClass.FileLength(f_WordListFile) +
+				SupportClass.FileLength(f_WordHashFile) +
+				SupportClass.FileLength(f_TempPageListFile) +
+				SupportClass.FileLength(f_FieldsFile) +
+				SupportClass.FileLength(f_FieldsWordListFile) +
+				SupportClass.FileLength(f_PageTextFile);
 			if (f_StopWordsFile != null)
-				allfilessize += (long) SupportClass.FileLength(f_StopWordsFile);
-			allfilessize /= (long) 1024;
+				allfilessize += SupportClass.FileLength(f_StopWordsFile);
+			allfilessize /= 1024;
 			allfilessize++;
-			// Kilobytes are rounded up, and the +1 also keeps the percentage division at line 1520
-			// from dividing by zero when nothing was read.
-			m_TotalBytesScanned /= (long) 1024;
+			// Kilobytes are rounded up, and the +1 also keeps the percentage division below from
+			// dividing by zero when nothing was read.
+			m_TotalBytesScanned /= 1024;
 			m_TotalBytesScanned++;
 			
 			if (m_InputFile != null) {
@@ -1635,13 +1631,13 @@ namespace com.belmerix.findex {
 			int percent = (int)((allfilessize * 100) / m_TotalBytesScanned);
 			
 			System.DateTime end_today = System.DateTime.Now;
-			long tenthsofsecSinceMid = end_today.Ticks - startscantime.Ticks;
-			long tminutessecs = tenthsofsecSinceMid = (long) ((long) tenthsofsecSinceMid / 10000);
-			tminutessecs /= (long) 1000;
-			int secssincemin = (int) (tminutessecs % (long) 60);
-			tminutessecs /= (long) 60;
-			int minssincehour = (int) (tminutessecs % 60);
-			long hourssinceday = tminutessecs / (long) 60;
+			long elapsedTicks = end_today.Ticks - startscantime.Ticks;
+			long elapsed = elapsedTicks / 10000;
+			elapsed /= 1000;
+			int secssincemin = (int) (elapsed % 60);
+			elapsed /= 60;
+			int minssincehour = (int) (elapsed % 60);
+			long hourssinceday = elapsed / 60;
 			
 			String report = "\r\nPages found:\t\t\t" + m_PageCount
                 + "  (" + m_TotalBytesScanned
@@ -2018,8 +2014,8 @@ namespace com.belmerix.findex {
 
             System.String lastContentType = null;
 			
-			m_CurrentAnchorNo = (short) 0;
-			m_LastAnchorNo = (short) m_CurrentAnchorNo;
+			m_CurrentAnchorNo = 0;
+			m_LastAnchorNo = m_CurrentAnchorNo;
 			
 			m_CurrentAbstract = "";
 			m_CurrentAbstractPriority = 4;
@@ -2285,7 +2281,7 @@ namespace com.belmerix.findex {
 				case URLtoParse.Type.Image: {
 					ParseImage pp = new ParseImage();
 					m_ParseURL.parser = pp;
-					ScanP_FileSize = pp.parse(m_InputFile, (ParseHandler) this, (fisParserInformation) parserinfo, m_ParseURL.Title);
+					ScanP_FileSize = pp.parse(m_InputFile, this, parserinfo, m_ParseURL.Title);
 					break;
 				}
 				case URLtoParse.Type.PUB: {
@@ -2296,7 +2292,7 @@ namespace com.belmerix.findex {
 				}
 				default:
 					// search arraylist of registered parsers
-					if ((System.Object) ii.parsers != null) {
+					if (ii.parsers != null) {
 						int n = ii.parsers.Count;
 						for (int pno = 0; pno < n; pno++) {
 							fisParserInfo pi = (fisParserInfo) ii.parsers[pno];
@@ -2483,7 +2479,7 @@ namespace com.belmerix.findex {
 			System.Collections.IEnumerator enuworditem = m_lcPageListsOnPage.GetEnumerator();
 			while (enuworditem.MoveNext()) {
 				PageList word = (PageList) enuworditem.Current;
-				PageListEntry ple = (PageListEntry) word.pleCurrentPage;
+				PageListEntry ple = word.pleCurrentPage;
 				WritePLEpositions(PosnFileToUse, ple);
 				// New records are always appended at the end. The back-patch above seeks away, so
 				// the end position has to be fetched again for every record.
@@ -2546,7 +2542,7 @@ namespace com.belmerix.findex {
 
         private void WritePLEpositions(sbyte PosnFileToUse, PageListEntry pagelistentry)
 		{
-			if (pagelistentry == null || (System.Object) pagelistentry.positions == null)
+			if (pagelistentry == null || pagelistentry.positions == null)
 				return ;
 			
 			// PositionTableNo 0 means "no positions". It is only raised to the chosen table if at
@@ -2595,7 +2591,7 @@ namespace com.belmerix.findex {
 				}
 			}
 			// Positions are dropped once written so the memory is freed. A second call with the
-			// same entry returns early at line 2340.
+			// same entry returns early at the null check above.
 			pagelistentry.positions = null;
 		}
 		
@@ -2849,7 +2845,7 @@ namespace com.belmerix.findex {
 			}
 			if (tag.Equals("title")) {
 				m_GotTitle = true;
-				m_TagState = 1;
+				m_TagState = TAG_TITLE;
 				return TAG_TITLE;
 			}
 			// Inside a title, other tags also report TAG_TITLE, so the parser keeps collecting
@@ -3050,8 +3046,8 @@ namespace com.belmerix.findex {
 				}
 				else {
 					for (System.Int16 i = 0; i < m_MaxBaseUrlNo; i++) {
-						System.String val = (System.String) m_BaseUrls[(int)i];
-						if (val == (useURL)) {
+						System.String val = (System.String) m_BaseUrls[i];
+						if (val == useURL) {
 							BaseUrlptr = i;
 							break;
 						}
@@ -3350,7 +3346,7 @@ namespace com.belmerix.findex {
 			for (int i = 0; i < words.Length; i++) {
 				System.String word = words[i];
 				
-				if (word == ("all")) {
+				if (word == "all") {
 					if (onComment) {
 						m_IgnoreTextComment = false;
 						m_NoFollowLinksComment = false;
@@ -3361,7 +3357,7 @@ namespace com.belmerix.findex {
 					}
 				}
 				
-				if (word == ("index")) {
+				if (word == "index") {
 					if (onComment) {
 						m_IgnoreTextComment = false;
 					}
@@ -3370,7 +3366,7 @@ namespace com.belmerix.findex {
 					}
 				}
 				
-				if (word == ("follow")) {
+				if (word == "follow") {
 					if (onComment) {
 						m_NoFollowLinksComment = false;
 					}
@@ -3584,7 +3580,7 @@ namespace com.belmerix.findex {
 					// Non-Latin characters are indexed one character at a time, since such scripts
 					// have no spaces between words.
 					if (!islatin) {
-						if ((System.Object) m_bufSplitWord == null)
+						if (m_bufSplitWord == null)
 							m_bufSplitWord = new System.Text.StringBuilder();
 						else
 							m_bufSplitWord.Length = 0;
@@ -3594,7 +3590,7 @@ namespace com.belmerix.findex {
 					
 					continue;
 				}
-				if ((System.Object) buf2 == null)
+				if (buf2 == null)
 					buf2 = new System.Text.StringBuilder();
 				buf2.Append(ch);
 			}
@@ -3827,7 +3823,7 @@ namespace com.belmerix.findex {
             if (ii.ParsePUB && WildFileSpec.MatchesFileSpec(m_PUB_WildItems, PathName)) {
 				return URLtoParse.Type.PUB;
             }
-            else if ((System.Object) ii.parsers != null) {
+            else if (ii.parsers != null) {
 				int n = ii.parsers.Count;
 				for (int pno = 0; pno < n; pno++) {
 					fisParserInfo pi = (fisParserInfo) ii.parsers[pno];
@@ -3864,7 +3860,7 @@ namespace com.belmerix.findex {
                     return WildFileSpec.MatchesThisFileSpec((System.Collections.ArrayList) m_PUB_WildItems[ExtNo], uFileName);	// must be PUB
 				default:
 					{
-						if ((System.Object) ii.parsers != null) {
+						if (ii.parsers != null) {
 							int n = ii.parsers.Count;
 							for (int pno = 0; pno < n; pno++) {
 								fisParserInfo pi = (fisParserInfo) ii.parsers[pno];
