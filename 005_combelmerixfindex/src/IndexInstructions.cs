@@ -140,7 +140,7 @@ namespace com.belmerix.findex
 			Description = null;
 			ScanType = DefaultScanType;
 			ScanDirectory = null;
-			ScanDirLevels = - 1;
+			ScanDirLevels = DefaultScanDirLevels;
 			ScanFilename = null;
 			ScanURL = null;
 
@@ -202,7 +202,7 @@ namespace com.belmerix.findex
 				
 				// The first byte is the format: 0 means two-byte counters, 1 means four-byte
 				// counters, and anything above 1 is rejected.
-				int tsize = (int) Fts.Read12or4(stream, 1);
+				int tsize = Fts.Read12or4(stream, 1);
 				bool TwoByteFiles = (tsize == 0);
 				if (tsize > 1)
 				{
@@ -293,7 +293,7 @@ namespace com.belmerix.findex
 				// the file is treated as unreadable.
 				if (ScanType == SCAN_DIRECTORY)
 				{
-					int fnameindex = s.IndexOf((System.Char) ';');
+					int fnameindex = s.IndexOf(';');
 					if (fnameindex == - 1)
 					{
 						return FileNamesAndData.FNDStrings.INSTR_FILE_TOO_NEW;
@@ -301,7 +301,7 @@ namespace com.belmerix.findex
 					
 					ScanDirectory = s.Substring(0, fnameindex);
 					fnameindex++;
-					int levelindex = s.IndexOf((System.Char) ';', fnameindex);
+					int levelindex = s.IndexOf(';', fnameindex);
 					s = s.Substring(fnameindex, levelindex - fnameindex);
 					// fileDirParseLevels
 					ScanDirLevels = (System.Int16) System.Int32.Parse(s);
@@ -309,25 +309,25 @@ namespace com.belmerix.findex
 				
 				// This byte is inverted: 0 means stop words are stored. This value replaces the
 				// one set from the DATABASE_STOP_WORDS bit above.
-				StoreStopWords = Fts.Read12or4(stream, (int) readtype.onebyte) == 0?true:false;  // default true
+				StoreStopWords = Fts.Read12or4(stream, (int) readtype.onebyte) == 0;  // default true
 				StopWordFile = Fts.ReadString(stream); // stopWordFile
 				// This value replaces the one set from the DATABASE_POSITIONS bit.
-				StorePositions = Fts.Read12or4(stream, (int) readtype.onebyte) == 0?false:true;  // default true
-				UseMetaDescriptionAsAbstract = Fts.Read12or4(stream, (int) readtype.onebyte) == 0?false:true;  // default true
-				UseMetaAbstractAsAbstract = Fts.Read12or4(stream, (int) readtype.onebyte) == 0?false:true;  // default true
-				AbstractWords = (int) Fts.Read12or4(stream, (int) readtype.fourlong); // AbstractWords
-				CaseSignificant = Fts.Read12or4(stream, (int) readtype.onebyte) == 0?false:true;
-				IgnorePage = Fts.Read12or4(stream, (int) readtype.onebyte) == 0?false:true;  // default false
+				StorePositions = Fts.Read12or4(stream, (int) readtype.onebyte) != 0;  // default true
+				UseMetaDescriptionAsAbstract = Fts.Read12or4(stream, (int) readtype.onebyte) != 0;  // default true
+				UseMetaAbstractAsAbstract = Fts.Read12or4(stream, (int) readtype.onebyte) != 0;  // default true
+				AbstractWords = Fts.Read12or4(stream, (int) readtype.fourlong); // AbstractWords
+				CaseSignificant = Fts.Read12or4(stream, (int) readtype.onebyte) != 0;
+				IgnorePage = Fts.Read12or4(stream, (int) readtype.onebyte) != 0;  // default false
 				// Skipped because StoreLoneWords has already been set from the properties byte.
 				Fts.Read12or4(stream, (int) readtype.onebyte); // (int)(iwd.wi.storeLoneWords?1:0)
-				ParseUpHierarchy = Fts.Read12or4(stream, (int) readtype.onebyte) == 0?false:true;  // default false
-				ParseHTML = Fts.Read12or4(stream, (int) readtype.onebyte) == 0?false:true;  // default true
-				ParseTXT = Fts.Read12or4(stream, (int) readtype.onebyte) == 0?false:true;  // default false
-				ParsePDF = Fts.Read12or4(stream, (int) readtype.onebyte) == 0?false:true;  // default false
+				ParseUpHierarchy = Fts.Read12or4(stream, (int) readtype.onebyte) != 0;  // default false
+				ParseHTML = Fts.Read12or4(stream, (int) readtype.onebyte) != 0;  // default true
+				ParseTXT = Fts.Read12or4(stream, (int) readtype.onebyte) != 0;  // default false
+				ParsePDF = Fts.Read12or4(stream, (int) readtype.onebyte) != 0;  // default false
 				HTML_Files = Fts.ReadString(stream); // PatternHTML
 				TXT_Files = Fts.ReadString(stream); // PatternTXT
 				PDF_Files = Fts.ReadString(stream); // PatternPDF
-				ParseDOC = Fts.Read12or4(stream, (int) readtype.onebyte) == 0?false:true;  // default false
+				ParseDOC = Fts.Read12or4(stream, (int) readtype.onebyte) != 0;  // default false
 				DOC_Files = Fts.ReadString(stream); // PatternDOC
 				// Twenty-seven four-byte values sit here and are skipped. The count must stay
 				// exact for the XLS and PPT fields that follow.
@@ -358,9 +358,9 @@ namespace com.belmerix.findex
 				Fts.Read12or4(stream, (int) readtype.fourlong);
 				Fts.Read12or4(stream, (int) readtype.fourlong);
 				Fts.Read12or4(stream, (int) readtype.fourlong);
-				ParseXLS = Fts.Read12or4(stream, (int) readtype.onebyte) == 0?false:true;  // default false
+				ParseXLS = Fts.Read12or4(stream, (int) readtype.onebyte) != 0;  // default false
 				XLS_Files = Fts.ReadString(stream); // PatternXLS
-				ParsePPT = Fts.Read12or4(stream, (int) readtype.onebyte) == 0?false:true;  // default false
+				ParsePPT = Fts.Read12or4(stream, (int) readtype.onebyte) != 0;  // default false
 				PPT_Files = Fts.ReadString(stream); // PatternPPT
 				
 				// Put this in a separate try/catch block since it was added at a different time without
@@ -382,12 +382,12 @@ namespace com.belmerix.findex
 						sExclude = null;
 					}
 					
-					ParseImage = Fts.Read12or4(stream, (int) readtype.onebyte) == 0?false:true; // default false
+					ParseImage = Fts.Read12or4(stream, (int) readtype.onebyte) != 0; // default false
 					Image_Files = Fts.ReadString(stream); // Image File Pattern
 					
-					IndexDepth = (int) Fts.Read12or4(stream, (int) readtype.fourlong); // Indexing Depth
+					IndexDepth = Fts.Read12or4(stream, (int) readtype.fourlong); // Indexing Depth
 					
-					MaxURLLength = (int) Fts.Read12or4(stream, (int) readtype.fourlong);
+					MaxURLLength = Fts.Read12or4(stream, (int) readtype.fourlong);
 				}
 				catch (System.Exception)
 				{
