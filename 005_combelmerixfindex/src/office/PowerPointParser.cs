@@ -250,8 +250,8 @@ namespace com.belmerix.findex.office
 
 		internal static int getWord(byte[] ba, int o)
 		{
-			int i = ba[o] & PSFLAG_CONTAINER;
-			int j = ba[o + 1] & PSFLAG_CONTAINER;
+			int i = ba[o] & 0xFF;
+			int j = ba[o + 1] & 0xFF;
 			return (j << 8) + i;
 		}
 
@@ -338,7 +338,7 @@ namespace com.belmerix.findex.office
 		{
 			for (int j = 0; j < curtext.Length; j++)
 			{
-				int charval = curtext[j] & PSFLAG_CONTAINER;
+				int charval = curtext[j] & 0xFF;
 				char ch = (char)charval;
 				sb.Append(ch);
 			}
