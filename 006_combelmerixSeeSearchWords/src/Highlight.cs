@@ -121,10 +121,10 @@ namespace com.belmerix.SeeSearchWords
 				if (bodyinnerhtml == null || siWords == null)
 					return "";
 
-				// The word list is wrapped as a nested item (operation bit 64), so SetWordRanges
-				// and MatchesWord recurse into it.
+				// The word list is wrapped as a nested item (OPERATION_EXPRESSION), so
+				// SetWordRanges and MatchesWord recurse into it.
 				siWords.expression = words;
-				siWords.operation = 64;
+				siWords.operation = SearchItem.OPERATION_EXPRESSION;
 				SetWordRanges(siWords);
 				// A minimum length of 0 after SetWordRanges means no item held any word.
 				if (siWords.wordLenMin == 0)
@@ -194,7 +194,7 @@ namespace com.belmerix.SeeSearchWords
 		/// <summary>
 		/// Lowercases words in place when matchCase is off, and stores min/max word lengths for
 		/// each item and for the whole expression. Example: "cat" and "horse" give min 3 and max 5.
-		/// An item with operation 128 and no words is left out of the parent's range.
+		/// An item with operation OPERATION_NOT and no words is left out of the parent's range.
 		/// </summary>
 		private void SetWordRanges(SearchItem siexpr)
 		{
@@ -203,12 +203,12 @@ namespace com.belmerix.SeeSearchWords
 			int n = siexpr.expression.Count;
 			for (int i = 0; i < n; i++) {
 				SearchItem si = (SearchItem) siexpr.expression[i];
-				if ((si.operation & 64) != 0)
+				if ((si.operation & SearchItem.OPERATION_EXPRESSION) != 0)
 					SetWordRanges(si);
 				else {
 					si.wordLenMin = si.wordLenMax = 0;
 					int m =si.words.Count;
-					if (si.operation == 128 && m == 0)
+					if (si.operation == SearchItem.OPERATION_NOT && m == 0)
 						continue; 
 					for (int j = 0; j < m; j++) {
 						SearchWord sw = (SearchWord) si.words[j];
@@ -541,7 +541,7 @@ namespace com.belmerix.SeeSearchWords
 			int n = siexpr.expression.Count;
 			for (int i = 0; i < n; i++) {
 				SearchItem si = (SearchItem) siexpr.expression[i];
-				if ((si.operation & 64) != 0) {
+				if ((si.operation & SearchItem.OPERATION_EXPRESSION) != 0) {
 					SearchItem siMatched = MatchesWord(cw, lccw, si);
 					if (siMatched != null)
 						return siMatched;
@@ -574,7 +574,7 @@ namespace com.belmerix.SeeSearchWords
 			// Since all words (with the same wordno) whose operation is
 			// AND will be highlighted, we keep track until a non-matching word found
 			// OR if this match is the last of these consecutive matches.
-			if ((si.operation & 3) == 3) {
+			if ((si.operation & SearchItem.OPERATION_TYPE_MASK) == SearchItem.OPERATION_ADJACENT) {
 				if (FoundNonMatcher)
 					adjWordNo = 0; // forget last adjacent-word possibility
 				if (adjWordNo != si.wordno || !System.Object.ReferenceEquals(adjParentExpr, si.parentexpr)) {

@@ -265,10 +265,7 @@ namespace com.belmerix.SeeSearchWords {
 						break;
 					wordEnd++;
 				}
-				string a = SearchString.Substring(0,wordStart);
-				string b = SearchString.Substring(wordEnd);
-				string newVal = a + b;
-				SearchString = newVal;
+				SearchString = SearchString.Substring(0,wordStart) + SearchString.Substring(wordEnd);
 			}
 			int start = 0;
 			while(true) {
@@ -300,10 +297,7 @@ namespace com.belmerix.SeeSearchWords {
 					continue;
 				}
 				// The removal starts at the space before the brace, so "foo {m420}" becomes "foo".
-				string a = SearchString.Substring(0,braceAt-1);
-				string b = SearchString.Substring(end);
-				string newVal = a+b;
-				SearchString = newVal;
+				SearchString = SearchString.Substring(0,braceAt-1) + SearchString.Substring(end);
 			}
 		}
 	}

@@ -111,8 +111,7 @@ namespace com.belmerix.SeeSearchWords {
 				        new com.belmerix.lang.Language(null),null);
 				// See "SearchWords" above.
 				return caller.SearchWords;
-			} catch (System.Exception ex) {
-				string error = ex.Message;
+			} catch (System.Exception) {
 				return null;
 			}
 		}
