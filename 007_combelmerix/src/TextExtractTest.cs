@@ -33,9 +33,9 @@ namespace com.belmerix
 				Stream inStream = new FileStream(args[0], FileMode.Open, FileAccess.Read);
 				// Lower-cased so extension matching ignores case, e.g. "A.PDF" maps to PDF.
 				string t = args[0].ToLower();
-				URLtoParse.Type inType = default(URLtoParse.Type);
+				URLtoParse.Type inType = URLtoParse.Type.BAD;
 				// Matches on the name's ending, not a dotted extension, so "xhtml" also maps to
-				// HTML; an unmatched name keeps the enum default.
+				// HTML; an unmatched name stays BAD.
 				if (t.EndsWith("htm"))
 					inType = URLtoParse.Type.HTML;
 				else if (t.EndsWith("html"))
@@ -60,10 +60,8 @@ namespace com.belmerix
 					inType = URLtoParse.Type.Image;
 				else if (t.EndsWith("pub"))
 					inType = URLtoParse.Type.PUB;
-				TextWriter outStream = Console.Out;
-				// Parse receives null here, so the Console.Out assigned just above never reaches
-				// it.
-				outStream = null;
+				// No output writer: the text is printed from the collections below.
+				TextWriter outStream = null;
                 StringBuilder sbAllText    = new StringBuilder();
                 ArrayList     alAllWords   = new ArrayList();
                 StringBuilder sbAllWords   = new StringBuilder();
