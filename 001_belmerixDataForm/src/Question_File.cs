@@ -110,8 +110,7 @@ namespace belmerix.Data.Form
             if (!(qc.question.Required) 
             && (lblExistingName.Text.Length > 0))
             {
-                string kid = "form_" + qc.form.FormId + "_removefile_" + qc.question.QuestionId;
-                chkRemoveFile.ID = kid;
+                chkRemoveFile.ID = "form_" + qc.form.FormId + "_removefile_" + qc.question.QuestionId;
                 chkRemoveFile.Text = "Remove file";
                 chkRemoveFile.EnableViewState = false;
 
@@ -682,11 +681,10 @@ namespace belmerix.Data.Form
         {
 
             string cid = "form_" + qc.form.FormId + "_captcha_" + qc.question.QuestionId;
-            string lid = cid + "_lbl";
             jsCaptcha_ID = cid + "_js";
 
             lblCaptcha.EnableViewState = false;
-            lblCaptcha.ID = lid;
+            lblCaptcha.ID = cid + "_lbl";
             if (qc.question.CssClass != null)
             {
                 lblCaptcha.CssClass = qc.question.CssClass;
@@ -766,10 +764,8 @@ namespace belmerix.Data.Form
 
             if (DoingSubmitValidate && !this.qc.form.moduleControl.Request.IsAuthenticated)
             {
-                string fv = Challenge;
-
-                if (string.IsNullOrEmpty(fv) 
-                || (fv != this.txtCaptcha.Text))
+                if (string.IsNullOrEmpty(Challenge) 
+                || (Challenge != this.txtCaptcha.Text))
                 {
                     StringInfo si = this.qc.form.GetStringInfo(StringInfo.idAnswerCaptchaFail, StringInfo.idAnswerCaptchaFailText, null);
                     ErrorMessage = si.Text;
@@ -827,9 +823,7 @@ namespace belmerix.Data.Form
             // http://www.4guysfromrolla.com/webtech/082103-4.shtml
             btnButton.Click += new EventHandler(Button_Clicked);
 
-            string id;
-            id = "form_" + qc.form.FormId + "_button_" + qc.question.QuestionId;
-            btnButton.ID = id;
+            btnButton.ID = "form_" + qc.form.FormId + "_button_" + qc.question.QuestionId;
             btnButton.EnableViewState = false;
             qc.FocusControl = btnButton;
             if (qc.question.CssClass != null)
@@ -987,9 +981,7 @@ namespace belmerix.Data.Form
                 fldHidden.Value = s;
             }
 
-            string id;
-            id = "form_" + qc.form.FormId + "_text_" + qc.question.QuestionId;
-            fldHidden.ID = id;
+            fldHidden.ID = "form_" + qc.form.FormId + "_text_" + qc.question.QuestionId;
             fldHidden.EnableViewState = false;
             qc.addQuestionControl(fldHidden);
 
